@@ -1,0 +1,26 @@
+namespace Pelbenix.Bms.Domain
+{
+    /// <summary>
+    /// Stored as a byte. The values identify hardware variants, so appending new ones is safe but
+    /// renumbering is not.
+    /// </summary>
+    public enum DeviceType : byte
+    {
+        UNKNOWN             =  0,
+        PORTABLE            =  1,
+        BQMS                =  2,
+        DNP                 =  3,
+        DNP_DY              =  4,
+        BDS_PRO             =  5,
+        BDS_ICOM            =  6,
+        IPQMS               =  7,
+        TWOCELL_BQMS        =  8,
+        BQMS_V2_1           =  9,
+        BQMS_V1_1           = 10,
+        IPQMS_SNMP          = 11,
+        BDS_SNMP            = 12,
+        BMS3G_SNMP          = 13,
+        BMS3G_SNMP_Ripple   = 14,
+        BQMS12L             = 15
+    }
+}

@@ -1,0 +1,122 @@
+using NLog;
+using Pelbenix.Bms.DataAccessLayer;
+using Pelbenix.Bms.Remote;
+using Pelbenix.Linkers;
+
+namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors
+{
+    /// <summary>
+    /// Answers bank data requests with only the data newer than the client's last timestamp.
+    /// </summary>
+    public class BankDataCateTimeArgResponseProcessor
+    {
+        static readonly NLog.Logger log = LogManager.GetCurrentClassLogger();
+
+        public ResponseState Response(ILinker linker, ProtoPack requestPack, BankDb bankDb)
+        {
+            // The time argument is read before the switch, so every message in this category must
+            // carry a PackTimeArg payload, including unknown ones.
+            PackTimeArg timeArg  = requestPack.Get<PackTimeArg>();
+
+            switch (requestPack.Msg)
+            {
+                case PackMsg.RequestBankDcList:
+                    return ResponseBankDcList(linker, bankDb, timeArg);
+
+                case PackMsg.RequestBankDc:
+                    return ResponseDcAmbientTemp(linker, bankDb, timeArg);
+                    
+                case PackMsg.RequestCellList:
+                    return ResponseCellList(linker, bankDb, timeArg);
+
+                default:
+                    log.Error("요청 [{0} / {1}] 에대한 메세지 서비스가 없습니다.", requestPack.Category, requestPack.Msg);
+                    return ResponseState.NO_SERVICE_FOR_MESSAGE;
+
+            }
+        }
+
+        /// <summary>
+        /// 표시모드 직류 정보 응답
+        /// </summary>
+        private ResponseState ResponseBankDcList(ILinker linker, BankDb bankDb, PackTimeArg timeArg)
+        {
+            // The filtering by time happens in ToBankDcList; the reply is sent even when the list
+            // is empty.
+            var bankDcList = bankDb.ToBankDcList(timeArg.Time);
+            var pack = ProtoPack.BankDataCatePack(PackMsg.ResponseBankDcList, bankDb.Id, PackType.BankDcList, bankDcList);
+            Send(linker, pack);
+
+            return ResponseState.PACKET_DONE;
+        }
+
+
+        /// <summary>
+        /// 뱅크 DC/ 온도정보 갱신
+        /// </summary>
+        private ResponseState ResponseDcAmbientTemp(ILinker linker, BankDb bankDb, PackTimeArg timeArg)
+        {
+            // isNewData stays true only when nothing was sent, which is the reverse of its name.
+            // It picks the return state.
+            bool isNewData = true;
+
+            log.Trace("check dc {0} > {1}", bankDb.BankDc.Time, timeArg.Time);
+            // The comparison is strict: a value stamped exactly at the requested time counts as
+            // already held. For example, if DC has time 10:00:05, temperature has 10:00:00, and
+            // the request is for 10:00:00, only DC is sent.
+            if (bankDb.BankDc.Time > timeArg.Time)
+            {
+                var pack1 =
+                    ProtoPack.BankDataCatePack(PackMsg.ResponseBankDc, bankDb.Id, PackType.BankDc, bankDb.BankDc);
+                Send(linker, pack1);
+                isNewData = false;
+            }
+
+            log.Trace("check temp {0} > {1}", bankDb.AmbientTemp.Time, timeArg.Time);
+            if (bankDb.AmbientTemp.Time > timeArg.Time)
+            {
+                // Temperature goes out under the same ResponseBankDc message as DC and is told
+                // apart only by PackType.AmbientTemp.
+                var pack2 =
+                    ProtoPack.BankDataCatePack(PackMsg.ResponseBankDc, bankDb.Id, PackType.AmbientTemp,
+                        bankDb.AmbientTemp);
+                Send(linker, pack2);
+                isNewData = false;
+            }
+
+            if (isNewData)
+            {
+                // When neither value is newer, no packet is sent and ALWAYS_DATA_LAST tells the
+                // caller the client already has the latest data.
+                return ResponseState.ALWAYS_DATA_LAST;
+            }
+            else
+            {
+                return ResponseState.PACKET_DONE;
+            }
+
+            
+        }
+
+
+        /// <summary>
+        /// 셀정보 갱신
+        /// </summary>
+        private ResponseState ResponseCellList(ILinker linker, BankDb bankDb, PackTimeArg timeArg)
+        {
+            // Unlike the DC check, the cell list is always sent, even if nothing in it is newer.
+            ProtoPack pack = ProtoPack.BankDataCatePack(PackMsg.ResponseCellList, bankDb.Id, PackType.CellList, bankDb.ToCellList(timeArg.Time));
+            Send(linker, pack);
+            return ResponseState.PACKET_DONE;
+        }
+
+        private void Send(ILinker linker, ProtoPack pack)
+        {
+            byte[] msg = ProtoPack.Serialize(pack);
+            WriteMessage writeMessage = new WriteMessage { MessageData = msg, MsgSize = msg.Length };
+            linker.WriteMessage(writeMessage);
+        }
+
+
+    }
+}

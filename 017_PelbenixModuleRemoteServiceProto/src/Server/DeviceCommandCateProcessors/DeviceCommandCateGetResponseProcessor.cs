@@ -1,0 +1,127 @@
+using NLog;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Pelbenix.Bms.AlarmService;
+using Pelbenix.Bms.DataAccessLayer;
+using Pelbenix.Bms.Domain;
+using Pelbenix.Bms.Remote;
+using Pelbenix.Bms.ServerLayer;
+using Pelbenix.Event.EventHandlers;
+using Pelbenix.Linkers;
+
+namespace Pelbenix.Module.RemoteService.Protobuf.Server.DeviceCommandCateProcessors
+{
+    /// <summary>
+    /// Turns remote command packets into events keyed by bank id; handlers subscribed to the events
+    /// do the actual work.
+    /// </summary>
+    class DeviceCommandCateGetResponseProcessor
+    {
+        static readonly NLog.Logger log = LogManager.GetCurrentClassLogger();
+
+        #region Response 커멘트  
+
+        public event GuidHandler RequestRecordDataByBankId;
+        public event GuidHandler RequestMeasuringResistanceByBankId;
+        public event GuidHandler RequestStopMeasuringByBankId;
+        public event GuidHandler RequestResetByBankId;
+
+        #endregion
+
+        public ResponseState Response(ILinker linker, ProtoPack requestPack)
+        {
+            switch (requestPack.Msg)
+            {
+                case PackMsg.MesurementResistance:
+                    // Measure, stop and reset send no reply; PACKET_DONE is returned even when no
+                    // handler is subscribed.
+                    return ResponseMeasuringResistance(requestPack.Guid);
+
+                case PackMsg.StopMesurement:
+                    return ResponseStopMeasuring(requestPack.Guid);
+
+                case PackMsg.ModuleStatusError:
+                    return ResponseModuleStatus(linker, requestPack);
+
+                case PackMsg.CommandRecordData:
+                    return ResponseRecordData(linker, requestPack);
+
+                case PackMsg.CommandReset:
+                    return ResponseReset(requestPack.Guid);
+
+                default:
+                    log.Error("요청 [{0} / {1}] 에대한 메세지 서비스가 없습니다.", requestPack.Category, requestPack.Msg);
+                    return ResponseState.NO_SERVICE_FOR_MESSAGE;
+            }
+        }
+
+
+        #region Response 섹션
+
+        /// <summary>
+        /// The event is raised before the reply is sent, so subscribers run synchronously ahead of
+        /// the acknowledgement. The reply payload is a fixed 0.
+        /// </summary>
+        private ResponseState ResponseRecordData(ILinker linker, ProtoPack requestPack)
+        {
+
+            RequestRecordDataByBankId?.Invoke(requestPack.Guid);
+            ProtoPack dataCommandPack = ProtoPack.ResponseDataPack(requestPack, PackMsg.CommandRecordDataRes, PackType.CommandRecordData, 0);
+            Send(linker, dataCommandPack);
+
+            return ResponseState.PACKET_DONE;
+        }
+
+        private ResponseState ResponseModuleStatus(ILinker linker, ProtoPack requestPack)
+        {
+            // The Where is lazy, so the module list is enumerated only when the pack is built. An
+            // empty result still sends a reply.
+            IEnumerable<ModuleStatus> offlineModuleStatus = BqmsModuleObserver.Instance.listModuleStatus.Where(r => r.IsOffline == true);
+            ProtoPack res = ProtoPack.ResponseDataPack(requestPack, PackMsg.ModuleStatusErrorRes, PackType.OfflineModuleStatus, offlineModuleStatus);
+            Send(linker, res);
+            return ResponseState.PACKET_DONE;
+        }
+
+        private ResponseState ResponseMeasuringResistance(Guid bankId)
+        {
+            // Checking for null and then invoking reads the field twice; ResponseRecordData uses
+            // ?.Invoke, which reads it once.
+            if (RequestMeasuringResistanceByBankId != null)
+            {
+                RequestMeasuringResistanceByBankId(bankId);
+            }
+            return ResponseState.PACKET_DONE;
+        }
+
+        private ResponseState ResponseReset(Guid bankId)
+        {
+            if (RequestResetByBankId != null)
+            {
+                RequestResetByBankId(bankId);
+            }
+            return ResponseState.PACKET_DONE;
+        }
+
+        private ResponseState ResponseStopMeasuring(Guid bankId)
+        {
+            if (RequestStopMeasuringByBankId != null)
+            {
+                RequestStopMeasuringByBankId(bankId);
+            }
+            return ResponseState.PACKET_DONE;
+        }
+
+        /// <summary>
+        /// Serializes the pack and writes it with its byte length as the message size.
+        /// </summary>
+        private static void Send(ILinker linker, ProtoPack pack)
+        {
+
+            byte[] msg = ProtoPack.Serialize(pack);
+            WriteMessage writeMessage = new WriteMessage { MessageData = msg, MsgSize = msg.Length };
+            linker.WriteMessage(writeMessage);
+        }
+        #endregion
+    }
+}
