@@ -34,9 +34,9 @@ namespace Pelbenix.Dnp
                     break;
                 }
 
-                // Stops when the buffer or the counted bytes run out; remain is zeroed so the
-                // caller discards the scanned garbage.
-                if (++idx >= buffer.Length || --remain <= 0)
+                // Stops when no whole start pair is left in the counted bytes; remain is zeroed so
+                // the caller discards the scanned garbage.
+                if (++idx >= end - 1 || --remain <= 0)
                 {
                     remain = 0;
                     return false;
