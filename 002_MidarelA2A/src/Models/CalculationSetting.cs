@@ -19,6 +19,19 @@ namespace Midarel.A2A.Models
 		private double energyCost;
 		private double cop;
 
+		/// <summary>
+		/// 変更通知のプロパティ名。
+		/// </summary>
+		public const string IndoorDryBulbTemperaturePropertyName	= "IndoorDryBulbTemperature";
+		public const string IndoorRelativeHumidityPropertyName	= "IndoorRelativeHumidity";
+		public const string OutdoorDryBulbTemperaturePropertyName	= "OutdoorDryBulbTemperature";
+		public const string OutdoorRelativeHumidityPropertyName	= "OutdoorRelativeHumidity";
+		public const string HoursInDayPropertyName	= "HoursInDay";
+		public const string DaysInMonthPropertyName	= "DaysInMonth";
+		public const string MonthsInYearPropertyName	= "MonthsInYear";
+		public const string EnergyCostPropertyName	= "EnergyCost";
+		public const string CopPropertyName	= "Cop";
+
 
 		/// <summary>
 		/// Create an instance of <see cref="CalculationSetting"/>.
