@@ -6,7 +6,6 @@ using System.Text;
 using NLog;
 using Pelbenix.Bms.AlarmService;
 using Pelbenix.Bms.Domain;
-using Pelbenix.Bms.Domain.Notification;
 using Pelbenix.Bms.ServerLayer;
 using Pelbenix.Bms.Util;
 using State = Pelbenix.Bms.Domain.State;
@@ -2005,7 +2004,7 @@ namespace Pelbenix.Bms.DataAccessLayer
             try
             {
                 // Client_0 builds never send e-mail.
-                if (Definitions.ProgramType == ProgramType.Client_0)
+                if (Definitions.ProgramType == Definitions.eProgramType.Client_0)
                 {
                     //이메일 발송 하지 않음..
                     return;

@@ -4,7 +4,7 @@ namespace Pelbenix.Bms.DataAccessLayer
     using Domain;
     using System;
     using Pelbenix.Bms.Remote;
-    using Pelbenix.Bms.Domain.DryIo;
+    using static Pelbenix.Bms.Domain.DryIo;
 
     /// <summary>
     /// Alarm and measurement history storage, queried by bank id and time range.

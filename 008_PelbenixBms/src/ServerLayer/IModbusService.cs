@@ -137,6 +137,6 @@ namespace Pelbenix.Bms.ServerLayer
         /// Writes one cell's measurements. A null argument means that quantity has no value in this
         /// call; how a null is applied is left to the implementation.
         /// </summary>
-        void UpdateCellValue(Bank bank, int cellNumber, double? voltage, double? resistance, double? temperature);
+        void UpdateCellValue(Bank bank, int cellNumber, double? volt = null, double? resistance = null, double? temp = null);
     }
 }

@@ -2,11 +2,8 @@ using NLog;
 using System;
 using System.Collections.Concurrent;
 using System.Threading;
-using Pelbenix.Modbus.Common.Tcp;
 using Pelbenix.Bms.DataAccessLayer;
 using Pelbenix.Bms.Domain;
-using Pelbenix.Bms.Service;
-using Pelbenix.Bms.Protocol.Modbus;
 
 namespace Pelbenix.Bms.ServerLayer
 {

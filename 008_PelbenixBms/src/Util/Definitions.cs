@@ -41,7 +41,8 @@ namespace Pelbenix.Bms.Util
         public enum eProgramType
         {
             Korea,
-            EEPS
+            EEPS,
+            Client_0
         }
         public enum eCustomer
         {
