@@ -4,15 +4,12 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Threading;
 using Autofac;
-using LorraVan.Utils;
 using Pelbenix.Bms.DataAccessLayer;
 using Pelbenix.Bms.Domain;
 using static Pelbenix.Bms.Domain.DryIo;
 using Pelbenix.Bms.ServerLayer;
 using Pelbenix.Linkers;
-using Pelbenix.Linkers.Framework;
 using Pelbenix.Module.LinkService.Bqms;
-using Pelbenix.Module.LinkService.Bqms.Abstract;
 using Pelbenix.Module.LinkService.Bqms.Model;
 using Pelbenix.Module.LinkService.Bqms.Proxy;
 
