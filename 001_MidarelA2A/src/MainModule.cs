@@ -2,8 +2,9 @@ namespace Midarel.A2A
 {
     using Microsoft.Practices.Prism.Modularity;
     using Microsoft.Practices.Prism.Regions;
-    using Microsoft.Practices.ServiceLocation;
-    using Microsoft.Practices.Unity;
+    using CommonServiceLocator;
+    using Unity;
+    using Unity.Lifetime;
 
     using Midarel.A2A.Models;
     using Midarel.A2A.Views;

@@ -8,8 +8,8 @@ namespace Midarel.A2A.Infrastructure
     using Midarel.A2A.Models;
     using Midarel.A2A.Properties;
 
-    using Microsoft.Practices.Unity;
-    using Microsoft.Practices.ServiceLocation;
+    using Unity;
+    using CommonServiceLocator;
 
     /// <summary>
     /// A converter that can convert a string by applying string formatting, if needed
@@ -122,10 +122,10 @@ namespace Midarel.A2A.Infrastructure
                     case "AIR":
                         switch (userSetting.PsychrometricSetting.UnitAirflow)
                         {
-                            case UnitAirAlowTypes.Metric:
+                            case UnitAirAlowTypes.Meter:
                                 unitString = Resources.General_DischargeMeterPerHour;
                                 break;
-                            case UnitAirAlowTypes.Imperial:
+                            case UnitAirAlowTypes.Feet:
                                 unitString = Resources.General_DischargeCubicFeetPerMinute;
                                 break;
                             default:
@@ -136,10 +136,10 @@ namespace Midarel.A2A.Infrastructure
                     case "ENT":
                         switch (userSetting.PsychrometricSetting.UnitEnthalpy)
                         {
-                            case UnitEnthalpyTypes.Metric:
+                            case UnitEnthalpyTypes.KJ:
                                 unitString = Resources.General_EnthalpyKjPerKg;
                                 break;
-                            case UnitEnthalpyTypes.Imperial:
+                            case UnitEnthalpyTypes.BTU:
                                 unitString = Resources.General_EnthalpyBtuPerLb;
                                 break;
                             default:

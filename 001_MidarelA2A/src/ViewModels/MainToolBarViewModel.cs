@@ -5,8 +5,8 @@ using System.Windows.Input;
 using Midarel.A2A.Common;
 using Midarel.A2A.Models;
 using Midarel.A2A.Infrastructure.Behaviors;
-using Microsoft.Practices.ServiceLocation;
-using Microsoft.Practices.Unity;
+using CommonServiceLocator;
+using Unity;
 using Microsoft.Practices.Prism.Interactivity.InteractionRequest;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
@@ -221,9 +221,9 @@ namespace Midarel.A2A.ViewModels
             }
             //写到XML文件中
             IUnityContainer container = ServiceLocator.Current.GetInstance<IUnityContainer>();
-            // The concrete SelectionSettings type is resolved here, not the ISelectionSettings
-            // interface.
-            SelectionSettings settings = container.Resolve(typeof(SelectionSettings)) as SelectionSettings;
+            // The registered ISelectionSettings singleton is resolved, so the settings on screen are
+            // written (a concrete-type resolve would build a fresh default object).
+            SelectionSettings settings = container.Resolve(typeof(ISelectionSettings)) as SelectionSettings;
 
             SelectionSettingsManager settingsManager = new SelectionSettingsManager();
             settingsManager.Write(settings, this.userSetting.SettingFilePath);

@@ -5,8 +5,8 @@ using System.Globalization;
 using System.Collections.Generic;
 using Microsoft.Practices.Prism.ViewModel;
 using Microsoft.Practices.Prism.Commands;
-using Microsoft.Practices.ServiceLocation;
-using Microsoft.Practices.Unity;
+using CommonServiceLocator;
+using Unity;
 using Microsoft.Practices.Prism.Interactivity.InteractionRequest;
 using Midarel.A2A.Common;
 using Midarel.A2A.Models;
@@ -83,8 +83,9 @@ namespace Midarel.A2A.ViewModels
         {
             get
             {
-                // Only one language is offered, and a new dictionary is built on every read.
-                return new Dictionary<LanguageTypes, String> { { LanguageTypes.日本語, Properties.Resources.OptionView_OptionLanguageComboBox1 } };  
+                // A new dictionary is built on every read; it holds every LanguageTypes value, the
+                // default English included, so LanguageGet finds the stored language.
+                return new Dictionary<LanguageTypes, String> { { LanguageTypes.Japanese, Properties.Resources.OptionView_OptionLanguageComboBox1 }, { LanguageTypes.English, Properties.Resources.OptionView_OptionLanguageComboBox2 } };  
             }
         }
 
@@ -124,7 +125,7 @@ namespace Midarel.A2A.ViewModels
         {
             get
             {
-                return (UnitTemperatureTypes.摄氏 == this.optionSetting.UnitTemperature);
+                return (UnitTemperatureTypes.Celsius == this.optionSetting.UnitTemperature);
             }
             set
             {
@@ -133,8 +134,8 @@ namespace Midarel.A2A.ViewModels
                 // same unit so they stay in step.
                 if (value)
                 {
-                    this.userSetting.PsychrometricSetting.UnitTemperature = UnitTemperatureTypes.摄氏;
-                    this.optionSetting.UnitTemperature = UnitTemperatureTypes.摄氏;
+                    this.userSetting.PsychrometricSetting.UnitTemperature = UnitTemperatureTypes.Celsius;
+                    this.optionSetting.UnitTemperature = UnitTemperatureTypes.Celsius;
                 }
             }
         }
@@ -146,14 +147,14 @@ namespace Midarel.A2A.ViewModels
         {
             get
             {
-                return (UnitTemperatureTypes.华氏 == this.optionSetting.UnitTemperature);
+                return (UnitTemperatureTypes.Fahrenheit == this.optionSetting.UnitTemperature);
             }
             set
             {
                 if (value)
                 {
-                    this.userSetting.PsychrometricSetting.UnitTemperature = UnitTemperatureTypes.华氏;
-                    this.optionSetting.UnitTemperature = UnitTemperatureTypes.华氏;
+                    this.userSetting.PsychrometricSetting.UnitTemperature = UnitTemperatureTypes.Fahrenheit;
+                    this.optionSetting.UnitTemperature = UnitTemperatureTypes.Fahrenheit;
                 }
             }
         }
@@ -166,14 +167,14 @@ namespace Midarel.A2A.ViewModels
            
             get
             {
-                return (UnitAirAlowTypes.公制 == this.optionSetting.UnitAirflow);
+                return (UnitAirAlowTypes.Meter == this.optionSetting.UnitAirflow);
             }
             set
             {
                 if (value)
                 {
-                    this.userSetting.PsychrometricSetting.UnitAirflow = UnitAirAlowTypes.公制;
-                    this.optionSetting.UnitAirflow = UnitAirAlowTypes.公制;
+                    this.userSetting.PsychrometricSetting.UnitAirflow = UnitAirAlowTypes.Meter;
+                    this.optionSetting.UnitAirflow = UnitAirAlowTypes.Meter;
                 }
             }
         }
@@ -185,14 +186,14 @@ namespace Midarel.A2A.ViewModels
         {
             get
             {
-                return (UnitAirAlowTypes.英制 == this.optionSetting.UnitAirflow);
+                return (UnitAirAlowTypes.Feet == this.optionSetting.UnitAirflow);
             }
             set
             {
                 if (value)
                 {
-                    this.userSetting.PsychrometricSetting.UnitAirflow = UnitAirAlowTypes.英制;
-                    this.optionSetting.UnitAirflow = UnitAirAlowTypes.英制;
+                    this.userSetting.PsychrometricSetting.UnitAirflow = UnitAirAlowTypes.Feet;
+                    this.optionSetting.UnitAirflow = UnitAirAlowTypes.Feet;
                 }
             }
         }
@@ -204,14 +205,14 @@ namespace Midarel.A2A.ViewModels
         {
             get
             {
-                return (UnitEnthalpyTypes.公制 == this.optionSetting.UnitEnthalpy);
+                return (UnitEnthalpyTypes.KJ == this.optionSetting.UnitEnthalpy);
             }
             set
             {
                 if (value)
                 {
-                    this.userSetting.PsychrometricSetting.UnitEnthalpy = UnitEnthalpyTypes.公制;
-                    this.optionSetting.UnitEnthalpy = UnitEnthalpyTypes.公制;
+                    this.userSetting.PsychrometricSetting.UnitEnthalpy = UnitEnthalpyTypes.KJ;
+                    this.optionSetting.UnitEnthalpy = UnitEnthalpyTypes.KJ;
                 }
             }
         }
@@ -222,14 +223,14 @@ namespace Midarel.A2A.ViewModels
         {
             get
             {
-                return (UnitEnthalpyTypes.英制 == this.optionSetting.UnitEnthalpy);
+                return (UnitEnthalpyTypes.BTU == this.optionSetting.UnitEnthalpy);
             }
             set
             {
                 if (value)
                 {
-                    this.userSetting.PsychrometricSetting.UnitEnthalpy = UnitEnthalpyTypes.英制;
-                    this.optionSetting.UnitEnthalpy = UnitEnthalpyTypes.英制;
+                    this.userSetting.PsychrometricSetting.UnitEnthalpy = UnitEnthalpyTypes.BTU;
+                    this.optionSetting.UnitEnthalpy = UnitEnthalpyTypes.BTU;
                 }
             }
         }

@@ -4,11 +4,10 @@ using System.Windows.Threading;
 using System.Windows.Input;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
-using Microsoft.Practices.ServiceLocation;
-using Microsoft.Practices.Unity;
+using CommonServiceLocator;
+using Unity;
 using Midarel.A2A.Models;
 using Midarel.A2A.Views;
-using Midarel.A2A.Windows.Utility;
 
 namespace Midarel.A2A.ViewModels
 {

@@ -15,13 +15,14 @@ using System.Windows.Xps;
 using Infragistics.Controls.Reports;
 using Infragistics.Documents.Excel;
 using Infragistics.Reports;
-using Microsoft.Practices.ServiceLocation;
-using Microsoft.Practices.Unity;
+using CommonServiceLocator;
+using Unity;
 using Midarel.A2A.Common;
 using Midarel.A2A.Models;
 using Midarel.A2A.Utilities;
 using Midarel.A2A.ViewModels;
 using Worksheet = Infragistics.Documents.Excel.Worksheet;
+using PageRange = Infragistics.Controls.Reports.PageRange;
 
 #endregion
 

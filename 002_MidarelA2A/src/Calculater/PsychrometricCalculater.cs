@@ -23,6 +23,29 @@ namespace Midarel.A2A.Calculater
 
 
 		/// <summary>
+		/// 乾球温度と相対湿度から、絶対湿度 (kg/kg(DA)) を求めます。
+		/// </summary>
+		/// <param name="dryBulbTemperature">乾球温度 (℃)。</param>
+		/// <param name="relativeHumidity">相対湿度 (%)。</param>
+		/// <returns>絶対湿度 (kg/kg(DA))。</returns>
+		public double GetAbsoluteHumidityFromRelativeHumidity(double dryBulbTemperature, double relativeHumidity)
+		{
+			double	vaporPressure	= GetSaturationVaporPressure( dryBulbTemperature ) * relativeHumidity / 100;
+			return 0.621945 * vaporPressure / ( this.userSetting.PsychrometricSetting.AtmosphericPressure - vaporPressure );
+		}
+
+		/// <summary>
+		/// 乾球温度と比エンタルピ (kJ/kg(DA)) から、絶対湿度 (kg/kg(DA)) を求めます。
+		/// </summary>
+		/// <param name="dryBulbTemperature">乾球温度 (℃)。</param>
+		/// <param name="enthalpy">比エンタルピ (kJ/kg(DA))。</param>
+		/// <returns>絶対湿度 (kg/kg(DA))。</returns>
+		public double GetAbsoluteHumidityFromEnthalpy(double dryBulbTemperature, double enthalpy)
+		{
+			return ( enthalpy - 1.006 * dryBulbTemperature ) / ( 2501 + 1.86 * dryBulbTemperature );
+		}
+
+		/// <summary>
 		/// 乾球温度と相対湿度から、湿り空気の比エンタルピ (kJ/kg(DA)) を求めます。
 		/// </summary>
 		/// <param name="dryBulbTemperature">乾球温度 (℃)。</param>
