@@ -74,18 +74,23 @@ namespace Pelbenix.Module.LinkService.Bds
         {
             BdsProxy proxy = null;
 
-            // Data from a linker with no proxy is thrown away, but reading still continues.
-            if (_proxyContainer.TryGet(linker.TagId, out proxy))
+            try
             {
-                AddPacketToBuffer(proxy, readMsg);
+                // Data from a linker with no proxy is thrown away, but reading still continues.
+                if (_proxyContainer.TryGet(linker.TagId, out proxy))
+                {
+                    AddPacketToBuffer(proxy, readMsg);
 
-                _recvProcessor.DoProcess(proxy);
+                    _recvProcessor.DoProcess(proxy);
+                }
             }
-
-            // The same buffer is reset and read again after every completed read, so exactly one
-            // read is outstanding per linker.
-            readMsg.Reset();
-            linker.ReadMessage(readMsg);
+            finally
+            {
+                // The same buffer is reset and read again after every completed read, so exactly
+                // one read is outstanding per linker, also when a packet failed to process.
+                readMsg.Reset();
+                linker.ReadMessage(readMsg);
+            }
         }
 
         private void AddPacketToBuffer(BdsProxy proxy, IReadMessage readMsg)

@@ -73,7 +73,7 @@ namespace Pelbenix.Module.LinkService.Bqms
                 using (var stream = new MemoryStream())
                 {
                     int msgSizeReturn = 0;
-                    if (_encoder.TryEncode(file, stream, ref msgSizeReturn))
+                    if (_encoder.TryEncode(file, stream, out msgSizeReturn))
                     {
                         var wemsg = new WriteMessage
                         {
@@ -147,7 +147,7 @@ namespace Pelbenix.Module.LinkService.Bqms
             using (MemoryStream ms = new MemoryStream())
             {
                 int msgSize = 0;
-                if (_encoder.TryEncode(buffer, ms, ref msgSize))
+                if (_encoder.TryEncode(buffer, ms, out msgSize))
                 {
                     var msg = new WriteMessage() { MessageData = ms.ToArray(), MsgSize = msgSize, Tag = buffer };
                     linker.WriteMessage(msg);
@@ -192,9 +192,9 @@ namespace Pelbenix.Module.LinkService.Bqms
 
         public bool RequestMeasuringResistance(ILinker linker, MeasuringOption option)
         {
-            // Only MeasuringOption.All uses the pre-encoded frame; any other option is built per
+            // Only MeasuringOption.ALL uses the pre-encoded frame; any other option is built per
             // call.
-            if (option == MeasuringOption.All)
+            if (option == MeasuringOption.ALL)
             {
                 return SendByKey(linker, 0x103000);
             }
@@ -212,10 +212,11 @@ namespace Pelbenix.Module.LinkService.Bqms
 
         public bool RequestCellVoltPhase(ILinker linker, int moduleNo)
         {
-            // Cocflag 0 with the trailing false makes this a read request; the setter below passes
-            // true with caller data.
+            // Cocflag 0 makes this a read request on the request id 0x113000 + module; the setter
+            // below passes caller data on the same id.
             var data = new BqmsCellVoltPhase {Cocflag = 0};
-            var buffer = CanConvert.GetBuffer(moduleNo, ref data, false);
+            var buffer = CanConvert.GetBuffer(moduleNo, ref data, true);
+
 
             return Send(linker, buffer);
         }
@@ -241,7 +242,7 @@ namespace Pelbenix.Module.LinkService.Bqms
         {
             // Module 0 means all modules and uses the table frame; other numbers are added to the
             // base ID, e.g. module 3 gives 0x1AA003.
-            if (option == MeasuringOption.All)
+            if (option == MeasuringOption.ALL)
             {
                 if (moduleNumber == 0)
                     return SendByKey(linker, 0x1AA000);

@@ -92,13 +92,14 @@ namespace Pelbenix.Module.LinkService.Bqms
             // The processor is called only when at least one frame decoded; partial data stays in
             // the buffer for the next read.
             if (_decoder.TryDecode(readMsg.MessageData, readMsg.Offset, readMsg.MsgSize,
-                ref canBuffers, ref offset))
+                out canBuffers, out offset))
             {
                 _recvProcessor.DoProcess(linker,canBuffers);
             }
 
-            // A positive offset means the decoder consumed bytes up to that point, so the reset
-            // keeps the unconsumed tail; zero clears the whole buffer.
+            // offset is the decoder's remain: the count of unconsumed bytes at the end, which the
+            // reset keeps; zero clears the whole buffer.
+
             if (offset > 0) // Sync
                 readMsg.Reset(offset);
             else

@@ -118,10 +118,10 @@ namespace Pelbenix.Module.LinkService.Dnpms
             {
                 var deviceInfo = dnpmsProxy.DeviceInfo;
 
-                if (!deviceInfo.IsNotRegisted && deviceInfo.MonitorState == MonitorState.Activated)
+                if (!deviceInfo.IsNotRegisted && deviceInfo.MonitorState == MonitorState.Online)
                 {
                     // 측정 요청
-                    if (deviceInfo.DeviceState == DeviceState.MeasurePossible)
+                    if (deviceInfo.DeviceState == DeviceState.NORMAL)
                     {
                         // 측정 시작
                         if (deviceInfo.LastMeasuringResistanceTime.AddMinutes(deviceInfo.Period) < dt)

@@ -4,7 +4,6 @@ using Pelbenix.Bms.Domain;
 using Pelbenix.Bms.ServerLayer;
 using Pelbenix.Linkers;
 using Pelbenix.Module.LinkService.Ipqms.Proxy;
-using Pelbenix.Utility;
 
 namespace Pelbenix.Module.LinkService.Ipqms
 {
@@ -67,16 +66,22 @@ namespace Pelbenix.Module.LinkService.Ipqms
         private void LinkerGroupOnReadCompeted(LinkerGroup linkerGroup, ILinker linker, IReadMessage readMsg)
         {
             IpqmsProxy proxy = null;
-            if (_proxyContainer.TryGetValue(linker.TagId, out proxy))
+            try
             {
-                AddPacketToBuffer(proxy, readMsg);
-                _recvProcessor.DoProcess(proxy);
+                if (_proxyContainer.TryGetValue(linker.TagId, out proxy))
+                {
+                    AddPacketToBuffer(proxy, readMsg);
+                    _recvProcessor.DoProcess(proxy);
+                }
+            }
+            finally
+            {
+                // The same ReadMessage buffer is reset and reissued, so each link holds one
+                // 1024-byte buffer for its whole life, also after a packet failed to process.
+                readMsg.Reset();
+                linker.ReadMessage(readMsg);
             }
 
-            // The same ReadMessage buffer is reset and reissued, so each link holds one 1024-byte
-            // buffer for its whole life.
-            readMsg.Reset();
-            linker.ReadMessage(readMsg);
         }
 
         /// <summary>

@@ -5,13 +5,11 @@ using System.Text;
 using System.Threading;
 using NLog;
 using Pelbenix.Bms.Domain;
-using Pelbenix.Bms.Measuring.Values;
 using Pelbenix.Bms.Util;
 using Pelbenix.IO;
 using Pelbenix.Linkers;
+using Pelbenix.Linkers.Atomic;
 using Pelbenix.Module.LinkService.Bds.Model;
-using Pelbenix.Parallel;
-using Pelbenix.Utility;
 
 namespace Pelbenix.Module.LinkService.Bds.Proxy
 {
@@ -79,8 +77,8 @@ namespace Pelbenix.Module.LinkService.Bds.Proxy
             _linker = linker;
             _linker.TagId = Id;
             _deviceInfo.LinkInfo = _linker.Keyword;
-            _deviceInfo.MonitorState = MonitorState.Linked;
-            _deviceInfo.DeviceState = DeviceState.Running;
+            _deviceInfo.MonitorState = MonitorState.Online;
+            _deviceInfo.DeviceState = DeviceState.NORMAL;
             _deviceInfo.UpdateTime();
         }
 
@@ -147,12 +145,12 @@ namespace Pelbenix.Module.LinkService.Bds.Proxy
         {
             switch (_deviceInfo.DeviceType)
             {
-                case DeviceType.Bank:
+                case DeviceType.BDS_PRO: // DC bank (DcV2/DcV3 frames)
 
                     _linker.WriteMessage(new WriteMessage() { MessageData = new byte[] { 0xF2 }, MsgSize = 1 });
 
                     break;
-                case DeviceType.CellBank: //Cell Bank
+                case DeviceType.BDS_ICOM: //Cell Bank (ICOM frames)
                     _linker.WriteMessage(new WriteMessage() { MessageData = new byte[] { 0xF2 }, MsgSize = 1 });
 
                     // The pause between the single-byte 0xF2 command and the framed start command
@@ -187,7 +185,7 @@ namespace Pelbenix.Module.LinkService.Bds.Proxy
         {
             switch (_deviceInfo.DeviceType)
             {
-                case DeviceType.Bank:
+                case DeviceType.BDS_PRO: // DC bank (DcV2/DcV3 frames)
                     _linker.WriteMessage(new WriteMessage()
                     {
                         MessageData = new byte[] { 0xF3 },
@@ -195,10 +193,11 @@ namespace Pelbenix.Module.LinkService.Bds.Proxy
                     });
 
                     break;
-                case DeviceType.CellBank: //Cell Bank
+                case DeviceType.BDS_ICOM: //Cell Bank (ICOM frames)
                     _linker.WriteMessage(new WriteMessage()
                     {
                         MessageData = new byte[] { 0xF3 },
+
                         MsgSize = 1
                     });
 
@@ -470,15 +469,19 @@ namespace Pelbenix.Module.LinkService.Bds.Proxy
                 {
                     if (_tempMem != null)
                     {
-                        _tempMem.WriteByte(b);
-                        _tempMem.Position = 0;
+                        // The frame is taken out of _tempMem, so bytes after this tail are dropped
+                        // until the next 0xFD and a stray 0xFB cannot parse this frame again.
+                        var frame = _tempMem;
+                        _tempMem = null;
+                        frame.WriteByte(b);
+                        frame.Position = 0;
 
                         using (MemoryStream msg = new MemoryStream())
                         {
                             log.Trace("Tail. try remove F0");
-                            msg.WriteByte((byte)_tempMem.ReadByte());
+                            msg.WriteByte((byte)frame.ReadByte());
 
-                            var read = (byte)_tempMem.ReadByte();
+                            var read = (byte)frame.ReadByte();
                             // An escaped byte is sent as 0xF0 followed by a byte whose high nibble
                             // is 0x7. OR-ing with 0xF0 restores it. For example, F0 7D becomes FD,
                             // and F0 7B becomes FB. A data byte of 0xFB therefore never ends this
@@ -487,7 +490,7 @@ namespace Pelbenix.Module.LinkService.Bds.Proxy
                             {
                                 if (read == 0xF0)
                                 {
-                                    read = (byte)_tempMem.ReadByte();
+                                    read = (byte)frame.ReadByte();
                                     // If the byte after 0xF0 does not have high nibble 0x7, the
                                     // whole frame is dropped without being queued.
                                     if (0x70 != (read & 0xF0))
@@ -500,7 +503,8 @@ namespace Pelbenix.Module.LinkService.Bds.Proxy
 
                                 msg.WriteByte(read);
 
-                                read = (byte)_tempMem.ReadByte();
+                                read = (byte)frame.ReadByte();
+
                             }
                             msg.WriteByte(read);
 

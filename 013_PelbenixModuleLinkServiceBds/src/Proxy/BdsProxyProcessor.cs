@@ -122,7 +122,7 @@ namespace Pelbenix.Module.LinkService.Bds.Proxy
                                     // The |= on line 102 keeps a change reported by either setter,
                                     // so the info repository is updated when the type or the
                                     // device number changed.
-                                    isInfoChanged = proxy.DeviceInfo.SetDeviceType(DeviceType.BDS_DCV2);
+                                    isInfoChanged = proxy.DeviceInfo.SetDeviceType(DeviceType.BDS_PRO);
 
                                     // UnitNo falls back to Reciver when Sender is 0, so this
                                     // matches packets either sent by or addressed to unit 1.
@@ -170,14 +170,11 @@ namespace Pelbenix.Module.LinkService.Bds.Proxy
 
                                     var isInfoChanged = false;
 
-                                    isInfoChanged = proxy.DeviceInfo.SetDeviceType(DeviceType.BDS_DCICM);
+                                    isInfoChanged = proxy.DeviceInfo.SetDeviceType(DeviceType.BDS_ICOM);
 
                                     if (packet.UnitNo == 1)
                                     {
-                                        // Plain assignment here overrides the type-change result,
-                                        // so only a change of device number triggers the
-                                        // repository update when UnitNo is 1.
-                                        isInfoChanged = proxy.DeviceInfo.SetDeviceNo(packet.Serial);
+                                        isInfoChanged |= proxy.DeviceInfo.SetDeviceNo(packet.Serial);
                                     }
 
                                     UpdateDeviceState(proxy, state);
@@ -237,11 +234,11 @@ namespace Pelbenix.Module.LinkService.Bds.Proxy
 
                                     var isInfoChanged = false;
                                     // DcV3 devices are recorded with the same device type as DcV2.
-                                    isInfoChanged = proxy.DeviceInfo.SetDeviceType(DeviceType.BDS_DCV2);
+                                    isInfoChanged = proxy.DeviceInfo.SetDeviceType(DeviceType.BDS_PRO);
 
                                     if (packet.UnitNo == 1)
                                     {
-                                        isInfoChanged = proxy.DeviceInfo.SetDeviceNo(packet.Serial);
+                                        isInfoChanged |= proxy.DeviceInfo.SetDeviceNo(packet.Serial);
                                     }
 
                                     UpdateDeviceState(proxy, state);
@@ -438,14 +435,15 @@ namespace Pelbenix.Module.LinkService.Bds.Proxy
 
         /// <summary>
         /// Stop and Ready map to STOP, Wait maps to WAIT, and every other value, including unlisted
-        /// ones, maps to RUNNING.
+        /// ones, maps to NORMAL (running).
         /// </summary>
         private static void UpdateDeviceState(BdsProxy proxy, BdsState state)
         {
             var newState = state == BdsState.Stop ||
                            state == BdsState.Ready ? DeviceState.STOP :
                            state == BdsState.Wait ? DeviceState.WAIT :
-                                                    DeviceState.RUNNING;
+                                                    DeviceState.NORMAL;
+
             // While discharging, the device state is left as it is and packet states are ignored.
             if (!proxy.DeviceInfo.IsDischarging)
             {

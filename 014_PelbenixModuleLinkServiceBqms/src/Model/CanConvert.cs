@@ -90,10 +90,11 @@ namespace Pelbenix.Module.LinkService.Bqms.Model
 
             using (var reader = buffer.GetReader())
             {
-                value.Voltage = reader.ReadInt16() * FactorR10;
+                var newVoltage = reader.ReadInt16() * FactorR10;
                 // Current is a 24-bit signed count in this frame, not the 16-bit field ToStringVc
-                // reads.
+                // reads. It is set before Voltage, whose setter works out Soc from Current.
                 value.Current = reader.ReadInt24() * FactorR10;
+                value.Voltage = newVoltage;
                 value.FuncCode = reader.ReadByte();
                 // The function code selects the payload: 0 carries ambient temperature, any other
                 // value carries ripple. The field that was not sent keeps its old value.
@@ -158,8 +159,10 @@ namespace Pelbenix.Module.LinkService.Bqms.Model
             var value = new StringVc();
             using (var reader = buffer.GetReader())
             {
-                value.Voltage = reader.ReadInt16() * FactorR10;
+                var newVoltage = reader.ReadInt16() * FactorR10;
+                // Current first: the Voltage setter works out Soc from Current.
                 value.Current = reader.ReadInt24() * FactorR10;
+                value.Voltage = newVoltage;
                 // function code
                 value.FuncCode = reader.ReadSByte();
                 if (value.FuncCode == 0x00)
@@ -293,17 +296,19 @@ namespace Pelbenix.Module.LinkService.Bqms.Model
 
         public static void Write(CanBuffer buffer, ref StringVc value)
         {
-            // The layout matches what ToStringVc reads, so writing and then reading returns the
-            // values rounded to 0.1.
+            // The layout matches what ToStringVc2 reads (the frame the proxy decodes), so writing
+            // and then reading returns the values rounded to 0.1: FuncCode 0 carries the ambient
+            // temperature, any other FuncCode the ripple.
             buffer.CanID = 0x40EE;  // StringVc
             using (var writer = buffer.GetWriter())
             {
                 writer.Write((short)Math.Round((value.Voltage * Factor10)));
-                writer.Write((short)Math.Round((value.Current * Factor10)));
-                writer.Write((short)Math.Round((value.AmbientTemp * Factor10)));
-                writer.Write((short)Math.Round((value.Ripple * Factor10)));
+                writer.WriteInt24((int)Math.Round((value.Current * Factor10)));
+                writer.Write((byte)value.FuncCode);
+                writer.Write((short)Math.Round(((value.FuncCode == 0x00 ? value.AmbientTemp : value.Ripple) * Factor10)));
             }
         }
+
 
         public static CanBuffer GetBuffer(ref StringVc value)
         {

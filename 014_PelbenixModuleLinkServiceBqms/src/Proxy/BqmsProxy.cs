@@ -11,7 +11,7 @@ using Pelbenix.Bms.Util;
 using Pelbenix.Can;
 using Pelbenix.Linkers;
 using Pelbenix.Module.LinkService.Bqms.Model;
-using Pelbenix.Parallel;
+using Pelbenix.Linkers.Atomic;
 using static Pelbenix.Bms.Util.Definitions;
 
 namespace Pelbenix.Module.LinkService.Bqms.Proxy
@@ -289,7 +289,7 @@ namespace Pelbenix.Module.LinkService.Bqms.Proxy
         }
 
         /// <summary>
-        /// Tags the linker with the device Id and marks the device as receiving and CAN_MEASURING.
+        /// Tags the linker with the device Id and marks the device as online and NORMAL (CAN measuring).
         /// This must run before any Request method, because those all pass _linker.
         /// </summary>
         public void BindLinker(ILinker linker)
@@ -297,8 +297,8 @@ namespace Pelbenix.Module.LinkService.Bqms.Proxy
             _linker = linker;
             _linker.TagId = Id;
             _deviceInfo.LinkInfo = _linker.Keyword;
-            _deviceInfo.MonitorState = MonitorState.RECEIVING;
-            _deviceInfo.DeviceState = DeviceState.CAN_MEASURING;
+            _deviceInfo.MonitorState = MonitorState.Online;
+            _deviceInfo.DeviceState = DeviceState.NORMAL;
             _deviceInfo.UpdateTime();
         }
 
@@ -377,7 +377,7 @@ namespace Pelbenix.Module.LinkService.Bqms.Proxy
                 module.Resistance[resistance.Channel - 1] = resistance;
                 UpdateTime();
                 UpdateOfflineCheckDateTime();
-                if (DeviceInfo.DeviceType == DeviceType.BQMS_V2)
+                if (DeviceInfo.DeviceType == DeviceType.BQMS_V2_1)
                 {
                     DeviceInfo.LastMeasuringResistanceKeyValue = resistance.MeasuringResistanceKeyValue;
                 }
@@ -390,7 +390,7 @@ namespace Pelbenix.Module.LinkService.Bqms.Proxy
                 // follow-up action here.
                 try
                 {
-                    if (this.DeviceInfo.DeviceType == DeviceType.BQMS_V2)
+                    if (this.DeviceInfo.DeviceType == DeviceType.BQMS_V2_1)
                     {
 
                     }
@@ -496,14 +496,14 @@ namespace Pelbenix.Module.LinkService.Bqms.Proxy
             if (_doInitializing.CompareAndSet(false, true))
             {
                 log.Trace("Bqms Start initializing : device info \n{0}", _deviceInfo);
-                _deviceInfo.MonitorState = MonitorState.INITIALIZING;
+                _deviceInfo.MonitorState = MonitorState.Initializing;
                 _deviceInfo.UpdateTime();
 
                 _sender.RequestIdInfo(_linker);
                 _timer = new Timer(
                     (state) =>
                     {
-                        _deviceInfo.MonitorState = MonitorState.RECEIVING;
+                        _deviceInfo.MonitorState = MonitorState.Online;
                         var numOfCells = 0;
                         for (int i = 0; i < _data.NumOfCellModules; i++)
                         {
@@ -586,7 +586,7 @@ namespace Pelbenix.Module.LinkService.Bqms.Proxy
 
         public void ReserveRequestMeasuringResistance(bool isSchedule)
         {
-            if (_deviceInfo.DeviceType == DeviceType.BQMS_V2)
+            if (_deviceInfo.DeviceType == DeviceType.BQMS_V2_1)
             {
                 if (isSchedule)
                 {
@@ -648,7 +648,7 @@ namespace Pelbenix.Module.LinkService.Bqms.Proxy
         /// <summary>
         /// Claims the device for a resistance measurement under the shared state lock, so this
         /// check and the state change cannot interleave with another thread. From an idle or VC
-        /// state it moves to CAN_MEASURE_PEND; from a pending or VC reset state it moves to
+        /// state it moves to MEASURING_RESISTANCE (pending); from a pending or VC reset state it moves to
         /// CAN_RESETTING. Each success makes a fresh context Guid, which turns every older context
         /// into one that CheckAndChangeDeviceStatusToSafeReset rejects.
         /// </summary>
@@ -659,16 +659,16 @@ namespace Pelbenix.Module.LinkService.Bqms.Proxy
                 var state = _deviceInfo.DeviceState;
                 switch (state)
                 {
-                    case DeviceState.CAN_MEASURING:
+                    case DeviceState.NORMAL:
                     case DeviceState.VC_SETTING:
                     case DeviceState.VC_SET_FINISHED:
                         // An earlier timeout timer is released before a new context is issued, so
                         // it cannot fire against the new cycle.
                         ReleaseResetDeviceTimer();
-                        _deviceInfo.SetDeviceState(DeviceState.CAN_MEASURE_PEND);
+                        _deviceInfo.SetDeviceState(DeviceState.MEASURING_RESISTANCE);
                         _safeDeviceStateContext = context = Guid.NewGuid();
                         return true;
-                    case DeviceState.CAN_MEASURE_PEND:
+                    case DeviceState.MEASURING_RESISTANCE:
                     case DeviceState.VC_RESETTING:
                         ReleaseResetDeviceTimer();
                         _deviceInfo.SetDeviceState(DeviceState.CAN_RESETTING);
@@ -696,15 +696,15 @@ namespace Pelbenix.Module.LinkService.Bqms.Proxy
                 {
                     switch (_deviceInfo.DeviceState)
                     {
-                        case DeviceState.CAN_MEASURING:
+                        case DeviceState.NORMAL:
                         case DeviceState.VC_SETTING:
                         case DeviceState.VC_SET_FINISHED:
                             ReleaseResetDeviceTimer();
-                            _deviceInfo.SetDeviceState(DeviceState.CAN_MEASURE_PEND);
+                            _deviceInfo.SetDeviceState(DeviceState.MEASURING_RESISTANCE);
                             break;
-                        case DeviceState.CAN_MEASURE_PEND:
+                        case DeviceState.MEASURING_RESISTANCE:
                             ReleaseResetDeviceTimer();
-                            _deviceInfo.SetDeviceState(DeviceState.CAN_MEASURE_PEND);
+                            _deviceInfo.SetDeviceState(DeviceState.MEASURING_RESISTANCE);
                             break;
                         case DeviceState.VC_RESETTING:
                             ReleaseResetDeviceTimer();
@@ -719,9 +719,9 @@ namespace Pelbenix.Module.LinkService.Bqms.Proxy
                 {
                     switch (_deviceInfo.DeviceState)
                     {
-                        case DeviceState.CAN_MEASURE_PEND:
+                        case DeviceState.MEASURING_RESISTANCE:
                             ReleaseResetDeviceTimer();
-                            _deviceInfo.SetDeviceState(DeviceState.CAN_MEASURING);
+                            _deviceInfo.SetDeviceState(DeviceState.NORMAL);
                             break;
                         case DeviceState.CAN_RESETTING:
                             ReleaseResetDeviceTimer();
@@ -735,7 +735,7 @@ namespace Pelbenix.Module.LinkService.Bqms.Proxy
         /// <summary>
         /// Moves the device out of a measuring state only when the given context is still the
         /// current one. A late timer or task holding a context from an earlier cycle is ignored, so
-        /// it cannot end a newer measurement. CAN_MEASURE_PEND returns to CAN_MEASURING and
+        /// it cannot end a newer measurement. MEASURING_RESISTANCE returns to NORMAL and
         /// CAN_RESETTING returns to VC_RESETTING; any other state is left as is and false is
         /// returned.
         /// </summary>
@@ -747,9 +747,9 @@ namespace Pelbenix.Module.LinkService.Bqms.Proxy
                     return false;
                 switch (_deviceInfo.DeviceState)
                 {
-                    case DeviceState.CAN_MEASURE_PEND:
+                    case DeviceState.MEASURING_RESISTANCE:
                         ReleaseResetDeviceTimer();
-                        _deviceInfo.SetDeviceState(DeviceState.CAN_MEASURING);
+                        _deviceInfo.SetDeviceState(DeviceState.NORMAL);
                         return true;
                     case DeviceState.CAN_RESETTING:
                         ReleaseResetDeviceTimer();

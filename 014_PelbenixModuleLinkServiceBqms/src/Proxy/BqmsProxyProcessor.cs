@@ -64,13 +64,15 @@ namespace Pelbenix.Module.LinkService.Bqms.Proxy
                     {
                         case BqmsReceiveId.STRING_VC:
                             log.Debug("DATA : STRING_VC");
-                            var data = CanConvert.ToStringVc2(buffer);
-                            // These range checks use return, not break, so one out-of-range string
-                            // frame drops every later buffer in this batch, and no DataRecved
-                            // event is raised for it either.
-                            if (data.Voltage < 0 || data.Voltage > 1000) return;
-                            if (data.Current < -3000 || data.Current > 1000) return;
-                            if (data.AmbientTemp < -20 || data.AmbientTemp > 80) return;
+                            // Each frame carries either ambient temperature or ripple; the other
+                            // value is kept from this device's previous frame.
+                            var data = bqmsProxy.StringVc;
+                            CanConvert.ToStringVc2(buffer, ref data);
+                            // An out-of-range string frame is not stored; the later buffers of
+                            // this batch are still handled.
+                            if (data.Voltage < 0 || data.Voltage > 1000) break;
+                            if (data.Current < -3000 || data.Current > 1000) break;
+                            if (data.AmbientTemp < -20 || data.AmbientTemp > 80) break;
                             bqmsProxy.StringVc = data;
                             break;
 
@@ -185,9 +187,10 @@ namespace Pelbenix.Module.LinkService.Bqms.Proxy
                 case BqmsReceiveId.VOLTAGES:
                     var volts = CanConvert.ToCellVoltages(canBuffer);
                     log.Debug("DATA : Module({0}) VOLTAGES [{1}, {2}, {3}, {4}]", moduleNo, volts[0], volts[1], volts[2], volts[3]);
-                    // As with the string checks, return from here ends DoProcess at once, so the
-                    // rest of the batch and its event are skipped.
+                    // An out-of-range frame is not stored; return leaves only this method, so
+                    // DoProcess goes on with the event and the rest of the batch.
                     foreach (var volt in volts)
+
                         if (volt < 0 || volt > 25)
                             return;
                     bqmsProxy.SetCellVoltage(moduleNo, volts);

@@ -74,8 +74,8 @@ namespace Pelbenix.Module.LinkService.Dnpms.Proxy
             _deviceInfo = di;
             _linker = linker;
             _linker.TagId = _deviceInfo.Id;
-            _deviceInfo.MonitorState = MonitorState.NotMonitor;
-            _deviceInfo.DeviceState = DeviceState.Init;
+            _deviceInfo.MonitorState = MonitorState.Offline;
+            _deviceInfo.DeviceState = DeviceState.UNKNOWN;
             _deviceInfo.UpdateTime();
 
             _autoLinker = new AutoLinker(linker);
@@ -100,8 +100,8 @@ namespace Pelbenix.Module.LinkService.Dnpms.Proxy
             var msg = new ReadMessage { MessageData = new byte[1024] };
             linker.ReadMessage(msg);
 
-            _deviceInfo.MonitorState = MonitorState.Monitoring;
-            _deviceInfo.DeviceState = DeviceState.Connected;
+            _deviceInfo.MonitorState = MonitorState.Online;
+            _deviceInfo.DeviceState = DeviceState.NORMAL;
             _deviceInfo.UpdateTime();
 
             if (Connected != null)
@@ -115,8 +115,8 @@ namespace Pelbenix.Module.LinkService.Dnpms.Proxy
         /// </summary>
         private void LinkerOnLinkClosed(ILinker linker)
         {
-            _deviceInfo.MonitorState = MonitorState.NotMonitor;
-            _deviceInfo.DeviceState = DeviceState.Init;
+            _deviceInfo.MonitorState = MonitorState.Offline;
+            _deviceInfo.DeviceState = DeviceState.UNKNOWN;
             _deviceInfo.UpdateTime();
 
             log.Trace("Link({0}) close on service", linker.HandleKeyword);
@@ -188,7 +188,7 @@ namespace Pelbenix.Module.LinkService.Dnpms.Proxy
             {
                 switch (dataPack.Type)
                 {
-                    case DataPackType.Object:
+                    case DataPackType.ReadData:
                         // Only the Has* flags for data types present in this pack are set. Unknown
                         // data types are ignored.
                         DnpmsData data = new DnpmsData();
@@ -197,11 +197,11 @@ namespace Pelbenix.Module.LinkService.Dnpms.Proxy
                         {
                             switch (cellData.DataType)
                             {
-                                case DataType.Voltage:
+                                case DataType.TotalVoltage:
                                     data.HasTotalVoltage = true;
                                     data.TotalVoltage = cellData.Value;
                                     break;
-                                case DataType.Temperature:
+                                case DataType.AmbientTemp:
                                     data.HasAmbientTemp = true;
                                     data.AmbientTemp = cellData.Value;
                                     break;
@@ -237,7 +237,7 @@ namespace Pelbenix.Module.LinkService.Dnpms.Proxy
                         }
 
                         break;
-                    case DataPackType.MeasureResistance:
+                    case DataPackType.MeasuringData:
                         
                         MeasuringResistance resistance = new MeasuringResistance();
 
@@ -258,7 +258,7 @@ namespace Pelbenix.Module.LinkService.Dnpms.Proxy
 
                         // A resistance result returns the device from MeasuringResistance to
                         // Connected.
-                        _deviceInfo.SetDeviceState(DeviceState.Connected);
+                        _deviceInfo.SetDeviceState(DeviceState.NORMAL);
 
                         if (RecvResist != null)
                         {
@@ -326,7 +326,7 @@ namespace Pelbenix.Module.LinkService.Dnpms.Proxy
 
             // The state changes before Send, so it stays MeasuringResistance even when Send
             // returns false.
-            _deviceInfo.SetDeviceState(DeviceState.MeasuringResistance);
+            _deviceInfo.SetDeviceState(DeviceState.MEASURING_RESISTANCE);
             _deviceInfo.StartMeasuringResistance();
 
             return Send(buffer);
@@ -351,7 +351,7 @@ namespace Pelbenix.Module.LinkService.Dnpms.Proxy
             // Dnp devices get a 4-byte header in front of the payload: 'K', 'K', then the payload
             // length as a ushort in the machine's byte order. For example, a 10-byte payload
             // becomes a 14-byte frame whose bytes 2..3 are 0A 00 on little-endian hosts.
-            if (_deviceInfo.DeviceType == DeviceType.Dnp)
+            if (_deviceInfo.DeviceType == DeviceType.DNP)
             {
                 writeBuf = new byte[writeSize + 4];
                 writeBuf[0] = (byte)'K';

@@ -8,7 +8,7 @@ using Pelbenix.Bms.Util;
 using Pelbenix.IO;
 using Pelbenix.Linkers;
 using Pelbenix.Module.LinkService.Ipqms.Model;
-using Pelbenix.Parallel;
+using Pelbenix.Linkers.Atomic;
 
 namespace Pelbenix.Module.LinkService.Ipqms.Proxy
 {
@@ -54,7 +54,7 @@ namespace Pelbenix.Module.LinkService.Ipqms.Proxy
             _linker.TagId = Id;
             _deviceInfo.LinkInfo = _linker.Keyword;
             _deviceInfo.MonitorState = MonitorState.Offline;
-            _deviceInfo.DeviceState = DeviceState.Usable;
+            _deviceInfo.DeviceState = DeviceState.WAIT;
             _deviceInfo.UpdateTime();
         }
 
@@ -84,13 +84,17 @@ namespace Pelbenix.Module.LinkService.Ipqms.Proxy
                 {
                     if (_tempMem != null)
                     {
-                        _tempMem.WriteByte(b);
-                        _tempMem.Position = 0;
+                        // The frame is taken out of _tempMem, so bytes after this tail are dropped
+                        // until the next header and a stray 0xFB cannot parse this frame again.
+                        var frame = _tempMem;
+                        _tempMem = null;
+                        frame.WriteByte(b);
+                        frame.Position = 0;
                         using (var mem = new MemoryStream())
                         {
                             log.Trace("Tail. try remove F0");
-                            mem.WriteByte((byte)_tempMem.ReadByte());
-                            var current = (byte)_tempMem.ReadByte();
+                            mem.WriteByte((byte)frame.ReadByte());
+                            var current = (byte)frame.ReadByte();
                             // Escaped bytes arrive as 0xF0 followed by a byte whose high nibble is
                             // 7; OR-ing 0xF0 restores it, e.g. F0 7B becomes FB, so payload bytes
                             // never look like a header or trailer.
@@ -98,7 +102,7 @@ namespace Pelbenix.Module.LinkService.Ipqms.Proxy
                             {
                                 if (current == 0xf0)
                                 {
-                                    current = (byte)_tempMem.ReadByte();
+                                    current = (byte)frame.ReadByte();
                                     // A malformed escape drops the whole frame; the buffer is kept
                                     // and reset by the next header.
                                     if (0x70 != (current & 0xf0))
@@ -111,7 +115,7 @@ namespace Pelbenix.Module.LinkService.Ipqms.Proxy
                                 }
 
                                 mem.WriteByte(current);
-                                current = (byte)_tempMem.ReadByte();
+                                current = (byte)frame.ReadByte();
                             }
 
                             mem.WriteByte(current);
@@ -136,7 +140,18 @@ namespace Pelbenix.Module.LinkService.Ipqms.Proxy
                                 }
 
                                 packet.Data = reader.ReadBytes(packet.DataSize - 1);
+
+                                // The CRC (Crc16, as GetPacket sends it) follows the payload and
+                                // covers the length field, the protocol byte and the payload.
+                                var crc = Crc16.MakeCRC(mem.GetBuffer(), 5, 4 + packet.DataSize);
+                                var recvCrc = reader.ReadBytes(2);
+                                if (recvCrc.Length != 2 || recvCrc[0] != crc[0] || recvCrc[1] != crc[1])
+                                {
+                                    log.Error("IPQMS CRC 오류");
+                                    return;
+                                }
                             }
+
 
                             _recvPacketQ.Enqueue(packet);
                         }

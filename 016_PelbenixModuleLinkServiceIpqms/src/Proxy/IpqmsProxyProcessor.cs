@@ -31,12 +31,15 @@ namespace Pelbenix.Module.LinkService.Ipqms.Proxy
                     // History records start 17 bytes into the payload, and parsing needs more than
                     // 31 bytes after pos, so a trailing partial record is ignored.
                     var pos = 17;
-                    while (pos + 31 < packet.DataSize)
+                    while (pos + 31 < packet.Data.Length)
                     {
                         // A record whose first two bytes are 00 00 or FF FF marks the end of the
                         // valid records.
                         if (packet.Data[pos] == 0 && packet.Data[pos + 1] == 0 ||
                             packet.Data[pos] == 0xff && packet.Data[pos + 1] == 0xff)
+                            break;
+                        // A record whose cells run past the payload is a trailing partial one.
+                        if (pos + V2RecordDataUnit.GetBufferSize(LittleEndian.ToUint16(packet.Data, pos)) > packet.Data.Length)
                             break;
                         var record = new V2RecordDataUnit(packet.Data, pos);
                         records.Add(record);
@@ -173,13 +176,14 @@ namespace Pelbenix.Module.LinkService.Ipqms.Proxy
         /// </summary>
         private void UpdateDeviceState(IpqmsProxy proxy, IpqmsState state)
         {
-            var deviceState = DeviceState.Normal;
+            var deviceState = DeviceState.NORMAL;
             if (state == IpqmsState.Stop || state == 0)
-                deviceState = DeviceState.Offline;
+                deviceState = DeviceState.STOP;
             else if (state == IpqmsState.Wait)
-                deviceState = DeviceState.Usable;
+                deviceState = DeviceState.WAIT;
             else
-                deviceState = DeviceState.Normal;
+                deviceState = DeviceState.NORMAL;
+
 
             if (!proxy.DeviceInfo.IsDischarging)
                 proxy.DeviceInfo.SetDeviceState(deviceState);
