@@ -10,6 +10,14 @@ namespace Pelbenix.Bms.Domain
         MEASURING_RESISTANCE                        = 2,
         NORMAL                                      = 3,
         DISCHARGE_MODE                              = 4,
-        DISCHARGE_MEASURING_RESISTANCE              = 5
+        DISCHARGE_MEASURING_RESISTANCE              = 5,
+        // BDS / IPQMS device reports it is waiting
+        WAIT                                        = 6,
+        // steps of the BQMS proxy's resistance-measurement state machine
+        VC_SETTING                                  = 7,
+        VC_SET_FINISHED                             = 8,
+        VC_RESETTING                                = 9,
+        CAN_RESETTING                               = 10
+
     }
 }

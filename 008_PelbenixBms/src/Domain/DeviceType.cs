@@ -21,6 +21,10 @@ namespace Pelbenix.Bms.Domain
         BDS_SNMP            = 12,
         BMS3G_SNMP          = 13,
         BMS3G_SNMP_Ripple   = 14,
-        BQMS12L             = 15
+        BQMS12L             = 15,
+        BQMS_V3             = 16,
+        DnpLma              = 17,   // two-cell DNP monitor (LMA), polled by the DNPMS service
+        DnpPms              = 18    // two-cell DNP monitor (PMS), polled by the DNPMS service
+
     }
 }

@@ -42,8 +42,11 @@ namespace Pelbenix.Bms.Util
         {
             Korea,
             EEPS,
-            Client_0
+            Client_0,
+            MONSTER_STRING,
+            MONSTER_BMS
         }
+
         public enum eCustomer
         {
             Normal,

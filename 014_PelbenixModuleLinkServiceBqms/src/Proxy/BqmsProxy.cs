@@ -156,13 +156,17 @@ namespace Pelbenix.Module.LinkService.Bqms.Proxy
                 // follows.
                 if (existBankId.Any(r => r == _deviceInfo.BankId) == false)
                 {
-                    moduleObserver.listModuleStatus.RemoveAll(r => r.BankId == _deviceInfo.BankId);
+                    lock (moduleObserver)
+                        moduleObserver.listModuleStatus.RemoveAll(r => r.BankId == _deviceInfo.BankId);
                     listErrorModule = new List<int>();
                     return;
                 }
 
                 //# 현재 Bank 의 모듈 상태 데이터
-                List<ModuleStatus> listModuleStatus = moduleObserver.listModuleStatus.Where(r => r.BankId == _deviceInfo.BankId).ToList();
+                List<ModuleStatus> listModuleStatus;
+                // Every proxy's timer shares the observer's list, so each access holds its lock.
+                lock (moduleObserver)
+                    listModuleStatus = moduleObserver.listModuleStatus.Where(r => r.BankId == _deviceInfo.BankId).ToList();
 
                 // Max throws on an empty module array; the outer catch logs it and the pass is
                 // skipped.
@@ -214,6 +218,8 @@ namespace Pelbenix.Module.LinkService.Bqms.Proxy
                         }
                     }
                 }
+                lock (moduleObserver)
+                {
                 //# 현재 bank 에 대한 모듈 상태변경에 문제가 없다.
                 moduleObserver.listModuleStatus.RemoveAll(r => r.BankId == _deviceInfo.BankId);
                 //# 베이 설치 이후 기존 bank 정보를 참조하는 데이터에 대한 처리
@@ -228,6 +234,8 @@ namespace Pelbenix.Module.LinkService.Bqms.Proxy
                         IsOffline = true,
                     });
                 });
+                }
+
 
                 // Recovery is when the previous pass had offline modules and this pass has none.
                 // The ID info is then re-requested, and after 2 s the cell total is recounted from
