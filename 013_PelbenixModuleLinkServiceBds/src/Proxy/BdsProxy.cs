@@ -169,7 +169,9 @@ namespace Pelbenix.Module.LinkService.Bds.Proxy
                         memory.WriteByte(0xa2);
                         memory.WriteByte(0xFB);
 
-                        byte[] msgData = memory.ToArray();
+                        // Escaped like every other framed command: a device number byte of 0xF0
+                        // or more must not end the frame.
+                        byte[] msgData = SpecificEncoder.Encode(memory.ToArray());
                         _linker.WriteMessage(new WriteMessage()
                         {
                             MessageData = msgData,
@@ -213,7 +215,8 @@ namespace Pelbenix.Module.LinkService.Bds.Proxy
                         memory.WriteByte(0xa3);
                         memory.WriteByte(0xFB);
 
-                        byte[] msgData = memory.ToArray();
+                        byte[] msgData = SpecificEncoder.Encode(memory.ToArray());
+
                         _linker.WriteMessage(new WriteMessage()
                         {
                             MessageData = msgData,
