@@ -3,17 +3,19 @@ using ProtoBuf;
 namespace Pelbenix.Bms.Domain
 {
     /// <summary>
-    /// Assumes Statistic initializes itself, since the constructor calls Reset on the properties
-    /// without assigning them.
+    /// Starts with all three statistics reset (High -999, Low 999, Average -999).
     /// </summary>
     [ProtoContract]
     public class CellStatistic
     {
         public CellStatistic()
         {
-            CellVolt.Reset();
-            CellTemp.Reset();
-            CellResistance.Reset();
+            // Statistic is a struct: Reset a local copy, then assign it.
+            var empty = new Statistic();
+            empty.Reset();
+            CellVolt = empty;
+            CellTemp = empty;
+            CellResistance = empty;
         }
 
         [ProtoMember( 1 )]
