@@ -1,6 +1,5 @@
 namespace Infragistics.Reports.Engine
 {
-    using Infragistics.Reports.DataObjects;
     using System;
     using System.Collections;
     using System.Collections.Generic;

@@ -5,7 +5,6 @@ namespace Infragistics.Reports.Engine
     using System.Collections.Generic;
     using Infragistics.Reports.Engine.Data;
     using Infragistics.Reports.Instance;
-    using Infragistics.Reports.Instance.Serialization;
 
     /// <summary>
     /// Deserializes stored chart data and assigns it to the chart series. Item kinds other than

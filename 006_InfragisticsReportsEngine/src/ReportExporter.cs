@@ -568,7 +568,7 @@ namespace Infragistics.Reports.Engine
 
             // The web client is created only when every local source has failed, so a disposal
             // with no download has no client to release.
-            _webClient = new WebDownload(DownloadTimeoutInSeconds);
+            _webClient = new WebDownload(DownloadTimeoutInSeconds * 1000);
 
             GetReportFromServerAsync();
         }

@@ -4,7 +4,6 @@ namespace Infragistics.Reports.Engine
     using System.Collections.Generic;
     using System.Linq;
 
-    using Infragistics.Reports.Itemization;
     using Infragistics.Reports.Expressions;
     using System.Windows;
 

@@ -1,8 +1,9 @@
-using Infragistics.Reports.Instance;
 using System.Threading.Tasks;
 
 namespace Infragistics.Reports.Engine
 {
+	using Infragistics.Reports.Instance;
+
 	/// <summary>
 	/// Measures a section's items, moves each item's top through the displacer, then resizes the
 	/// section; only does work when the section needs measuring or is part of a split.

@@ -2,11 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Infragistics.Reports.Instance;
 using System.Globalization;
 
 namespace Infragistics.Reports.Engine
 {
+    using Infragistics.Reports.Instance;
+
     /// <summary>
     /// Splits one section across pages; when the section itself arrives in parts, child paginators
     /// that continue across those parts are kept in splittedPaginators by data id.

@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel.Composition;
 using System.Linq;
-using Infragistics.Reports.Engine.Processing.Fragmenter;
 using Infragistics.Reports.Instance;
 using Infragistics.Reports.Logging;
 

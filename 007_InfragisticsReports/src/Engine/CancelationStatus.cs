@@ -1,5 +1,4 @@
 using System.ComponentModel.Composition;
-using Infragistics.Reports.Report;
 using Infragistics.Reports.Services.ServerSideProcessing;
 
 namespace Infragistics.Reports.Engine
@@ -39,7 +38,8 @@ namespace Infragistics.Reports.Engine
 			// server.
 			canceled = true;
 			
-			if (configuration.IsServerProcessing) {
+			// Built over a storage alone (no configuration), the flag always goes to that storage.
+			if (configuration == null || configuration.IsServerProcessing) {
 				// On a server the cancellation is also written to shared storage under the
 				// "CANCELED" key, where other instances reading that storage can see it.
 				storage.TurnOn("CANCELED");
@@ -53,7 +53,7 @@ namespace Infragistics.Reports.Engine
 			get {
 				// A local cancel answers without touching storage. Storage is only queried during
 				// server processing, so a cancel recorded elsewhere is still seen.
-				return canceled || (configuration.IsServerProcessing &&
+				return canceled || ((configuration == null || configuration.IsServerProcessing) &&
 					storage.IsTurnedOn("CANCELED"));
 			}
 		}

@@ -47,7 +47,7 @@ namespace Infragistics.Reports.Instance
 						+ labelDef.BorderThickness.Right.InPixels; 
 		}
 
-		public override ReportItem RelatedReportItem
+		public override Infragistics.Reports.ReportItem RelatedReportItem
 		{
 			get { return _relatedLabel; }
 		}
