@@ -331,7 +331,7 @@ namespace Pelbenix.Module.Modbus
         private void UpdateOnOffline(Bank bank)
         {
             ushort online = 0;
-            if (bank.DeviceInfo.MonitorState == MonitorState.ONLINE)
+            if (bank.DeviceInfo.MonitorState == MonitorState.Online)
             {
                 online = 1;
             }
@@ -744,14 +744,14 @@ namespace Pelbenix.Module.Modbus
             var externalAlarms = new BitArray(
                 new bool[]
                 {
-                    GetExternalAlarm(DryIo.DryDevice.DI_01),
-                    GetExternalAlarm(DryIo.DryDevice.DI_02),
-                    GetExternalAlarm(DryIo.DryDevice.DI_03),
-                    GetExternalAlarm(DryIo.DryDevice.DI_04),
-                    GetExternalAlarm(DryIo.DryDevice.DI_05),
-                    GetExternalAlarm(DryIo.DryDevice.DI_06),
-                    GetExternalAlarm(DryIo.DryDevice.DI_07),
-                    GetExternalAlarm(DryIo.DryDevice.DI_08),
+                    GetExternalAlarm(DryIo.DryDevice.ELMLvl13),
+                    GetExternalAlarm(DryIo.DryDevice.ELMLvl4),
+                    GetExternalAlarm(DryIo.DryDevice.Temp13),
+                    GetExternalAlarm(DryIo.DryDevice.Temp4),
+                    GetExternalAlarm(DryIo.DryDevice.PosGFM),
+                    GetExternalAlarm(DryIo.DryDevice.NegGFM),
+                    GetExternalAlarm(DryIo.DryDevice.HGM),
+                    GetExternalAlarm(DryIo.DryDevice.Charger),
                 });
             var array = new int[1];
             externalAlarms.CopyTo(array, 0);

@@ -604,14 +604,14 @@ namespace Pelbenix.Module.Modbus
 
             // BitArray puts the first element in bit 0, so DO1_AC is bit 0 and DO8_FAN3 is bit 7.
             // For example, AC and FAN3 on gives 0x81, which is 129.
-            BitArray bitArray = new BitArray(new bool[] {GetExternalAlarm(DryIo.DryDevice.DO1_AC),
-                GetExternalAlarm(DryIo.DryDevice.DO2_Door_1), 
-                GetExternalAlarm(DryIo.DryDevice.DO3_Door_2), 
-                GetExternalAlarm(DryIo.DryDevice.DO4_Door_3),
-                GetExternalAlarm(DryIo.DryDevice.DO5_Heating),
-                GetExternalAlarm(DryIo.DryDevice.DO6_FAN1),
-                GetExternalAlarm(DryIo.DryDevice.DO7_FAN2), 
-                GetExternalAlarm(DryIo.DryDevice.DO8_FAN3)});
+            BitArray bitArray = new BitArray(new bool[] {GetExternalAlarm(DryIo.DryDevice.ELMLvl13),
+                GetExternalAlarm(DryIo.DryDevice.ELMLvl4), 
+                GetExternalAlarm(DryIo.DryDevice.Temp13), 
+                GetExternalAlarm(DryIo.DryDevice.Temp4),
+                GetExternalAlarm(DryIo.DryDevice.PosGFM),
+                GetExternalAlarm(DryIo.DryDevice.NegGFM),
+                GetExternalAlarm(DryIo.DryDevice.HGM), 
+                GetExternalAlarm(DryIo.DryDevice.Charger)});
             var bits = new int[1];
             bitArray.CopyTo(bits, 0);
 

@@ -8,7 +8,6 @@ using Modbus.Device;
 using Modbus.Data;
 using Pelbenix.Bms.ServerLayer;
 using Pelbenix.Bms.DataAccessLayer;
-using watoncolib;
 using Pelbenix.Time;
 using System.Runtime.CompilerServices;
 using NLog;
@@ -174,8 +173,8 @@ namespace Pelbenix.Module.Modbus
             src_aryNumber[0] = ReceivedMessage[5];
             src_aryNumber[1] = ReceivedMessage[4];
 
-            Int16 value = BitConverter.ToInt16(src_ary, 0);
-            Int16 number = BitConverter.ToInt16(src_aryNumber, 0);
+            UInt16 value = BitConverter.ToUInt16(src_ary, 0);
+            UInt16 number = BitConverter.ToUInt16(src_aryNumber, 0);
 
             Console.WriteLine(function.ToString() + "," + value.ToString() + "," + number.ToString());
 
@@ -575,7 +574,7 @@ namespace Pelbenix.Module.Modbus
 
                     break;
                 case "AD11":
-                    if (bank.AlarmSummary.State == State.Off)
+                    if (bank.AlarmSummary.State == State.NORMAL)
                     {
                         bank.AlarmStandards.ModAlarmStateFail = 0x00;
                         this.SetValue(Address, bank.AlarmStandards.ModAlarmStateFail);
@@ -633,7 +632,7 @@ namespace Pelbenix.Module.Modbus
                     SetValue(Address, bank.AmbientTemp.Value * 10.0);
                     break;
                 case "SM14":
-                    if (bank.DeviceInfo.MonitorState == MonitorState.On)
+                    if (bank.DeviceInfo.MonitorState == MonitorState.Online)
                     {
                         SetValue(Address, (double)1);
                     }
@@ -1294,7 +1293,7 @@ namespace Pelbenix.Module.Modbus
                     return;
                 }
 
-                if (this.ServiceBankDb.AlarmSummary.NumOfBankAlarm == 0 && this.ServiceBankDb.AlarmSummary.State == State.Off && Pelbenix.Bms.AlarmService.AlarmObserver.Instance.BankAlarmDb.Items.Count == 0)
+                if (this.ServiceBankDb.AlarmSummary.NumOfBankAlarm == 0 && this.ServiceBankDb.AlarmSummary.State == State.NORMAL && Pelbenix.Bms.AlarmService.AlarmObserver.Instance.BankAlarmDb.Items.Count == 0)
                 {
                     this.SetValue(727, 0);
                 }
@@ -1314,7 +1313,7 @@ namespace Pelbenix.Module.Modbus
         {
             if (_dataStore == null) return;
 
-            this._dataStore.HoldingRegisters[i] = (ushort)value;
+            this._dataStore.HoldingRegisters[i + 1] = (ushort)value;
 
         }
         public void Stop()

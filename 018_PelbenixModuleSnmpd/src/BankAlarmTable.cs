@@ -336,11 +336,11 @@ namespace Pelbenix.Module.Snmpd
                 {
                     switch (state)
                     {
-                        case State.Normal:
+                        case State.NORMAL:
                             return "P";
-                        case State.Warn:
+                        case State.WARNING:
                             return "W";
-                        case State.Fail:
+                        case State.FAIL:
                             return "F";
                         default:
                             return "P";
@@ -383,11 +383,11 @@ namespace Pelbenix.Module.Snmpd
                 {
                     switch (state)
                     {
-                        case State.Normal:
+                        case State.NORMAL:
                             return "P";
-                        case State.Warn:
+                        case State.WARNING:
                             return "W";
-                        case State.Fail:
+                        case State.FAIL:
                             return "F";
                         default:
                             return "P";

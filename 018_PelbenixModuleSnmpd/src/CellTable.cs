@@ -137,19 +137,19 @@ namespace Pelbenix.Module.Snmpd
                 // or temperature alarm is not sent.
                 switch (_bank.CellList[_cellNo - 1].Voltage.State)
                 {
-                    case HighLowState.Normal:
+                    case HighLowState.NORMAL:
                         cellVoltageAlarm = "P";
                         break;
-                    case HighLowState.HighWarn:
+                    case HighLowState.HIGH_WARN:
                         cellVoltageAlarm = "W";
                         break;
-                    case HighLowState.LowWarn:
+                    case HighLowState.LOW_WARN:
                         cellVoltageAlarm = "W";
                         break;
-                    case HighLowState.HighFail:
+                    case HighLowState.HIGH_OVER:
                         cellVoltageAlarm = "F";
                         break;
-                    case HighLowState.LowFail:
+                    case HighLowState.LOW_OVER:
                         cellVoltageAlarm = "F";
                         break;
                     default:
@@ -161,13 +161,13 @@ namespace Pelbenix.Module.Snmpd
                 // and temperature.
                 switch (_bank.CellList[_cellNo - 1].Resistance.State)
                 {
-                    case State.Normal:
+                    case State.NORMAL:
                         cellResistanceAlarm = "P";
                         break;
-                    case State.Warn:
+                    case State.WARNING:
                         cellResistanceAlarm = "W";
                         break;
-                    case State.Fail:
+                    case State.FAIL:
                         cellResistanceAlarm = "F";
                         break;
                     default:
@@ -177,19 +177,19 @@ namespace Pelbenix.Module.Snmpd
 
                 switch (_bank.CellList[_cellNo - 1].Temperature.State)
                 {
-                    case HighLowState.Normal:
+                    case HighLowState.NORMAL:
                         cellTempAlarm = "P";
                         break;
-                    case HighLowState.HighWarn:
+                    case HighLowState.HIGH_WARN:
                         cellTempAlarm = "W";
                         break;
-                    case HighLowState.LowWarn:
+                    case HighLowState.LOW_WARN:
                         cellTempAlarm = "W";
                         break;
-                    case HighLowState.HighFail:
+                    case HighLowState.HIGH_OVER:
                         cellTempAlarm = "F";
                         break;
-                    case HighLowState.LowFail:
+                    case HighLowState.LOW_OVER:
                         cellTempAlarm = "F";
                         break;
                     default:

@@ -24,7 +24,7 @@ namespace Pelbenix.Module.Snmpd
         }
 
         /// <summary>
-        /// The bank alarm OID is bank, then 2, then the category. TopVoltageHigh gives .10.5.2.1;
+        /// The bank alarm OID is bank, then 2, then the category. DcVoltage gives .10.5.2.1;
         /// any other category ends at .2.
         /// </summary>
         public static ObjectIdentifier GetOid(Bank bank, AlarmBankSubCategory category)
@@ -34,7 +34,7 @@ namespace Pelbenix.Module.Snmpd
             list.Add(2);
             switch (category)
             {
-                case AlarmBankSubCategory.TopVoltageHigh:
+                case AlarmBankSubCategory.DcVoltage:
                     list.Add(1);
                     break;
                 case AlarmBankSubCategory.BottomVoltageLow:
@@ -58,10 +58,10 @@ namespace Pelbenix.Module.Snmpd
                 list.Add((uint)cellNo);
                 switch (category)
                 {
-                    case AlarmCellSubCategory.VoltageHigh:
+                    case AlarmCellSubCategory.CellVolt:
                         list.Add(1);
                         break;
-                    case AlarmCellSubCategory.Resistance:
+                    case AlarmCellSubCategory.CellResistance:
                         list.Add(2);
                         break;
                     case AlarmCellSubCategory.VoltageLow:

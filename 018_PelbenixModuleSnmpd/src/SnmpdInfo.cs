@@ -7,7 +7,6 @@ using System.Linq;
 using Lextm.SharpSnmpLib;
 using Pelbenix.Bms.Domain;
 using Pelbenix.Bms.ServerLayer;
-using Pelbenix.Bms.Share;
 
 namespace Pelbenix.Module.Snmpd
 {
@@ -153,8 +152,8 @@ namespace Pelbenix.Module.Snmpd
         {
             get
             {
-                // "T" is returned only for DeviceState.Normal; every other state reports "S".
-                return new OctetString(_bank.DeviceInfo.DeviceState == DeviceState.Normal ? "T" : "S", _option.Encoding);
+                // "T" is returned only for DeviceState.NORMAL; every other state reports "S".
+                return new OctetString(_bank.DeviceInfo.DeviceState == DeviceState.NORMAL ? "T" : "S", _option.Encoding);
             }
             set
             {
@@ -271,7 +270,7 @@ namespace Pelbenix.Module.Snmpd
         }
 
         /// <summary>
-        /// Tables are asked in a fixed order: info, data, alarm, then cells in cell-number order.
+        /// Tables are asked in OID order: info (.1), data (.2), cells (.3) in cell-number order, then alarm (.4).
         /// </summary>
         public override ScalarObject MatchGetNext(ObjectIdentifier id)
         {
@@ -284,15 +283,15 @@ namespace Pelbenix.Module.Snmpd
 
             if (result == null)
             {
-                result = _bankAlarm.MatchGetNext(id);
-            }
-            if (result == null)
-            {
                 foreach (var cell in _cellTables)
                 {
                     result = cell.MatchGetNext(id);
                     if (result != null) return result;
                 }
+            }
+            if (result == null)
+            {
+                result = _bankAlarm.MatchGetNext(id);
             }
 
             return result;

@@ -23,11 +23,11 @@ namespace Pelbenix.Module.Snmpd.Trap
                 return false;
             }
 
-            if (subCategory == AlarmBankSubCategory.DischargeCurrentHigh)
+            if (subCategory == AlarmBankSubCategory.Discharge)
             {
                 // Discharge current uses fixed codes: 24 for clear and 23 otherwise. It has its
                 // own message and the bank-level OID.
-                entSpecificCode = alarmTag.State == AlarmProcessState.CLEAR ? 24 : 23;
+                entSpecificCode = alarmTag.State == AlarmProcessState.Clear ? 24 : 23;
                 oid = Oid.GetOid(bank);
                 var clear = TrapStrings.GetClearString(alarmTag.State);
                 msg = new OctetString(string.Format("<{0}> 방전 {1} {2}V 경보임계값: {3}V ", bank.Name, clear, alarmTag.Value, alarmTag.LimitValue), encoding);
@@ -37,7 +37,7 @@ namespace Pelbenix.Module.Snmpd.Trap
                 // DescType is read as a high/low state for every other bank sub-category.
                 var state = (HighLowState)item.DescType;
                 entSpecificCode = EntTrapSpecificCode.GetEntSpecificCode(subCategory, state,
-                    alarmTag.State == AlarmProcessState.CLEAR);
+                    alarmTag.State == AlarmProcessState.Clear);
                 oid = Oid.GetOid(bank, subCategory);
                 var s = TrapStrings.GetStateString(state);
                 var clear = TrapStrings.GetClearString(alarmTag.State);

@@ -12,7 +12,7 @@ namespace Pelbenix.Module.Snmpd.Trap
         /// </summary>
         public static bool GetCellAlarmInfo(Bank bank, AlarmItem item, Encoding encoding, out int entSpecificCode, out ObjectIdentifier oid, out OctetString msg)
         {
-            if (item.SubCategory == (int)AlarmCellSubCategory.Resistance)
+            if (item.SubCategory == (int)AlarmCellSubCategory.CellResistance)
             {
                 return GetResistanceAlarmInfo(bank, item, encoding, out entSpecificCode, out oid, out msg);
             }
@@ -35,7 +35,7 @@ namespace Pelbenix.Module.Snmpd.Trap
             var state = (HighLowState)item.DescType;
             var subCategory = (AlarmCellSubCategory)item.SubCategory;
             entSpecificCode = EntTrapSpecificCode.GetEntSpecificCode(subCategory, state,
-                    alarmTag.State == AlarmProcessState.CLEAR);
+                    alarmTag.State == AlarmProcessState.Clear);
             oid = Oid.GetOid(bank, item.CellNo, subCategory);
             var s = TrapStrings.GetStateString(state);
             var clear = TrapStrings.GetClearString(alarmTag.State);
@@ -66,7 +66,7 @@ namespace Pelbenix.Module.Snmpd.Trap
             var state = (State) item.DescType;
             var subCategory = (AlarmCellSubCategory)item.SubCategory;
             entSpecificCode = EntTrapSpecificCode.GetEntSpecificCode(subCategory, state,
-                    alarmTag.State == AlarmProcessState.CLEAR);
+                    alarmTag.State == AlarmProcessState.Clear);
             oid = Oid.GetOid(bank, item.CellNo, subCategory);
             var s = TrapStrings.GetStateString(state);
             var clear = TrapStrings.GetClearString(alarmTag.State);

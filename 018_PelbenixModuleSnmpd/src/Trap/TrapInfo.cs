@@ -14,9 +14,9 @@ namespace Pelbenix.Module.Snmpd.Trap
         {
             switch ((AlarmCategory) item.AlarmCategory)
             {
-                case AlarmCategory.DC:
+                case AlarmCategory.Bank:
                     return BankDataTrap.GetDcAlarmInfo(bank, item, encoding, out entSpecificCode, out oid, out msg);
-                case AlarmCategory.CELL:
+                case AlarmCategory.Cell:
                     return CellDataTrap.GetCellAlarmInfo(bank, item, encoding, out entSpecificCode, out oid, out msg);
             }
 

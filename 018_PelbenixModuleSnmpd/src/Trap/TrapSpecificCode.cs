@@ -104,15 +104,15 @@ namespace Pelbenix.Module.Snmpd.Trap
             switch (category)
             {
                 // Temperature at base 60 yields 61 to 65, which no EntTrapSpec constant uses.
-                case AlarmBankSubCategory.Temperature:
+                case AlarmBankSubCategory.AmbientTemp:
                     specificCode = 60;
                     break;
-                case AlarmBankSubCategory.Volt:
+                case AlarmBankSubCategory.DcVoltage:
                     specificCode = 30;
                     break;
                 // Current base 34 makes LowWarn/LowFail give 37 and 38, outside the CurrOver range
                 // of 35 and 36.
-                case AlarmBankSubCategory.Current:
+                case AlarmBankSubCategory.DcCurrent:
                     specificCode = 34;
                     break;
                 default:
@@ -121,16 +121,16 @@ namespace Pelbenix.Module.Snmpd.Trap
 
             switch (state)
             {
-                case HighLowState.HighWarn:
+                case HighLowState.HIGH_WARN:
                     specificCode += 1;
                     break;
-                case HighLowState.HighFail:
+                case HighLowState.HIGH_OVER:
                     specificCode += 1;
                     break;
-                case HighLowState.LowWarn:
+                case HighLowState.LOW_WARN:
                     specificCode += 3;
                     break;
-                case HighLowState.LowFail:
+                case HighLowState.LOW_OVER:
                     specificCode += 3;
                     break;
                 default:
@@ -153,13 +153,13 @@ namespace Pelbenix.Module.Snmpd.Trap
 
             switch (category)
             {
-                case AlarmCellSubCategory.Volt:
+                case AlarmCellSubCategory.CellVolt:
                     specificCode = 44;
                     break;
-                case AlarmCellSubCategory.Temperature:
+                case AlarmCellSubCategory.CellTemp:
                     specificCode = 48;
                     break;
-                case AlarmCellSubCategory.Resist:
+                case AlarmCellSubCategory.CellResistance:
                     specificCode = 40;
                     break;
                 default:
@@ -169,16 +169,16 @@ namespace Pelbenix.Module.Snmpd.Trap
             switch (state)
             {
                 // High warn and fail take different offsets here, unlike the bank overload.
-                case HighLowState.HighWarn:
+                case HighLowState.HIGH_WARN:
                     specificCode += 3;
                     break;
-                case HighLowState.HighFail:
+                case HighLowState.HIGH_OVER:
                     specificCode += 1;
                     break;
-                case HighLowState.LowWarn:
+                case HighLowState.LOW_WARN:
                     specificCode += 3;
                     break;
-                case HighLowState.LowFail:
+                case HighLowState.LOW_OVER:
                     specificCode += 3;
                     break;
                 default:
@@ -199,17 +199,17 @@ namespace Pelbenix.Module.Snmpd.Trap
         {
             int specificCode = 0;
 
-            if (category == AlarmCellSubCategory.Resist)
+            if (category == AlarmCellSubCategory.CellResistance)
             {
                 specificCode = 40;
             }
 
             switch (state)
             {
-                case State.Warn:
+                case State.WARNING:
                     specificCode += 1;
                     break;
-                case State.Fail:
+                case State.FAIL:
                     specificCode += 3;
                     break;
                 default:

@@ -27,13 +27,13 @@ namespace Pelbenix.Module.Snmpd.Trap
         {
             switch (descType)
             {
-                case HighLowState.HighWarn:
+                case HighLowState.HIGH_WARN:
                     return "상한경고";
-                case HighLowState.HighFail:
+                case HighLowState.HIGH_OVER:
                     return "상한이상";
-                case HighLowState.LowWarn:
+                case HighLowState.LOW_WARN:
                     return "하한경고";
-                case HighLowState.LowFail:
+                case HighLowState.LOW_OVER:
                     return "하한이상";
                 default:
                     return "";
@@ -43,9 +43,9 @@ namespace Pelbenix.Module.Snmpd.Trap
         {
             switch (state)
             {
-                case State.Warn:
+                case State.WARNING:
                     return "경고";
-                case State.Fail:
+                case State.FAIL:
                     return "이상";
                 default:
                     return "";
@@ -59,15 +59,15 @@ namespace Pelbenix.Module.Snmpd.Trap
         {
             switch (category)
             {
-                case AlarmBankSubCategory.Temperature:
+                case AlarmBankSubCategory.AmbientTemp:
                     cateStr = "환경온도";
                     unitStr = "℃";
                     break;
-                case AlarmBankSubCategory.Volt:
+                case AlarmBankSubCategory.DcVoltage:
                     cateStr = "전압";
                     unitStr = "V";
                     break;
-                case AlarmBankSubCategory.Current:
+                case AlarmBankSubCategory.DcCurrent:
                     cateStr = "전류";
                     unitStr = "A";
                     break;
@@ -84,15 +84,15 @@ namespace Pelbenix.Module.Snmpd.Trap
         {
             switch (category)
             {
-                case AlarmCellSubCategory.Volt:
+                case AlarmCellSubCategory.CellVolt:
                     cateStr = "셀전압";
                     unitStr = "V";
                     break;
-                case AlarmCellSubCategory.Resist:
+                case AlarmCellSubCategory.CellResistance:
                     cateStr = "셀내부저항";
                     unitStr = "mΩ";
                     break;
-                case AlarmCellSubCategory.Temperature:
+                case AlarmCellSubCategory.CellTemp:
                     cateStr = "셀온도";
                     unitStr = "℃";
                     break;
