@@ -30,6 +30,8 @@ namespace Lextm.SharpSnmpLib
                     return new Null();
                 case SnmpType.ObjectIdentifier:
                     return new ObjectIdentifier(content);
+                case SnmpType.IPAddress:
+                    return new IP(content);
                 case SnmpType.Sequence:
                     return new Sequence(ReadAll(content));
                 default:

@@ -27,6 +27,11 @@ namespace Lextm.SharpSnmpLib
             }
         }
 
+        public ObjectIdentifier(uint[] numerical)
+            : this(string.Join(".", numerical))
+        {
+        }
+
         internal ObjectIdentifier(byte[] content)
         {
             if (content.Length == 0)

@@ -10,10 +10,17 @@ namespace Lextm.SharpSnmpLib
     public sealed class OctetString : ISnmpData
     {
         private readonly byte[] _raw;
+        private readonly Encoding _encoding = Encoding.UTF8;
 
         public OctetString(string content)
         {
             _raw = Encoding.UTF8.GetBytes(content ?? string.Empty);
+        }
+
+        public OctetString(string content, Encoding encoding)
+        {
+            _encoding = encoding;
+            _raw = encoding.GetBytes(content ?? string.Empty);
         }
 
         internal OctetString(byte[] raw)
@@ -35,7 +42,7 @@ namespace Lextm.SharpSnmpLib
 
         public override string ToString()
         {
-            return Encoding.UTF8.GetString(_raw);
+            return _encoding.GetString(_raw);
         }
     }
 }

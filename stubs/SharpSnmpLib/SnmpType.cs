@@ -11,9 +11,13 @@ namespace Lextm.SharpSnmpLib
         Null = 0x05,
         ObjectIdentifier = 0x06,
         Sequence = 0x30,
+        IPAddress = 0x40,
+        TimeTicks = 0x43,
         GetRequestPdu = 0xA0,
         GetNextRequestPdu = 0xA1,
         GetResponsePdu = 0xA2,
-        SetRequestPdu = 0xA3
+        SetRequestPdu = 0xA3,
+        TrapV1Pdu = 0xA4,
+        GetBulkRequestPdu = 0xA5
     }
 }

@@ -10,6 +10,7 @@ namespace Pelbenix.Bms.Domain
         DcCurrent                = 2,
         AmbientTemp              = 3,
         Discharge                = 4,
-        NeedEqualizingCharge     = 5
+        NeedEqualizingCharge     = 5,
+        BottomVoltageLow         = 10
     }
 }

@@ -8,6 +8,7 @@ namespace Pelbenix.Bms.Domain
         Unknown     = 0,
         CellVolt    = 1,
         CellTemp    = 2,
-        CellResistance = 3
+        CellResistance = 3,
+        VoltageLow     = 10
     }
 }

@@ -10,6 +10,8 @@ namespace Pelbenix.Bms.Domain
         MEASURING_RESISTANCE                        = 2,
         NORMAL                                      = 3,
         DISCHARGE_MODE                              = 4,
-        DISCHARGE_MEASURING_RESISTANCE              = 5
+        DISCHARGE_MEASURING_RESISTANCE              = 5,
+        Fail                                        = 20,
+        Fault                                       = 21
     }
 }

@@ -10,7 +10,7 @@ namespace Lextm.SharpSnmpLib.Messaging
     /// <summary>
     /// Client side: one request over UDP, waiting for the response with the same request id.
     /// </summary>
-    public static class Messenger
+    public static partial class Messenger
     {
         private static int _lastRequestId = Environment.TickCount & 0x7FFF;
 
