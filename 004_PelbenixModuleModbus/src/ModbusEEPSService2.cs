@@ -33,7 +33,7 @@ namespace Pelbenix.Module.Modbus
 
         /// <summary>
         /// The declaration order is the register layout, because each member's value is its offset
-        /// inside a bank block. Online1Offline0 is 0, 경보 is 1 and ExternalAlarms is 29. Inserting
+        /// inside a bank block. Online1Offline0 is 0, 경보 is 1 and ExternalAlarms is 30. Inserting
         /// or reordering members moves every register after that point. The _10, _100 and _1000
         /// suffixes name the factor the value is multiplied by before it is stored.
         /// </summary>
