@@ -17,7 +17,8 @@ namespace Pelbenix.Bms.Domain
         VC_SETTING                                  = 7,
         VC_SET_FINISHED                             = 8,
         VC_RESETTING                                = 9,
-        CAN_RESETTING                               = 10
-
+        CAN_RESETTING                               = 10,
+        Fail                                        = 20,
+        Fault                                       = 21
     }
 }

@@ -24,7 +24,8 @@ namespace Pelbenix.Bms.Domain
         BQMS12L             = 15,
         BQMS_V3             = 16,
         DnpLma              = 17,   // two-cell DNP monitor (LMA), polled by the DNPMS service
-        DnpPms              = 18    // two-cell DNP monitor (PMS), polled by the DNPMS service
-
+        DnpPms              = 18,   // two-cell DNP monitor (PMS), polled by the DNPMS service
+        BCU                 = 20,
+        FA200               = 21
     }
 }
