@@ -65,7 +65,8 @@ namespace Pelbenix.Module.LinkService.Ipqms.Proxy
 
         /// <summary>
         /// Frames start at 0xFD and end at 0xFB; bytes arriving before any header are dropped, and
-        /// a new header discards a half-built frame.
+        /// a new header discards a half-built frame. A frame whose CRC does not match is dropped.
+
         /// </summary>
         public void AddPacket(byte b)
         {
@@ -103,8 +104,8 @@ namespace Pelbenix.Module.LinkService.Ipqms.Proxy
                                 if (current == 0xf0)
                                 {
                                     current = (byte)frame.ReadByte();
-                                    // A malformed escape drops the whole frame; the buffer is kept
-                                    // and reset by the next header.
+                                    // A malformed escape drops the whole frame, and the bytes up
+                                    // to the next header.
                                     if (0x70 != (current & 0xf0))
                                     {
                                         log.Error("BDS 특수 문자 처리 오류");
@@ -151,7 +152,6 @@ namespace Pelbenix.Module.LinkService.Ipqms.Proxy
                                     return;
                                 }
                             }
-
 
                             _recvPacketQ.Enqueue(packet);
                         }
