@@ -190,8 +190,8 @@ namespace Pelbenix.Module.LinkService.Bqms.Proxy
                     // An out-of-range frame is not stored; return leaves only this method, so
                     // DoProcess goes on with the event and the rest of the batch.
                     foreach (var volt in volts)
-
                         if (volt < 0 || volt > 25)
+
                             return;
                     bqmsProxy.SetCellVoltage(moduleNo, volts);
                     break;
