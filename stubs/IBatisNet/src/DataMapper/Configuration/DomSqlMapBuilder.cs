@@ -10,7 +10,8 @@ namespace IBatisNet.DataMapper.Configuration
     /// &lt;sqlMapConfig&gt;&lt;database&gt;&lt;dataSource connectionString="..."/&gt;&lt;/database&gt;
     /// &lt;sqlMaps&gt;&lt;sqlMap resource="conf/..."/&gt;&lt;/sqlMaps&gt;&lt;/sqlMapConfig&gt;.
     /// Each map is &lt;sqlMap namespace="Type"&gt; holding select/insert/update/delete/statement
-    /// elements; a statement is found as "Type.id". Several maps may share a namespace.
+    /// elements; a statement is found as "Type.id". Several maps may share a namespace. A
+    /// statement may pull in a &lt;sql id&gt; fragment of its map with &lt;include refid&gt;.
     /// </summary>
     public class DomSqlMapBuilder
     {
@@ -32,19 +33,58 @@ namespace IBatisNet.DataMapper.Configuration
                 }
                 XmlDocument mapDoc = Resources.GetConfigAsXmlDocument(resource);
                 string ns = mapDoc.DocumentElement.GetAttribute("namespace");
+                var fragments = new Dictionary<string, string>();
+                foreach (XmlNode node in mapDoc.DocumentElement.SelectNodes("//*[local-name()='sql'][@id]"))
+                {
+                    fragments[((XmlElement)node).GetAttribute("id")] = node.InnerText;
+                }
                 foreach (XmlNode node in mapDoc.DocumentElement.SelectNodes("//*[@id]"))
                 {
+                    if (!StatementKinds.Contains(node.LocalName))
+                    {
+                        continue;
+                    }
                     string id = ((XmlElement)node).GetAttribute("id");
                     string key = ns.Length == 0 ? id : ns + "." + id;
                     if (statements.ContainsKey(key))
                     {
                         throw new DataMapperException("The statement " + key + " is defined twice (" + resource + ").");
                     }
-                    statements.Add(key, node.InnerText.Trim());
+                    statements.Add(key, StatementText(node, fragments, resource).Trim());
                 }
             }
 
             return new SqlMapper(dataSource.GetAttribute("connectionString"), statements);
+        }
+
+        private static readonly HashSet<string> StatementKinds =
+            new HashSet<string> {"statement", "select", "insert", "update", "delete", "procedure"};
+
+        /// <summary>
+        /// The statement's text, with each &lt;include refid="x"/&gt; replaced by the text of the
+        /// map's &lt;sql id="x"&gt; fragment.
+        /// </summary>
+        private static string StatementText(XmlNode statement, Dictionary<string, string> fragments, string resource)
+        {
+            var text = new System.Text.StringBuilder();
+            foreach (XmlNode child in statement.ChildNodes)
+            {
+                if (child.NodeType == XmlNodeType.Element && child.LocalName == "include")
+                {
+                    string refid = ((XmlElement)child).GetAttribute("refid");
+                    string fragment;
+                    if (!fragments.TryGetValue(refid, out fragment))
+                    {
+                        throw new DataMapperException("No sql fragment " + refid + " in " + resource + ".");
+                    }
+                    text.Append(' ').Append(fragment).Append(' ');
+                }
+                else if (child.NodeType == XmlNodeType.Text || child.NodeType == XmlNodeType.CDATA)
+                {
+                    text.Append(child.Value);
+                }
+            }
+            return text.ToString();
         }
 
         private static IEnumerable<XmlElement> Elements(XmlDocument doc, string localName)

@@ -2,7 +2,7 @@ using IBatisNet.DataMapper;
 using Pelbenix.Bms.DataAccessLayer;
 using Pelbenix.Bms.Domain;
 
-namespace Pelbenix.Module.DataService.SqliteMybatis.Repository.History
+namespace Pelbenix.Module.DataService.MariadbMybatis.Repository.History
 {
     /// <summary>
     /// Unit of work for the history database; each table's create and drop statements are looked up
