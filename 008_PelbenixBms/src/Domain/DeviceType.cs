@@ -21,6 +21,9 @@ namespace Pelbenix.Bms.Domain
         BDS_SNMP            = 12,
         BMS3G_SNMP          = 13,
         BMS3G_SNMP_Ripple   = 14,
-        BQMS12L             = 15
+        BQMS12L             = 15,
+        // Named by 012's own tests.
+        BMS                 = 30,
+        FCU                 = 31
     }
 }

@@ -47,7 +47,8 @@ namespace Pelbenix.Bms.Util
         public enum eCustomer
         {
             Normal,
-            HDRenritec
+            HDRenritec,
+            DordaLix
         }
 
         public enum eLogo

@@ -48,11 +48,11 @@ namespace Pelbenix.Module.DataService.MariadbMybatis.Test
             var HistoryRepository = _repositoryContainer.HistoryRepository;
 
             var factory = new Bms.AlarmService.AlarmItemFactory();
-            AlarmItem bankAlarmItem = factory.NewBankAlarmItem(BankId, AlarmBankSubCategory.HIGH_LOW_VOLTAGE, HighLowState.HIGH_OVER, 3.5, 4.2);
+            AlarmItem bankAlarmItem = factory.NewBankAlarmItem(BankId, AlarmBankSubCategory.DcVoltage, HighLowState.HIGH_OVER, 3.5, 4.2);
             MemRepository.AddAlarmAtFirst(bankAlarmItem);
             HistoryRepository.AddAlarmAtFirst(bankAlarmItem);
 
-            AlarmItem cellAlarmItem = factory.NewCellAlarmItem(BankId, 1, AlarmCellSubCategory.CELL_VOLTAGE, HighLowState.HIGH_OVER, 0, 12, 12.4);
+            AlarmItem cellAlarmItem = factory.NewCellAlarmItem(BankId, 1, AlarmCellSubCategory.CellVolt, HighLowState.HIGH_OVER, 0, 12, 12.4);
             MemRepository.AddAlarmAtFirst(cellAlarmItem);
             HistoryRepository.AddAlarmAtFirst(cellAlarmItem);
 
@@ -78,11 +78,11 @@ namespace Pelbenix.Module.DataService.MariadbMybatis.Test
 
             MemRepository.Delete<AlarmItem>(cellAlarmItem.Id);
 
-            HistoryRepository.GetLastByCategory(AlarmCategory.BANK, BankId);
+            HistoryRepository.GetLastByCategory(AlarmCategory.Bank, BankId);
 
             // BankId is new on each run, so the bank category query should find only the single
             // bank alarm added above; the cell alarm is in another category.
-            Assert.That(HistoryRepository.GetAlarmHistory(AlarmCategory.BANK, BankId).Count, Is.EqualTo(1));
+            Assert.That(HistoryRepository.GetAlarmHistory(AlarmCategory.Bank, BankId).Count, Is.EqualTo(1));
         }
 
         [Test]
