@@ -22,6 +22,8 @@ namespace Pelbenix.Bms.Domain
         BMS3G_SNMP          = 13,
         BMS3G_SNMP_Ripple   = 14,
         BQMS12L             = 15,
+        BCU                 = 20,
+        FA200               = 21,
         // Named by 012's own tests.
         BMS                 = 30,
         FCU                 = 31
