@@ -26,6 +26,9 @@ namespace Pelbenix.Bms.Domain
         DnpLma              = 17,   // two-cell DNP monitor (LMA), polled by the DNPMS service
         DnpPms              = 18,   // two-cell DNP monitor (PMS), polled by the DNPMS service
         BCU                 = 20,
-        FA200               = 21
+        FA200               = 21,
+        // Named by 012's own tests.
+        BMS                 = 30,
+        FCU                 = 31
     }
 }

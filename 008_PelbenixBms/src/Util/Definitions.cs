@@ -46,11 +46,12 @@ namespace Pelbenix.Bms.Util
             MONSTER_STRING,
             MONSTER_BMS
         }
-
         public enum eCustomer
+
         {
             Normal,
-            HDRenritec
+            HDRenritec,
+            DordaLix
         }
 
         public enum eLogo
