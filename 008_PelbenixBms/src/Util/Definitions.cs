@@ -42,9 +42,12 @@ namespace Pelbenix.Bms.Util
         {
             Korea,
             EEPS,
-            Client_0
+            Client_0,
+            MONSTER_STRING,
+            MONSTER_BMS
         }
         public enum eCustomer
+
         {
             Normal,
             HDRenritec,
