@@ -33,7 +33,7 @@ namespace Pelbenix.Module.Modbus
 
         /// <summary>
         /// The declaration order is the register layout, because each member's value is its offset
-        /// inside a bank block. Online1Offline0 is 0, 경보 is 1 and ExternalAlarms is 29. Inserting
+        /// inside a bank block. Online1Offline0 is 0, 경보 is 1 and ExternalAlarms is 30. Inserting
         /// or reordering members moves every register after that point. The _10, _100 and _1000
         /// suffixes name the factor the value is multiplied by before it is stored.
         /// </summary>
@@ -604,14 +604,14 @@ namespace Pelbenix.Module.Modbus
 
             // BitArray puts the first element in bit 0, so DO1_AC is bit 0 and DO8_FAN3 is bit 7.
             // For example, AC and FAN3 on gives 0x81, which is 129.
-            BitArray bitArray = new BitArray(new bool[] {GetExternalAlarm(DryIo.DryDevice.DO1_AC),
-                GetExternalAlarm(DryIo.DryDevice.DO2_Door_1), 
-                GetExternalAlarm(DryIo.DryDevice.DO3_Door_2), 
-                GetExternalAlarm(DryIo.DryDevice.DO4_Door_3),
-                GetExternalAlarm(DryIo.DryDevice.DO5_Heating),
-                GetExternalAlarm(DryIo.DryDevice.DO6_FAN1),
-                GetExternalAlarm(DryIo.DryDevice.DO7_FAN2), 
-                GetExternalAlarm(DryIo.DryDevice.DO8_FAN3)});
+            BitArray bitArray = new BitArray(new bool[] {GetExternalAlarm(DryIo.DryDevice.ELMLvl13),
+                GetExternalAlarm(DryIo.DryDevice.ELMLvl4), 
+                GetExternalAlarm(DryIo.DryDevice.Temp13), 
+                GetExternalAlarm(DryIo.DryDevice.Temp4),
+                GetExternalAlarm(DryIo.DryDevice.PosGFM),
+                GetExternalAlarm(DryIo.DryDevice.NegGFM),
+                GetExternalAlarm(DryIo.DryDevice.HGM), 
+                GetExternalAlarm(DryIo.DryDevice.Charger)});
             var bits = new int[1];
             bitArray.CopyTo(bits, 0);
 

@@ -41,12 +41,17 @@ namespace Pelbenix.Bms.Util
         public enum eProgramType
         {
             Korea,
-            EEPS
+            EEPS,
+            Client_0,
+            MONSTER_STRING,
+            MONSTER_BMS
         }
         public enum eCustomer
+
         {
             Normal,
-            HDRenritec
+            HDRenritec,
+            DordaLix
         }
 
         public enum eLogo
