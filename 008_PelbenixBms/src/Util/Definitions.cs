@@ -42,12 +42,16 @@ namespace Pelbenix.Bms.Util
         {
             Korea,
             EEPS,
-            Client_0
+            Client_0,
+            MONSTER_STRING,
+            MONSTER_BMS
         }
         public enum eCustomer
+
         {
             Normal,
-            HDRenritec
+            HDRenritec,
+            DordaLix
         }
 
         public enum eLogo
