@@ -136,7 +136,7 @@ namespace LorraVan
                 // above.
                 var deviceInfo = CreateDeviceInfo(Guid.Parse("00000002-0127-0000-0001-" + i.ToString("000000000000")), linkInfo);
                 deviceInfo.DeviceType = DeviceType.HMU;
-                deviceInfo.MonitorState = MonitorState.Monitor;
+                deviceInfo.MonitorState = MonitorState.Online;
                 // TryAdd leaves an existing entry untouched, so running this twice keeps the first
                 // device id for a key.
                 ServerContext.Instance.KeyDeviceIdMap.TryAdd(deviceInfo.LinkInfo, deviceInfo.Id);
@@ -232,7 +232,7 @@ namespace LorraVan
                 NumOfUnit = 48,
                 NumOfCells = 192,
                 Period = 1,
-                MonitorState = MonitorState.UnMonitor
+                MonitorState = MonitorState.Offline
             };
         }
 
@@ -249,9 +249,9 @@ namespace LorraVan
                 var cell = new Cell
                 {
                     CellNo = i,
-                    Voltage = new Voltage { Value = i + 0.01f, State = HighLowState.Normal, Time = now },
-                    Resistance = new Resistance { Value = i / 1000f, State = State.Normal, Time = now },
-                    Temperature = new Temperature { Value = 20 + i / 10f, State = HighLowState.Normal, Time = now },
+                    Voltage = new Voltage { Value = i + 0.01f, State = HighLowState.NORMAL, Time = now },
+                    Resistance = new Resistance { Value = i / 1000f, State = State.NORMAL, Time = now },
+                    Temperature = new Temperature { Value = 20 + i / 10f, State = HighLowState.NORMAL, Time = now },
                     KeyTime = now,
                     UpdateTime = now
                 };

@@ -131,7 +131,7 @@ namespace LorraVan.Device
         private void BqmsProxy_StartEndMeasureChanged(BqmsProxy bqmsProxy, bool isStart)
         {
             // Only V2 and V2e devices get their measuring status set from this event.
-            if (bqmsProxy.DeviceInfo.DeviceType == DeviceType.QuatelioBqmsV2 || bqmsProxy.DeviceInfo.DeviceType == DeviceType.QuatelioBqmsV2e)
+            if (bqmsProxy.DeviceInfo.DeviceType == DeviceType.BQMS_V2_1 || bqmsProxy.DeviceInfo.DeviceType == DeviceType.BQMS_V3)
             {
                 bqmsProxy.SetDeviceMeasuringStatus(isStart);
             }
@@ -143,7 +143,7 @@ namespace LorraVan.Device
 
         private void BqmsProxy_IrPeriodChanged(BqmsProxy bqmsProxy, bool changed)
         {
-            if (bqmsProxy.DeviceInfo.DeviceType == DeviceType.QuatelioBqmsV2)
+            if (bqmsProxy.DeviceInfo.DeviceType == DeviceType.BQMS_V2_1)
             {
                 if (!TryGetBankDa(bqmsProxy, out var bankDa))
                 {
@@ -524,7 +524,7 @@ namespace LorraVan.Device
                     if (!deviceInfo.BqmsRestSendTime.HasValue || deviceInfo.BqmsRestSendTime.Value.AddHours(12) < DateTime.Now)
                     {
                         Thread.Sleep(1000);
-                        if (deviceInfo.DeviceState == DeviceState.MeasuringResistance || deviceInfo.DeviceState == DeviceState.Idle || deviceInfo.DeviceState == DeviceState.Error)
+                        if (deviceInfo.DeviceState == DeviceState.MEASURING_RESISTANCE || deviceInfo.DeviceState == DeviceState.NORMAL || deviceInfo.DeviceState == DeviceState.Fault)
                         {
                             //일정 시간 마다 리셋 명령 날림
                             bqmsProxy.RequestReset();
@@ -534,7 +534,7 @@ namespace LorraVan.Device
                         }
                     }
 
-                    if (deviceInfo.DeviceType == DeviceType.QuatelioBqmsV2)
+                    if (deviceInfo.DeviceType == DeviceType.BQMS_V2_1)
                     {
                         // V2 devices are polled for IR period and alarm settings every three
                         // seconds, measured against the time captured at the start of the run.
@@ -546,7 +546,7 @@ namespace LorraVan.Device
                             bqmsProxy.RequestDisAlarmSet(0, 0, 0);
                         }
                     }
-                    else if (deviceInfo.DeviceState == DeviceState.MeasuringResistance && deviceInfo.LastMeasuringResistanceTime.AddMinutes(deviceInfo.Period) < miliDateTime)  // IR측정 다시
+                    else if (deviceInfo.DeviceState == DeviceState.MEASURING_RESISTANCE && deviceInfo.LastMeasuringResistanceTime.AddMinutes(deviceInfo.Period) < miliDateTime)  // IR측정 다시
                     {
                         bqmsProxy.ReserveRequestMeasuringResistance(true);
                     }

@@ -110,7 +110,7 @@ namespace LorraVan.Device
         {
             switch (type)
             {
-                case DeviceType.BMU:
+                case DeviceType.BDS_ICOM:
                     return _bdsLinkService.RequestFirmwareVersion(proxyId);
                 default:
                     break;
@@ -123,7 +123,7 @@ namespace LorraVan.Device
         {
             switch (type)
             {
-                case DeviceType.BMU:
+                case DeviceType.BDS_ICOM:
                     return _bdsLinkService.RequestRecordData(proxyId);
                 case DeviceType.IPQMS:
                     return _ipqmsLinkService.RequestRecordData(proxyId);
@@ -145,8 +145,8 @@ namespace LorraVan.Device
                 case DeviceType.IPQMS:
                     _ipqmsLinkService.RequestStartMeasuring(proxyId);
                     break;
-                case DeviceType.BMU:
-                case DeviceType.BDS:
+                case DeviceType.BDS_ICOM:
+                case DeviceType.BDS_PRO:
                     _bdsLinkService.RequestStartMeasuring(proxyId);
                     break;
                 case DeviceType.HMU:
@@ -159,7 +159,7 @@ namespace LorraVan.Device
                     //중앙 snmp db영역 변경하여 명령 수행.
                     DeviceSnmpService.SetStatus(
                         DeviceSnmpService.DeviceInfoFromProxyId(_serverContext, proxyId),
-                        DeviceState.Mesearuring);
+                        DeviceState.MEASURING_RESISTANCE);
                     break;
                 default:
                     break;
@@ -193,8 +193,8 @@ namespace LorraVan.Device
                 case DeviceType.IPQMS:
                     _ipqmsLinkService.RequestStopMeasuring(proxyId);
                     break;
-                case DeviceType.BMU:
-                case DeviceType.BDS:
+                case DeviceType.BDS_ICOM:
+                case DeviceType.BDS_PRO:
                     _bdsLinkService.RequestStopMeasuring(proxyId);
                     break;
                 case DeviceType.HMU:
@@ -203,7 +203,7 @@ namespace LorraVan.Device
                 case DeviceType.TU:
                 case DeviceType.NAU:
                     //중앙 snmp db영역 변경하여 명령 수행.
-                    DeviceSnmpService.SetStatus(DeviceSnmpService.DeviceInfoFromProxyId(_serverContext, proxyId), DeviceState.Normal);
+                    DeviceSnmpService.SetStatus(DeviceSnmpService.DeviceInfoFromProxyId(_serverContext, proxyId), DeviceState.NORMAL);
                     break;
                 default:
                     break;
@@ -214,7 +214,7 @@ namespace LorraVan.Device
         public void DcAlarmSetToDevice(Guid proxyId, int NumOfUnit, AlarmStandards alarm, DeviceInfo deviceinfo)
         {
             // Any type other than BMU, including BDS, goes to the IPQMS service.
-            if (deviceinfo.DeviceType == DeviceType.BMU)
+            if (deviceinfo.DeviceType == DeviceType.BDS_ICOM)
             {
                 _bdsLinkService.DcAlarmSetToDevice(proxyId, NumOfUnit, alarm);
             }
@@ -225,7 +225,7 @@ namespace LorraVan.Device
         }
         public void CellAlarmSetToDevice(Guid proxyId, int NumOfUnit, AlarmStandards alarm, DeviceInfo deviceinfo)
         {
-            if (deviceinfo.DeviceType == DeviceType.BMU)
+            if (deviceinfo.DeviceType == DeviceType.BDS_ICOM)
             {
                 _bdsLinkService.CellAlarmSetToDevice(proxyId, NumOfUnit, alarm);
             }
@@ -319,8 +319,8 @@ namespace LorraVan.Device
             //8BDS, 9BMU는 동일한 Codeset이지만 Bds Service의 Codeset } Switch case부에 Bds Case 2개 추가로  변경
             switch (deviceType)
             {
-                case DeviceType.BDS:
-                case DeviceType.BMU:
+                case DeviceType.BDS_PRO:
+                case DeviceType.BDS_ICOM:
                     _bdsLinkService.BindLinker(linker, deviceInfo, dc);
                     break;
                 case DeviceType.IPQMS:
@@ -366,9 +366,9 @@ namespace LorraVan.Device
                 deviceInfo = new DeviceInfo
                 {
                     Id = linker.TagId,
-                    DeviceType = DeviceType.Unknown,
+                    DeviceType = DeviceType.UNKNOWN,
                     LinkInfo = key,
-                    MonitorState = MonitorState.Monitor,
+                    MonitorState = MonitorState.Online,
                     Time = DateTime.Now,
                     IsNotRegisted = true
                 };
@@ -391,7 +391,7 @@ namespace LorraVan.Device
             }
 
             _serverContext.DeviceContainerWithRegisted.TryGet(linker.TagId, out var deviceInfo);
-            deviceInfo.MonitorState = MonitorState.UnMonitor;
+            deviceInfo.MonitorState = MonitorState.Offline;
             deviceInfo.DeviceState = DeviceState.Off;
 
             // Re-adding stores the changed states back into the registered container.

@@ -19,6 +19,9 @@ namespace Pelbenix.Bms.Domain
         VC_RESETTING                                = 9,
         CAN_RESETTING                               = 10,
         Fail                                        = 20,
-        Fault                                       = 21
+        Fault                                       = 21,
+        // device link up / down (003 DeviceService)
+        On                                          = 22,
+        Off                                         = 23
     }
 }

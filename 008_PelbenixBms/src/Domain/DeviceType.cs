@@ -29,6 +29,15 @@ namespace Pelbenix.Bms.Domain
         FA200               = 21,
         // Named by 012's own tests.
         BMS                 = 30,
-        FCU                 = 31
+        FCU                 = 31,
+        // Device families named by 003's DeviceService: CMU and GRS680 are served by the BQMS
+        // proxy, the others through the central SNMP table.
+        CMU                 = 32,
+        GRS680              = 33,
+        HMU                 = 34,
+        ST                  = 35,
+        TS                  = 36,
+        TU                  = 37,
+        NAU                 = 38
     }
 }
