@@ -287,7 +287,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
         public void RequestBankTree()
         {
             // The bank tree request is sent with Guid.Empty as its id.
-            var pack = ProtoPack.BankDataCateWithNullArgPack(PackMsg.BankDataBankTreeRequest, Guid.Empty);
+            var pack = ProtoPack.BankDataCateWithNullArgPack(PackMsg.REQ_INIT_TREE, Guid.Empty);
 
             this.Send(pack);
         }
@@ -295,8 +295,8 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
         public void RequestSetBankName(Guid bankId, string name)
         {
             var pack = ProtoPack.BankDataCatePack(
-                    PackMsg.BankDataSetBankNameRequest, bankId, PackType.String,
-                    PackString.Create(name), ProtoPack.Option.IsMe);
+                    PackMsg.REQ_SET_BANK_NAME, bankId, PackType.PackString,
+                    PackString.Create(name), ProtoPack.Option.SET);
 
             this.Send(pack);
         }
@@ -304,7 +304,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
         public void RequestSetSiteName(Guid siteId, string name)
         {
             var pack = ProtoPack.SystemCate(
-                PackMsg.SystemSetSiteNameRequest, siteId, PackType.String,
+                PackMsg.REQ_SET_SITE_NAME, siteId, PackType.PackString,
                 PackString.Create(name));
 
             this.Send(pack);
@@ -312,7 +312,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
         public void RequesUpdatedDryIo(Guid id, DryIo DryIo)
         {
             var pack = ProtoPack.DryPack(
-                PackMsg.DryUpdatedDryIo, id, DryIo);
+                PackMsg.REQ_DRYIO, id, DryIo);
 
             this.Send(pack);
         }
@@ -326,7 +326,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
         public void RequestBankDcList(Guid bankId, DateTime time)
         {
             var pack = ProtoPack.BankDataCateWithTimeArgPack(
-                PackMsg.BankDataDCHistoryDataRequest, bankId, PackTimeArg.Create(time));
+                PackMsg.REQ_BANK_DC_LIST, bankId, PackTimeArg.Create(time));
 
             this.Send(pack);
         }
@@ -339,7 +339,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
         public void RequestRealTimeData(Guid bankId, DateTime lastUpdateTime)
         {
             var pack = ProtoPack.BankDataCateWithTimeArgPack(
-                PackMsg.BankDataBankRealTimeDataReqeust, bankId, PackTimeArg.Create(lastUpdateTime));
+                PackMsg.REQ_BANK_DC_AMBIENT_TEMP, bankId, PackTimeArg.Create(lastUpdateTime));
 
             this.Send(pack);
         }
@@ -353,14 +353,14 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
         public void RequestCellList(Guid bankId, DateTime lastUpdateTime)
         {
             var pack = ProtoPack.BankDataCateWithTimeArgPack(
-                PackMsg.BankDataCellListRequest, bankId, PackTimeArg.Create(lastUpdateTime));
+                PackMsg.REQ_CELL_LIST, bankId, PackTimeArg.Create(lastUpdateTime));
 
             this.Send(pack);
         }
 
         public void RequestBank(Guid bankId)
         {
-            var pack = ProtoPack.BankDataCateWithNullArgPack(PackMsg.BankDataBankDataRequest, bankId);
+            var pack = ProtoPack.BankDataCateWithNullArgPack(PackMsg.REQ_BANK, bankId);
 
             this.Send(pack);
         }
@@ -373,7 +373,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
         public void RequestUpdatedDeviceInfo(Guid bankId, long timestamp)
         {
             var pack = ProtoPack.BankDataCatePack(
-                PackMsg.BankDataUpdatedDeviceInfoRequest, bankId, PackType.Int64,
+                PackMsg.REQ_DEVICE_INFO, bankId, PackType.PackInt64,
                 PackInt64.Create(timestamp));
 
             this.Send(pack);
@@ -382,8 +382,8 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
         public void RequestSetDevicePeriod(Guid bankId, int period)
         {
             var pack = ProtoPack.BankDataCatePack(
-                PackMsg.BankDataSetDevicePeriodRequest, bankId, PackType.Int32,
-                PackInt32.Create(period), ProtoPack.Option.IsMe);
+                PackMsg.REQ_SET_DEVICE_PERIOD, bankId, PackType.PackInt32,
+                PackInt32.Create(period), ProtoPack.Option.SET);
 
             this.Send(pack);
         }
@@ -391,8 +391,8 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
         public void RequestSetDeviceLinkInfo(Guid bankId, DeviceInfo deviceInfo)
         {
             var pack = ProtoPack.BankDataCatePack(
-                PackMsg.BankDataSetDeviceLinkInfoRequest, bankId, PackType.LinkInfo,
-                deviceInfo, ProtoPack.Option.IsMe);
+                PackMsg.REQ_SET_LINK_INFO, bankId, PackType.DeviceInfo,
+                deviceInfo, ProtoPack.Option.SET);
 
             this.Send(pack);
         }
@@ -400,8 +400,8 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
         public void RequestSetBankInfo(Guid bankId, BankInfo value)
         {
             var pack = ProtoPack.BankDataCatePack(
-                PackMsg.BankDataSetBankInfoRequest, bankId, 
-                PackType.BankInfo, value, ProtoPack.Option.IsMe);
+                PackMsg.REQ_SET_BANK_INFO, bankId, 
+                PackType.BankInfo, value, ProtoPack.Option.SET);
 
             this.Send(pack);
         }
@@ -414,8 +414,8 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
         public void RequestUpdatedBankInfo(Guid bankId, long lastUpdateTime)
         {
             var pack = ProtoPack.BankDataCatePack(
-                PackMsg.BankDataUpdatedBankInfoRequest, bankId,
-                PackType.Int64, PackInt64.Create(lastUpdateTime));
+                PackMsg.REQ_BANK_INFO, bankId,
+                PackType.PackInt64, PackInt64.Create(lastUpdateTime));
 
             this.Send(pack);
         }
@@ -445,7 +445,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
                 : new PackTimestampOfAlarmStandards { };
 
             var pack = ProtoPack.BankDataCatePack(
-                PackMsg.BankDataUpdatedAlarmStandardsRequest, bankId, timestamp.DataType, timestamp);
+                PackMsg.REQ_UPDATED_ALARM_STANDARD, bankId, timestamp.DataType, timestamp);
 
             this.Send(pack);
         }
@@ -460,7 +460,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
         {
             var Guid = System.Guid.NewGuid();
             var myData = PackPeriod.Create(begin, end);
-            var pack = ProtoPack.BankDataCatePack(PackMsg.BankDataCellHistoryDataRequest, bankId, PackType.Period, myData);
+            var pack = ProtoPack.BankDataCatePack(PackMsg.REQ_CELL_LIST_HISTORY, bankId, PackType.PackPeriod, myData);
             pack.RequestGuid = Guid;
             // The callback is stored before sending, so a fast reply can already find it. If Send
             // drops the pack because the link is down, the entry stays until it is removed.
@@ -473,7 +473,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
         {
             var myData = PackPeriod.Create(begin, end);
             var Guid = System.Guid.NewGuid();
-            var pack = ProtoPack.BankDataCatePack(PackMsg.BankDataCellHistoryBankDataRequest, bankId, PackType.Period, myData);
+            var pack = ProtoPack.BankDataCatePack(PackMsg.REQ_CELL_LIST_HISTORY_BANKDATA, bankId, PackType.PackPeriod, myData);
 
             pack.RequestGuid = Guid;
             _responseAction.TryAdd(Guid, action);
@@ -492,7 +492,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
         {
             var Guid = System.Guid.NewGuid();
             var myData = PackTimeArg.Create(time);
-            var pack = ProtoPack.BankDataCatePack(PackMsg.BankDataCellHistoryDataDeleteRequest, bankId, PackType.Period, myData);
+            var pack = ProtoPack.BankDataCatePack(PackMsg.REQ_CELL_LIST_HISTORY_DELETE, bankId, PackType.PackPeriod, myData);
 
             pack.RequestGuid = Guid;
             _responseAction.TryAdd(Guid, action);
@@ -504,7 +504,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
         {
             var Guid = System.Guid.NewGuid();
             var myData = PackPeriod.Create(begin, end);
-            var pack = ProtoPack.BankDataCatePack(PackMsg.BankDataBankHistoryWithCell2Request, bankId, PackType.Period, myData);
+            var pack = ProtoPack.BankDataCatePack(PackMsg.REQ_CELL_LIST_HISTORY_WITH_ALL_CELL_2, bankId, PackType.PackPeriod, myData);
 
             pack.RequestGuid = Guid;
             _responseAction.TryAdd(Guid, action);
@@ -523,7 +523,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
         {
             var Guid = System.Guid.NewGuid();
             var myData = PackCellNoPeriod.Create(cellNo, begin, end);
-            var pack = ProtoPack.BankDataCatePack(PackMsg.BankDataCellHistoryDataWithPeriodRequest, bankId, PackType.CellPeriod, myData);
+            var pack = ProtoPack.BankDataCatePack(PackMsg.REQ_Cell_history_by_no, bankId, PackType.PackCellNoPeriod, myData);
 
             pack.RequestGuid = Guid;
             _responseAction.TryAdd(Guid, action);
@@ -551,7 +551,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
                 SDate=sDate,
                 EDate=eDate
             };
-            var pack = ProtoPack.DryPack(PackMsg.DryGetExternalAlarmHistoryRequest, bankId, myData);
+            var pack = ProtoPack.DryPack(PackMsg.REQ_ExternalHistory, bankId, myData);
             pack.RequestGuid = Guid;
             _responseAction.TryAdd(Guid, action);
 
@@ -561,7 +561,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
         public void RequestListExternalSetting(Guid bankId, Action<IRemoteProxy, PackActionData> action)
         {
             var Guid = System.Guid.NewGuid();
-            var pack = ProtoPack.DryListExternalSettingPack(PackMsg.DryListExternalSettingRequest, bankId);
+            var pack = ProtoPack.DryListExternalSettingPack(PackMsg.REQ_ListExternalSetting, bankId);
 
             pack.RequestGuid = Guid;
             // Unlike the other callback requests, a null action is not stored at all.
@@ -577,7 +577,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
         {
             var Guid = System.Guid.NewGuid();
 
-            var pack = ProtoPack.DryAddExternalSettingPack(PackMsg.DryAddExternalSettingRequest, bankId, externalSettings);
+            var pack = ProtoPack.DryAddExternalSettingPack(PackMsg.REQ_AddExternalSetting, bankId, externalSettings);
 
             pack.RequestGuid = Guid;
             _responseAction.TryAdd(Guid, action);
@@ -607,7 +607,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
                 : new PackTimestampOfAlarmSummary { };
 
             var pack = ProtoPack.BankDataCatePack(
-                PackMsg.BankDataUpdatedAlarmSummaryRequest, bankId, timestamp.DataType, timestamp);
+                PackMsg.REQ_UPDATED_ALARM_SUMMARY, bankId, timestamp.DataType, timestamp);
 
             this.Send(pack);
         }
@@ -630,7 +630,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
                 : new PackTimestampOfCellStatistic { };
 
             var pack = ProtoPack.BankDataCatePack(
-                PackMsg.BankDataUpdatedCellStatisticRequest, bankId, timestamp.DataType, timestamp);
+                PackMsg.REQ_UPDATE_CELL_STATISTIC, bankId, timestamp.DataType, timestamp);
 
             this.Send(pack);
         }
@@ -641,7 +641,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
 
             // Here the request guid goes to the factory as an argument instead of being set on
             // RequestGuid.
-            var pack = ProtoPack.AlarmCate(PackMsg.AlarmBankAlarmsForCurrentAlarmRequest, bankId, guid);
+            var pack = ProtoPack.AlarmCate(PackMsg.REQ_BANK_ALARM_LIST, bankId, guid);
 
             _responseAction.TryAdd(guid, action);
             this.Send(pack);
@@ -655,8 +655,8 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
             // other number builds a per-cell pack that carries the request guid. The callback is
             // stored under guid in both cases.
             var pack = (celldelnumber == 0)
-                        ? ProtoPack.AlarmNotifyCate(PackMsg.AlarmNotifyAlarmDeleteAckRequest, alarmid, PackType.Bank, celldelnumber, bankId)
-                        : ProtoPack.AlarmNotifyCate(PackMsg.AlarmNotifyAlarmDeleteAckRequest, guid, PackType.StdCurrentAlarmDeleteAckRequest, celldelnumber, bankId);
+                        ? ProtoPack.AlarmNotifyCate(PackMsg.REQ_BANK_CELL_ALARM_DELETE, alarmid, PackType.Bank, celldelnumber, bankId)
+                        : ProtoPack.AlarmNotifyCate(PackMsg.REQ_BANK_CELL_ALARM_DELETE, guid, PackType.Cell, celldelnumber, bankId);
 
             if (celldelnumber == 0)
             {
@@ -674,7 +674,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
         public void RequestBankAlarmHistoryData(Guid bankId, Action<IRemoteProxy, PackActionData> action)
         {
             var guid = System.Guid.NewGuid();
-            var pack = ProtoPack.AlarmCate(PackMsg.AlarmBankAlarmsForAlarmHistoryRequest, bankId, guid);
+            var pack = ProtoPack.AlarmCate(PackMsg.REQ_BANK_HISTORY_ALARM_LIST, bankId, guid);
 
             _responseAction.TryAdd(guid, action);
             this.Send(pack);
@@ -686,7 +686,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
             var myData = PackPeriod.Create(begin, end);
             // The same new GUID serves as the pack target and as its RequestGuid, because this
             // request names no bank.
-            var pack = ProtoPack.AlarmCate(PackMsg.AlarmAlarmsHistoryRequest, Guid, myData);
+            var pack = ProtoPack.AlarmCate(PackMsg.REQ_HISTORY_ALARM_LIST, Guid, myData);
 
             pack.RequestGuid = Guid;
             _responseAction.TryAdd(Guid, action);
@@ -697,7 +697,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
         public void RequestCellAlarmHistoryData(Guid bankId, Action<IRemoteProxy, PackActionData> action)
         {
             var guid = System.Guid.NewGuid();
-            var pack = ProtoPack.AlarmCate(PackMsg.AlarmCellAlarmsForAlarmHistoryRequest, bankId, guid);
+            var pack = ProtoPack.AlarmCate(PackMsg.REQ_CELL_HISTORY_ALARM_LIST, bankId, guid);
 
             _responseAction.TryAdd(guid, action);
             this.Send(pack);
@@ -706,7 +706,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
         public void RequestDeleteBank(Bank bank, Action<IRemoteProxy, PackActionData> action)
         {
             var Guid = System.Guid.NewGuid();
-            var pack = ProtoPack.SystemCate(PackMsg.SystemDeleteBankRequest, bank.Id, Guid);
+            var pack = ProtoPack.SystemCate(PackMsg.REQ_DELETE_BANK, bank.Id, Guid);
 
             _responseAction.TryAdd(Guid, action);
 
@@ -718,7 +718,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
             var guid = System.Guid.NewGuid();
 
             // The proxy's own Id is sent as the target id.
-            var pack = ProtoPack.SystemCate(PackMsg.SystemAvailableBanksRequest, this.Id, guid);
+            var pack = ProtoPack.SystemCate(PackMsg.REQ_SYSTEM_DEVICES_NOT_REGISTED, this.Id, guid);
 
             _responseAction.TryAdd(guid, action);
 
@@ -729,7 +729,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
         {
             var guid = System.Guid.NewGuid();
 
-            var pack = ProtoPack.SystemCate(PackMsg.SystemRegistedSitesAndBanksRequest, this.Id, guid);
+            var pack = ProtoPack.SystemCate(PackMsg.REQ_SYSTEM_DEVICES_REGISTED, this.Id, guid);
 
             _responseAction.TryAdd(guid, action);
 
@@ -739,7 +739,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
         public void RequestAddNewBank(Bank bank, Action<IRemoteProxy, PackActionData> action)
         {
             var Guid = System.Guid.NewGuid();
-            var pack = ProtoPack.SystemCate(PackMsg.SystemAddBankRequest, this.Id, PackType.Bank, bank, Guid);
+            var pack = ProtoPack.SystemCate(PackMsg.REQ_ADD_NEW_BANK, this.Id, PackType.Bank, bank, Guid);
 
             _responseAction.TryAdd(Guid, action);
 
@@ -748,7 +748,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
 
         public void RequestSystemLog(PackTimestampOfSystemLog lastestTime)
         {
-            var pack = ProtoPack.SystemCate(PackMsg.SystemSystemLogRequest, this.Id, PackType.SystemLog, lastestTime);
+            var pack = ProtoPack.SystemCate(PackMsg.REQ_SYSTEM_LOG, this.Id, PackType.PackTimestampOfSystemLog, lastestTime);
 
             this.Send(pack);
         }
@@ -756,7 +756,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
         public void RequestAddNewSite(Site site, Action<IRemoteProxy, PackActionData> action)
         {
             var Guid = System.Guid.NewGuid();
-            var pack = ProtoPack.SystemCate(PackMsg.SystemUpdatedBankInfoAckRequest, this.Id, PackType.Site, site, Guid);
+            var pack = ProtoPack.SystemCate(PackMsg.REQ_ADD_NEW_SITE, this.Id, PackType.Site, site, Guid);
 
             this.Send(pack);
         }
@@ -764,7 +764,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
         public void RequestDelteSite(Site site, Action<IRemoteProxy, PackActionData> action)
         {
             var Guid = System.Guid.NewGuid();
-            var pack = ProtoPack.SystemCate(PackMsg.SystemDeleteSiteRequest, site.Id, Guid);
+            var pack = ProtoPack.SystemCate(PackMsg.REQ_DELETE_SITE, site.Id, Guid);
 
             this.Send(pack);
         }
@@ -773,7 +773,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
         {
             var guid = System.Guid.NewGuid();
 
-            var pack = ProtoPack.SystemCate(PackMsg.SystemSnmpOidListRequest, this.Id, guid);
+            var pack = ProtoPack.SystemCate(PackMsg.REQ_OID_LIST, this.Id, guid);
 
             _responseAction.TryAdd(guid, action);
 
@@ -784,7 +784,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
         {
             var guid = System.Guid.NewGuid();
 
-            var pack = ProtoPack.SystemCate(PackMsg.SystemChangeSnmpOidListRequest, this.Id, PackType.BankList, list, guid);
+            var pack = ProtoPack.SystemCate(PackMsg.REQ_SET_OID_LIST, this.Id, PackType.BankList, list, guid);
 
             _responseAction.TryAdd(guid, action);
 
@@ -798,7 +798,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
         {
             var guid = System.Guid.NewGuid();
 
-            var pack = ProtoPack.SystemCate(PackMsg.SystemDischargeLogListRequest, this.Id, guid);
+            var pack = ProtoPack.SystemCate(PackMsg.REQ_GET_DISLOG_LIST, this.Id, guid);
 
             _responseAction.TryAdd(guid, action);
 
@@ -814,7 +814,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
         {
             var guid = System.Guid.NewGuid();
 
-            var pack = ProtoPack.SystemCate(PackMsg.SystemDischargelogDataRequest, logId, guid);
+            var pack = ProtoPack.SystemCate(PackMsg.REQ_GET_DISLOG_DATAS, logId, guid);
 
             _responseAction.TryAdd(guid, action);
 
@@ -824,8 +824,8 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
         public void RequestSetDcVoltageAlarmStandards(Guid bankId, HighLowAlarmStandard value)
         {
             var pack = ProtoPack.BankDataCatePack(
-                            PackMsg.BankDataUpdatedAlarmStandardsDcVoltageRequest,
-                            bankId, PackType.DcVoltageAlarmStandard, value, ProtoPack.Option.IsMe);
+                            PackMsg.REQ_SET_ALARM_STANDARD_OF_DC_VOLT,
+                            bankId, PackType.HighLowAlarmStandard, value, ProtoPack.Option.SET);
 
             this.Send(pack);
         }
@@ -833,8 +833,8 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
         public void RequestSetDcCurrentAlarmStandards(Guid bankId, HighLowAlarmStandard value)
         {
             var pack = ProtoPack.BankDataCatePack(
-                            PackMsg.BankDataUpdatedAlarmStandardsDcCurrentRequest,
-                            bankId, PackType.DcVoltageAlarmStandard, value, ProtoPack.Option.IsMe);
+                            PackMsg.REQ_SET_ALARM_STANDARD_OF_DC_CURR,
+                            bankId, PackType.HighLowAlarmStandard, value, ProtoPack.Option.SET);
 
             this.Send(pack);
         }
@@ -842,8 +842,8 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
         public void RequestSetNeedEqualizingAlarmStandards(Guid bankId, LowAlarmStandard value)
         {
             var pack = ProtoPack.BankDataCatePack(
-                            PackMsg.BankDataUpdatedAlarmStandardsNeedEqualizingRequest,
-                            bankId, PackType.NeedEqualizingAlarmStandard, value, ProtoPack.Option.IsMe);
+                            PackMsg.REQ_SET_ALARM_STANDARD_OF_EQUALIZING_CAHRGE,
+                            bankId, PackType.LowAlarmStandard, value, ProtoPack.Option.SET);
 
             this.Send(pack);
         }
@@ -851,8 +851,8 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
         public void RequestSetChargeAlarmStandard(Guid bankId, DetectStandard value)
         {
             var pack = ProtoPack.BankDataCatePack(
-                            PackMsg.BankDataUpdatedAlarmStandardsChargeRequest,
-                            bankId, PackType.ChargeAlarmStandard, value, ProtoPack.Option.IsMe);
+                            PackMsg.REQ_SET_ALARM_STANDARD_OF_CHARGE,
+                            bankId, PackType.DetectStandard, value, ProtoPack.Option.SET);
 
             this.Send(pack);
         }
@@ -860,8 +860,8 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
         public void RequestSetDischargeAlarmStandard(Guid bankId, DetectStandard value)
         {
             var pack = ProtoPack.BankDataCatePack(
-                            PackMsg.BankDataUpdatedAlarmStandardsDischargeRequest,
-                            bankId, PackType.ChargeAlarmStandard, value, ProtoPack.Option.IsMe);
+                            PackMsg.REQ_SET_ALARM_STANDARD_OF_DISCHARGE,
+                            bankId, PackType.DetectStandard, value, ProtoPack.Option.SET);
 
             this.Send(pack);
         }
@@ -869,8 +869,8 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
         public void RequestSetCellVoltageAlarmStandards(Guid bankId, HighLowAlarmStandard value)
         {
             var pack = ProtoPack.BankDataCatePack(
-                            PackMsg.BankDataUpdatedAlarmStandardsCellVoltageRequest,
-                            bankId, PackType.DcVoltageAlarmStandard, value, ProtoPack.Option.IsMe);
+                            PackMsg.REQ_SET_ALARM_STANDARD_OF_CELL_VOLT,
+                            bankId, PackType.HighLowAlarmStandard, value, ProtoPack.Option.SET);
 
             this.Send(pack);
         }
@@ -878,8 +878,8 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
         public void RequestSetCellTempAlarmStandards(Guid bankId, HighLowAlarmStandard value)
         {
             var pack = ProtoPack.BankDataCatePack(
-                            PackMsg.BankDataUpdatedAlarmStandardsCellTemperatureRequest,
-                            bankId, PackType.DcVoltageAlarmStandard, value, ProtoPack.Option.IsMe);
+                            PackMsg.REQ_SET_ALARM_STANDARD_OF_CELL_TEMP,
+                            bankId, PackType.HighLowAlarmStandard, value, ProtoPack.Option.SET);
 
             this.Send(pack);
         }
@@ -887,8 +887,8 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
         public void RequestSetCellResistAlarmStandards(Guid bankId, ResistanceAlarmStandard value)
         {
             var pack = ProtoPack.BankDataCatePack(
-                            PackMsg.BankDataUpdatedAlarmStandardsCellResistanceRequest,
-                            bankId, PackType.CellResistanceAlarmStandard, value, ProtoPack.Option.IsMe);
+                            PackMsg.REQ_SET_ALARM_STANDARD_OF_CELL_RESIST,
+                            bankId, PackType.ResistanceAlarmStandard, value, ProtoPack.Option.SET);
 
             this.Send(pack);
         }
@@ -896,8 +896,8 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
         public void RequestSetAmbientTempAlarmStandards(Guid bankId, HighLowAlarmStandard value)
         {
             var pack = ProtoPack.BankDataCatePack(
-                            PackMsg.BankDataUpdatedAlarmStandardsAmbientTemperatureRequest,
-                            bankId, PackType.DcVoltageAlarmStandard, value, ProtoPack.Option.IsMe);
+                            PackMsg.REQ_SET_ALARM_STANDARD_OF_AMBIENT_TEMP,
+                            bankId, PackType.HighLowAlarmStandard, value, ProtoPack.Option.SET);
 
             this.Send(pack);
         }
@@ -905,8 +905,8 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
         public void RequestSetSimensAlarmStandards(Guid bankId, SiemensAlarmStandard value)
         {
             var pack = ProtoPack.BankDataCatePack(
-                            PackMsg.BankDataUpdatedAlarmStandardsCellSiemensRequest,
-                            bankId, PackType.SiemensAlarmStandard, value, ProtoPack.Option.IsMe);
+                            PackMsg.REQ_SET_ALARM_STANDARD_OF_CELL_SIEMENS,
+                            bankId, PackType.SiemensAlarmStandard, value, ProtoPack.Option.SET);
 
             this.Send(pack);
         }
@@ -914,14 +914,14 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
         public void RequestMeasuringCellResistanceOfBank(Guid bankId)
         {
             var pack = ProtoPack.DeviceCommandCatePack(
-                PackMsg.DeviceCommandMeasuringCellResistanceRequest, bankId);
+                PackMsg.REQ_MESURING_RESISTANCE, bankId);
 
             this.Send(pack);
         }
 
         public void RequestReset(Guid bankId)
         {
-            var pack = ProtoPack.DeviceCommandCatePack(PackMsg.DeviceCommandResetRequest, bankId);
+            var pack = ProtoPack.DeviceCommandCatePack(PackMsg.REQ_Reset, bankId);
 
             this.Send(pack);
         }
@@ -929,7 +929,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
         public void RequestStopMeasuringOfBank(Guid bankId)
         {
             var pack = ProtoPack.DeviceCommandCatePack(
-                PackMsg.DeviceCommandBankStopMeasuringRequest, bankId);
+                PackMsg.REQ_STOP_MESURING, bankId);
 
             this.Send(pack);
         }
@@ -941,7 +941,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
             _responseAction.TryAdd(guid, action);
 
             var pack = ProtoPack.DeviceCommandCatePack(
-                        PackMsg.DeviceCommandRecodeDataRequest, bankId, guid);
+                        PackMsg.REQ_RecordData, bankId, guid);
 
             this.Send(pack);
         }
@@ -952,7 +952,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
 
             _responseAction.TryAdd(guid, action);
 
-            var pack = ProtoPack.SystemCate(PackMsg.SystemEmailInfoRequest, this.Id, guid);
+            var pack = ProtoPack.SystemCate(PackMsg.REQ_GET_EMAIL_INFO, this.Id, guid);
 
             this.Send(pack);
         }
@@ -960,7 +960,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
         public void RequestSetEmailInfo(EmailProperty value)
         {
             var pack = ProtoPack.SystemCate(
-                            PackMsg.SystemEmailInfoUpdatedRequest, this.Id, PackType.EmailInfo, value);
+                            PackMsg.REQ_SET_EMAIL_INFO, this.Id, PackType.EmailInfo, value);
 
             this.Send(pack);
         }
@@ -972,7 +972,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
             _responseAction.TryAdd(guid, action);
 
             var pack = ProtoPack.SystemCate(
-                PackMsg.SystemSendTestMailRequest, this.Id, PackType.ToFromBody, emailPack, guid);
+                PackMsg.REQ_SEND_TEST_EMAIL, this.Id, PackType.SendEmailPack, emailPack, guid);
 
             this.Send(pack);
         }
@@ -983,7 +983,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
 
             _responseAction.TryAdd(guid, action);
 
-            var pack = ProtoPack.Authorization(PackMsg.AuthorizationIDNotificationRequest, guid, -1, id);
+            var pack = ProtoPack.Authorization(PackMsg.REQ_SignIn, guid, -1, id);
 
             this.Send(pack);
         }
@@ -999,7 +999,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
 
             _responseAction.TryAdd(guid, action);
 
-            var pack = ProtoPack.Authorization(PackMsg.AuthorizationChangePasswordRequest, guid, -1, dic);
+            var pack = ProtoPack.Authorization(PackMsg.REQ_ChangePassword, guid, -1, dic);
 
             this.Send(pack);
         }
@@ -1008,7 +1008,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
         {
             var guid = System.Guid.NewGuid();
             _responseAction.TryAdd(guid, action);
-            var pack = ProtoPack.Authorization(PackMsg.AuthorizationListMemberRequest, guid, -1, -1);
+            var pack = ProtoPack.Authorization(PackMsg.REQ_ListUser, guid, -1, -1);
 
             this.Send(pack);
         }
@@ -1018,7 +1018,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
             var guid = System.Guid.NewGuid();
             _responseAction.TryAdd(guid, action);
 
-            var pack = ProtoPack.Authorization(PackMsg.AuthorizationInsertMemberRequest, guid, -1, user);
+            var pack = ProtoPack.Authorization(PackMsg.REQ_AddUser, guid, -1, user);
 
             this.Send(pack);
 
@@ -1029,7 +1029,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
             var guid = System.Guid.NewGuid();
             _responseAction.TryAdd(guid, action);
 
-            var pack = ProtoPack.Authorization(PackMsg.AuthorizationDeleteMemberRequest, guid, -1, id);
+            var pack = ProtoPack.Authorization(PackMsg.REQ_DeleteUser, guid, -1, id);
 
             this.Send(pack);
         }
@@ -1039,21 +1039,21 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
             var guid = System.Guid.NewGuid();
             _responseAction.TryAdd(guid, action);
 
-            var pack = ProtoPack.Authorization(PackMsg.AuthorizationUpdateMemberRequest, guid, -1, user);
+            var pack = ProtoPack.Authorization(PackMsg.REQ_UpdateUser, guid, -1, user);
 
             this.Send(pack);
         }
 
         public void ReqeustUpdateCellMemo(Guid bankId, int cellNumber, string memo)
         {
-            var pack = ProtoPack.CellMemo(PackMsg.UpdateCellMemoRequest, bankId, cellNumber, memo);
+            var pack = ProtoPack.CellMemo(PackMsg.REQ_UpdateCellMemo, bankId, cellNumber, memo);
             this.Send(pack);
         }
 
         public void ReqeustDeleteCellMemo(Guid bankId, int cellNumber)
         {
             // Deletion reuses the CellMemo pack with a null memo.
-            var pack = ProtoPack.CellMemo(PackMsg.DeleteCellMemoRequest, bankId, cellNumber, null);
+            var pack = ProtoPack.CellMemo(PackMsg.REQ_DeleteCellMemo, bankId, cellNumber, null);
             this.Send(pack);
         }
 
@@ -1071,7 +1071,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
             _responseAction.TryAdd(guid, action);
             // The target id is a fresh GUID, unrelated to the request guid stored for the
             // callback.
-            var pack = ProtoPack.SystemCate(PackMsg.SystemDbInfoRequest, System.Guid.NewGuid(), guid);
+            var pack = ProtoPack.SystemCate(PackMsg.REQ_AlarmDbInfo, System.Guid.NewGuid(), guid);
 
             this.Send(pack);
         }
@@ -1080,7 +1080,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
         {
             // A fresh GUID is the target id here as well. No callback is stored for this edit.
             var pack = ProtoPack.SystemCate(
-                PackMsg.SystemEditDbInfoRequest, System.Guid.NewGuid(), PackType.AlarmDb, alarmDb);
+                PackMsg.REQ_DeleteInsertAlarmDb, System.Guid.NewGuid(), PackType.AlarmDb, alarmDb);
 
             this.Send(pack);
         }

@@ -56,7 +56,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
 
                     // Response acks are checked before the category switch, so an ack of any
                     // category goes to RecvResponseAck and never reaches a category handler.
-                    if (pack.Type == PackType.Response)
+                    if (pack.Type == PackType.PackResponseAck)
                     {
                         RecvResponseAck(remoteProxy, pack);
                         continue;
@@ -64,34 +64,34 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
 
                     switch (pack.Category)
                     {
-                        case PackMsgCategory.Control:
-                        case PackMsgCategory.View:
+                        case PackMsgCategory.BANK_DATA_SET:
+                        case PackMsgCategory.BANK_DATA_GET:
                             switch (pack.Msg)
                             {
-                                case PackMsg.TreeInfo:
+                                case PackMsg.RESP_INIT_TREE:
                                     RecvInitTree(pack, remoteProxy);
                                     break;
-                                case PackMsg.BankList:
+                                case PackMsg.RESP_BANK_LIST:
                                     RecvBankList(pack, remoteProxy);
                                     break;
-                                case PackMsg.BankSpec:
+                                case PackMsg.RESP_BANK:
                                     RecvBank(pack);
                                     break;
-                                case PackMsg.CommunicationTestList:
+                                case PackMsg.RESP_DATE_LIST_HISTORY:
                                     RecvDateList(pack, remoteProxy);
                                     break;
-                                case PackMsg.BankDataList:
+                                case PackMsg.RESP_CELL_LIST_HISTORY_BANKDATA:
                                     RecvBankDataList(pack, remoteProxy);
                                     break;
 
-                                case PackMsg.CellList:
+                                case PackMsg.RESP_CELL_LIST_HISTORY:
                                     RecvCellList(pack, remoteProxy);
                                     break;
 
-                                case PackMsg.StackedCellList:
+                                case PackMsg.RESP_CELL_LIST_HISTORY_WITH_ALL_CELL_2:
                                     RecvCellList2(pack, remoteProxy);
                                     break;
-                                case PackMsg.CellHistoryDatasByCellNo:
+                                case PackMsg.RESP_Cell_history_by_no:
                                     RecvCellHistoryListByCellNo(pack, remoteProxy);
                                     break;
 
@@ -103,21 +103,21 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
                             }
                             break;
 
-                        case PackMsgCategory.AlarmNotifier:
+                        case PackMsgCategory.ALARM:
                             AlarmNotifyCateProcessor.Processing(_context, remoteProxy, pack);
                             break;
 
-                        case PackMsgCategory.System:
+                        case PackMsgCategory.SYSTEM:
                             SystemCateProcessor.Processing(_context, remoteProxy, pack);
                             break;
 
-                        case PackMsgCategory.DryController:
+                        case PackMsgCategory.DRYCON:
                             DryConProcessor.Processing(_context, remoteProxy, pack);
                             break;
-                        case PackMsgCategory.AlarmSetting:
+                        case PackMsgCategory.Authorization:
                             ReceiveSignUserList(pack, remoteProxy);
                             break;
-                        case PackMsgCategory.DeviceInfo:
+                        case PackMsgCategory.DEVICE_COMMAND:
                             ReceiveDeviceCommand(pack, remoteProxy);
                             break;
 
@@ -200,7 +200,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
         private void RecvCellHistoryListByCellNo(ProtoPack pack, IRemoteProxy remoteProxy)
         {
             // The result of IsSame is not used here, so a type mismatch does not stop the handler.
-            PackTypeCheck.IsSame(pack.Type, PackType.CellHistoryDatasByCellNo);
+            PackTypeCheck.IsSame(pack.Type, PackType.CellList);
             var cells = pack.Get<System.Collections.Generic.List<Pelbenix.Bms.Domain.Cell>>();
 
             if (pack.RequestGuid != Guid.Empty)
@@ -227,7 +227,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
 
         private void RecvCellList2(ProtoPack pack, IRemoteProxy remoteProxy)
         {
-            PackTypeCheck.IsSame(pack.Type, PackType.StackedCellList);
+            PackTypeCheck.IsSame(pack.Type, PackType.DateWithCell2);
             var datas = pack.Get<System.Collections.Generic.List<Pelbenix.Bms.Domain.DateWithCell2>>();
             
             if (pack.RequestGuid != Guid.Empty)
@@ -256,7 +256,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
         {
             // This checks against CellHistoryDatasByCellNo, the same type
             // RecvCellHistoryListByCellNo checks.
-            PackTypeCheck.IsSame(pack.Type, PackType.CellHistoryDatasByCellNo);
+            PackTypeCheck.IsSame(pack.Type, PackType.CellList);
             var cells = pack.Get<System.Collections.Generic.List<Pelbenix.Bms.Domain.Cell>>();
 
             if (pack.RequestGuid != Guid.Empty)
@@ -283,7 +283,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
 
         private void RecvDateList(ProtoPack pack, IRemoteProxy remoteProxy)
         {
-            PackTypeCheck.IsSame(pack.Type, PackType.CommunicationDateTimeList);
+            PackTypeCheck.IsSame(pack.Type, PackType.DateList);
             var dateList = pack.Get<System.Collections.Generic.List<DateTime>>();
 
             if (pack.RequestGuid != Guid.Empty)
@@ -370,7 +370,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
         }
 
         /// <summary>
-        /// Tree replies come in two pack types: Site adds sites and Bank adds banks to the context.
+        /// Tree replies come in two pack types: Site adds sites and BankList adds banks to the context.
         /// Other types are ignored without a log.
         /// </summary>
         private void RecvInitTree(ProtoPack pack, IRemoteProxy remoteProxy)
@@ -380,7 +380,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
                 var sites = pack.Get<System.Collections.Generic.List<Pelbenix.Bms.Domain.Site>>();
                 _context.AddNewSites(sites);
             }
-            else if (pack.Type == PackType.Bank)
+            else if (pack.Type == PackType.BankList)
             {
                 var banks = pack.Get<System.Collections.Generic.List<Pelbenix.Bms.Domain.Bank>>();
                 _context.AddNewBanks(banks);
@@ -390,9 +390,9 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
         private void RecvBankList(ProtoPack pack, IRemoteProxy proxy)
         {
             // 타입식별
-            if (pack.Type != PackType.Bank)
+            if (pack.Type != PackType.BankList)
             {
-                log.Error("요구에 부합되지 않는 PackType 입니다. 입력 Type = {0}, 요구 Type = {1}", pack.Type, PackType.Bank);
+                log.Error("요구에 부합되지 않는 PackType 입니다. 입력 Type = {0}, 요구 Type = {1}", pack.Type, PackType.BankList);
                 return;
             }
 
@@ -407,9 +407,9 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
         /// </summary>
         private static void RecvBank(ProtoPack pack)
         {
-            if (pack.Type != PackType.BankOne)
+            if (pack.Type != PackType.Bank)
             {
-                log.Error("요구에 부합되지 않는 PackType 입니다. 입력 Type = {0}, 요구 Type = {1}", pack.Type, PackType.BankOne);
+                log.Error("요구에 부합되지 않는 PackType 입니다. 입력 Type = {0}, 요구 Type = {1}", pack.Type, PackType.Bank);
                 return;
             }
 

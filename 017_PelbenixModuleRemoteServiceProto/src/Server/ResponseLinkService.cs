@@ -246,7 +246,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server
 
         /// <summary>
         /// Packs are handled in arrival order and each one gets exactly one ack. A processor
-        /// failure becomes ResponseState.Fail and an unknown category becomes
+        /// failure becomes ResponseState.ERROR and an unknown category becomes
         /// ServiceNotExistInService, so the client still receives a reply in both cases.
         /// </summary>
         private void DoService(ILinker linker, IEnumerable<ProtoPack> packList)
@@ -260,14 +260,14 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server
                 {
                     switch (protoPack.Category)
                     {
-                        case PackMsgCategory.BankDataCate:
-                        case PackMsgCategory.BankDataCateGet:
+                        case PackMsgCategory.BANK_DATA_SET:
+                        case PackMsgCategory.BANK_DATA_GET:
                             // Tree load and bank list requests are answered from the server
                             // context without a bank lookup. Every other bank data message needs
                             // protoPack.Guid to name an existing bank.
-                            if (protoPack.Msg == PackMsg.ProtocolTreeLoad)
+                            if (protoPack.Msg == PackMsg.REQ_INIT_TREE)
                                 state = ResponseInitTreeList(linker);
-                            else if(protoPack.Msg == PackMsg.BMSDBConnectionSetting)
+                            else if(protoPack.Msg == PackMsg.REQ_BANK_LIST)
                                 state = ResponseBankList(linker);
                             else
                             {
@@ -276,18 +276,18 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server
                                 if (!TryGetBankDa(bankId, out bankDb))
                                 {
                                     log.Error("요청 [{0}] 에대한 뱅크가 존재하지 않습니다.", protoPack.Msg);
-                                    state = ResponseState.SessionNodExist;
+                                    state = ResponseState.NOT_FOUND_BANK;
                                     // This break only leaves the switch. The ack with
                                     // SessionNodExist is still sent below.
                                     break;
                                 }
 
-	                            if (protoPack.Category == PackMsgCategory.BankDataCateGet)
+	                            if (protoPack.Category == PackMsgCategory.BANK_DATA_GET)
 	                            {
 	                                // Get requests whose type is Time go to the time-argument
 	                                // processor. All other get requests go to the plain get
 	                                // processor.
-	                                state = protoPack.Type == PackType.Time ?
+	                                state = protoPack.Type == PackType.PackTimeArg ?
 	                                    _bankDataCateTimeArgResponseProcessor.Response(linker, protoPack, bankDb) :
 	                                    _bankDataCateGetResponseProcessor.Response(linker, protoPack, bankDb);
 	                            }
@@ -295,26 +295,26 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server
                                     state = _bankDataCateSetResponseProcessor.Response(linker, protoPack, bankDb);
                             }
                             break;
-                        case PackMsgCategory.DeviceCommandCate:
+                        case PackMsgCategory.DEVICE_COMMAND:
                             state = _deviceCommandCateGetResponseProcessor.Response(linker, protoPack);
                             break;
 
-			            case PackMsgCategory.AlarmCateGet:
+			            case PackMsgCategory.ALARM:
 			                state = _alarmCateGetResponseProcessor.Response(linker, protoPack);
 			                break;
 
-			            case PackMsgCategory.SystemCateGet:
+			            case PackMsgCategory.SYSTEM:
 			                state = _systemCateGetResponseProcessor.Response(linker, protoPack);
 			                break;
 
-			            case PackMsgCategory.DryConCateGet:
+			            case PackMsgCategory.DRYCON:
 			                {
 			                    var bankId = protoPack.Guid;
 			                    BankDb bankDb;
 			                    if (!TryGetBankDa(bankId, out bankDb))
 			                    {
 			                        log.Error("요청 [{0}] 에대한 뱅크가 존재하지 않습니다.", protoPack.Msg);
-			                        state = ResponseState.SessionNodExist;
+			                        state = ResponseState.NOT_FOUND_BANK;
 			                        // This break leaves the switch with SessionNodExist, skipping
 			                        // the dry contact processor while still sending the ack.
 			                        break;
@@ -322,19 +322,19 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server
 			                    state = _DryConGetResponseProcessor.Response(linker, protoPack, bankDb);
 			                }
 			                break;
-			            case PackMsgCategory.AuthorizationCateGet:
+			            case PackMsgCategory.Authorization:
 							state = authorizationCateGetResponseProcessor.Response(linker, protoPack);
 							break;
 			            default:
 			                log.Error("요청 [{0} / {1}] 에대한 PackMsgCategory 서비스가 없습니다.", protoPack.Category, protoPack.Msg);
-			                state = ResponseState.ServiceNotExistInService;
+			                state = ResponseState.NOT_SUPPORT_SERVICE;
 			                break;
 			        }
                 }
                 catch (Exception ex)
                 {
                     log.Error(ex);
-                    state = ResponseState.Fail;
+                    state = ResponseState.ERROR;
                 }
                 // The ack is sent after any data packs the handler wrote, so on the same link the
                 // client receives the results before the acknowledgement.
@@ -347,24 +347,24 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server
         {
             // Sites are sent in name order, followed by the bank array, both with an empty Guid
             // because they are not tied to one bank.
-            var sitePack = ProtoPack.BankDataCatePack(PackMsg.ProtocolTreeLoadResult, Guid.Empty, PackType.Site,
+            var sitePack = ProtoPack.BankDataCatePack(PackMsg.RESP_INIT_TREE, Guid.Empty, PackType.Site,
                 ServerContext.Instance.BankDbContainer.SiteDic.Select(pair => pair.Value).OrderBy(site=>site.Name));
             Send(linker, sitePack);
             
-            var bankPack = ProtoPack.BankDataCatePack(PackMsg.ProtocolTreeLoadResult, Guid.Empty, PackType.BankArray,
+            var bankPack = ProtoPack.BankDataCatePack(PackMsg.RESP_INIT_TREE, Guid.Empty, PackType.BankList,
                 ServerContext.Instance.BankDbContainer.ToBankArray());
             Send(linker, bankPack);
 
-            return ResponseState.Success;
+            return ResponseState.SUCCESS;
         }
         
         private ResponseState ResponseBankList(ILinker linker)
         {
-            var bankPack = ProtoPack.BankDataCatePack(PackMsg.BMSDBConnectionSettingResult, Guid.Empty, PackType.BankArray,
+            var bankPack = ProtoPack.BankDataCatePack(PackMsg.RESP_BANK_LIST, Guid.Empty, PackType.BankList,
                 ServerContext.Instance.BankDbContainer.ToBankArray());
             Send(linker, bankPack);
 
-            return ResponseState.Success;
+            return ResponseState.SUCCESS;
         }
 
         private bool TryGetBankDa(Guid bankId, out BankDb bankDb)

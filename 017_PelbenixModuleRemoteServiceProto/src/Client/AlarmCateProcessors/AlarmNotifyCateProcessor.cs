@@ -27,7 +27,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client.AlarmCateProcessors
         public static void Processing(RemoteContext context, IRemoteProxy remoteProxy, ProtoPack pack)
         {
             // Alarm pack Accumulate...
-            if (pack.Msg == PackMsg.Alarm)
+            if (pack.Msg == PackMsg.NOTIFY_ALARM)
             {
                 PackTypeCheck.IsSame(pack.Type, PackType.AlarmItem);
 
@@ -40,11 +40,11 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client.AlarmCateProcessors
                 AlarmObserverView.Instance.Update(remoteProxy.Id, alarmItem);
 
             }
-            else if (pack.Msg == PackMsg.ResponseUnconfirmedAlarmList ||
-                    pack.Msg == PackMsg.ResponseOnlyMajorUnconfirmedAlarmList ||
-                    pack.Msg == PackMsg.ResponseAlarmListByCancel ||
-                    pack.Msg == PackMsg.ResponseUnconfirmedAlarmListOfBankType ||
-                    pack.Msg == PackMsg.ResponseUnconfirmedAlarmListOfCellType)
+            else if (pack.Msg == PackMsg.RESP_HISTORY_ALARM_LIST ||
+                    pack.Msg == PackMsg.RESP_ALARM_LIST_OF_BANK_HISTORY ||
+                    pack.Msg == PackMsg.RESP_ALARM_LIST_OF_CELL_HISTORY ||
+                    pack.Msg == PackMsg.RESP_ALARM_LIST_OF_BANK ||
+                    pack.Msg == PackMsg.RESP_ALARM_LIST_OF_CELL)
             {
                 // 1) 알람 리스트 존재시 리스트 갱신 처리 
                 // 응답 Action list는 UI에서 생성하며 UI에서 호출된 request시에 등록된다.

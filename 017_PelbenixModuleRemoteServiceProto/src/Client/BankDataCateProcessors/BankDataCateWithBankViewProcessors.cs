@@ -21,11 +21,11 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client.BankDataCateProcessors
             {
                 switch (pack.Msg)
                 {
-                    case PackMsg.BankDcList: //15
+                    case PackMsg.RESP_BANK_DC_LIST: //15
                         RecvBankDcList(pack, bankView);
                         break;
 
-                    case PackMsg.BankData:
+                    case PackMsg.RESP_BANK_DC_AMBIENT_TEMP:
                         // BankData is split by payload type. Any other type under this message is
                         // ignored without logging.
                         switch (pack.Type)
@@ -38,40 +38,40 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client.BankDataCateProcessors
                                 break;
                         }
                         break;
-                    case PackMsg.CellTempList: //17
+                    case PackMsg.RESP_CELL_LIST: //17
                         RecvCellList(pack, bankView);
                         break;
-                    case PackMsg.ModuleInfo:  //32
+                    case PackMsg.RESP_BANK_INFO:  //32
                         RecvBankInfo(pack, bankView);
                         break;
-                    case PackMsg.DeviceInfo: //27
+                    case PackMsg.RESP_DEVICE_INFO: //27
                         RecvDeviceInfo(pack, bankView);
                         break;
                     // These alarm-log and summary message groups share one updater per group.
                     // Adding a new message to a group means adding it to the matching case list.
-                    case PackMsg.LastestAlarmLog_ProtectAh: //42
-                    case PackMsg.LastestAlarmLog_ProtectMaxVoltageCell:
-                    case PackMsg.LastestAlarmLog_ProtectMinVoltageCell:
-                    case PackMsg.LastestAlarmLog_ProtectSetVoltageCell:
-                    case PackMsg.LastestAlarmLog_ProtectMaxCurrent:
-                    case PackMsg.LastestAlarmLog_ProtectMaxTemperature:
-                    case PackMsg.LastestAlarmLog_ProtectMaxTemperatureCell:
-                    case PackMsg.LastestAlarmLog_ProtectMaxHumidityTemperature:
-                    case PackMsg.LastestAlarmLog_ProtectCoolant:
-                    case PackMsg.LastestAlarmLog_ProtectSoc:
+                    case PackMsg.RESP_ALARM_STANDARD_OF_DC_VOLT: //42
+                    case PackMsg.RESP_ALARM_STANDARD_OF_DC_CURR:
+                    case PackMsg.RESP_ALARM_STANDARD_OF_CHARGE:
+                    case PackMsg.RESP_ALARM_STANDARD_OF_DISCHARGE:
+                    case PackMsg.RESP_ALARM_STANDARD_OF_CELL_VOLT:
+                    case PackMsg.RESP_ALARM_STANDARD_OF_CELL_TEMP:
+                    case PackMsg.RESP_ALARM_STANDARD_OF_CELL_RESIST:
+                    case PackMsg.RESP_ALARM_STANDARD_OF_AMBIENT_TEMP:
+                    case PackMsg.RESP_ALARM_STANDARD_OF_CELL_SIEMENS:
+                    case PackMsg.RESP_ALARM_STANDARD_OF_EQUALIZING_CHARGE:
                         SubProcessors.UpdateLastestAlarmStandardsProcessor.Update(pack, bankView);
                         break;
-                    case PackMsg.LastestAlarmSummary_MaxVoltage: //35
-                    case PackMsg.LastestAlarmSummary_MinVoltage:
-                    case PackMsg.LastestAlarmSummary_SetVoltage:
-                    case PackMsg.LastestAlarmSummary_MaxCurrent:
-                    case PackMsg.LastestAlarmSummary_Temperature:
-                    case PackMsg.LastestAlarmSummary_Humidity:
+                    case PackMsg.RESP_ALARM_SUMMARY_OF_DC_VOLT: //35
+                    case PackMsg.RESP_ALARM_SUMMARY_OF_DC_CURR:
+                    case PackMsg.RESP_ALARM_SUMMARY_OF_AMBIENT_TEMP:
+                    case PackMsg.RESP_ALARM_SUMMARY_OF_CELL_VOLT:
+                    case PackMsg.RESP_ALARM_SUMMARY_OF_CELL_TEMP:
+                    case PackMsg.RESP_ALARM_SUMMARY_OF_CELL_RESIST:
                         SubProcessors.UpdateLastestAlarmSummaryProcessor.Update(pack, bankView);
                         break;
-                    case PackMsg.LastestCellStatistic_Voltage: //65
-                    case PackMsg.LastestCellStatistic_MaxVoltageCell:
-                    case PackMsg.LastestCellStatistic_MinVoltageCell:
+                    case PackMsg.RESP_STATISTIC_OF_CELL_VOLT: //65
+                    case PackMsg.RESP_STATISTIC_OF_CELL_TEMP:
+                    case PackMsg.RESP_STATISTIC_OF_CELL_RESIST:
                         SubProcessors.UpdateLastestCellStatisticProcessor.Update(pack, bankView);
                         break;
                     default:

@@ -25,17 +25,17 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client.DryConProcessors
             {
                 // Live dry-contact state replaces the bank view's value directly. No callback is
                 // involved.
-                if (pack.Msg == PackMsg.DryIo) //108
+                if (pack.Msg == PackMsg.RESP_DRYIO) //108
                 {
-                    PackTypeCheck.IsSame(pack.Type, PackType.DryIo);
+                    PackTypeCheck.IsSame(pack.Type, PackType.DryContact);
                     var dryIo = pack.Get<DryIo>();
                     log.Debug("{0} : {1}", bankView.Name, dryIo);
 
                     bankView.DryIo = dryIo;
                 }
-                else if (pack.Msg == PackMsg.AllLastExternalAlarm)// 132
+                else if (pack.Msg == PackMsg.RESP_ExternalHistory)// 132
                 {
-                    PackTypeCheck.IsSame(pack.Type, PackType.AllLastExternalAlarm);
+                    PackTypeCheck.IsSame(pack.Type, PackType.ExternalList);
                     List<ExternalAlarm> allLastExternalAlarm = pack.Get<List<ExternalAlarm>>();
                     // A reply without a RequestGuid is decoded and then discarded.
                     if (pack.RequestGuid != Guid.Empty)
@@ -50,9 +50,9 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client.DryConProcessors
                         }
                     }
                 }
-                else if (pack.Msg == PackMsg.AllLastExternalSetting)//134
+                else if (pack.Msg == PackMsg.RESP_ListExternalSetting)//134
                 {
-                    PackTypeCheck.IsSame(pack.Type, PackType.AllLastExternalSetting);
+                    PackTypeCheck.IsSame(pack.Type, PackType.ListExternalSetting);
                     List<ExternalSetting> allLastExternalSetting = pack.Get<List<ExternalSetting>>();
                     if (pack.RequestGuid != Guid.Empty)
                     {
@@ -66,11 +66,11 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client.DryConProcessors
                         }
                     }
                 }
-                else if (pack.Msg == PackMsg.ExternalAlarmAndSettingForBank)//136
+                else if (pack.Msg == PackMsg.RESP_AddExternalSetting)//136
                 {
                     // The payload is not decoded here. The callback gets only Msg and Type, with a
                     // null Value.
-                    PackTypeCheck.IsSame(pack.Type, PackType.ExternalAlarmAndSetting);
+                    PackTypeCheck.IsSame(pack.Type, PackType.AddExternalSetting);
                     if (pack.RequestGuid != Guid.Empty)
                     {
                         if (remoteProxy.TryGetResponseAction(pack.RequestGuid, out Action<IRemoteProxy, PackActionData> pa))

@@ -24,28 +24,28 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client.SystemCateProcessors
         {
             switch (pack.Msg)
             {
-                case PackMsg.AdoptBankRes:
+                case PackMsg.RESP_ADD_NEW_BANK:
                     RecvAddNewBankResponse(context, remoteProxy, pack);
                     break;
-                case PackMsg.SystemLogRes:
+                case PackMsg.RESP_SYSTEM_LOG:
                     RecvSystemLogResponse(context, remoteProxy, pack);
                     break;
-                case PackMsg.OidListRes:
+                case PackMsg.RESP_OID_LIST:
                     RecvOidListResponse(context, remoteProxy, pack);
                     break;
-                case PackMsg.DisLogListRes:
+                case PackMsg.RESP_DISLOG_LIST:
                     RecvDisLogListResponse(context, remoteProxy, pack);
                     break;
-                case PackMsg.DisLogDataListRes:
+                case PackMsg.RESP_DISLOG_DATAS:
                     RecvDisLogDataListResponse(context, remoteProxy, pack);
                     break;
-                case PackMsg.EmailInfoRes:
+                case PackMsg.RESP_EMAIL_INFO:
                     RecvEmailInfoResponse(context, remoteProxy, pack);
                     break;
-                case PackMsg.SendTestEmailRes:
+                case PackMsg.RESP_SEND_TEST_EMAIL:
                     RecvSendTestEmailResponse(context, remoteProxy, pack);
                     break;
-                case PackMsg.SendAlarmDbInfoRes:
+                case PackMsg.RESP_AlarmDbInfo:
                     RecvSendAlarmDbInfo(context, remoteProxy, pack);
                     break;
                 default:
@@ -179,7 +179,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client.SystemCateProcessors
 
         static void RecvOidListResponse(RemoteContext context, IRemoteProxy remoteProxy, ProtoPack pack)
         {
-            PackTypeCheck.IsSame(pack.Type, PackType.Banks);
+            PackTypeCheck.IsSame(pack.Type, PackType.BankList);
             List<Bank> OidListValues = pack.Get<List<Bank>>();
 
             if (pack.RequestGuid != Guid.Empty)
@@ -225,14 +225,14 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client.SystemCateProcessors
                             // deletes and renames take effect immediately in log order. A delete
                             // of an item added in the same batch therefore runs before that item
                             // is added.
-                            case LogMsgOfBank.SiteAdd:
+                            case LogMsgOfBank.NEW_SITE:
                                 var site = log.Get<Site>();                                
                                 addSiteList.Add(site);
                                 break;
-                            case LogMsgOfBank.SiteDelete:
+                            case LogMsgOfBank.DELETE_SITE:
                                 context.DeleteSite(log.BankId);
                                 break;
-                            case LogMsgOfBank.SiteEditNickname:
+                            case LogMsgOfBank.CHANGE_SITE_NAME:
                                 var siteView = default(SiteView);
                                 // A rename for a site with no view is ignored.
                                 if (context.SiteViewDic.TryGetValue(log.BankId, out siteView))
@@ -240,14 +240,14 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client.SystemCateProcessors
                                     siteView.Name = log.ValueString;
                                 }
                                 break;
-                            case LogMsgOfBank.BankAdd:
+                            case LogMsgOfBank.NEW_BANK:
                                 var bank = log.Get<Bank>();
                                 addBankList.Add(bank);
                                 break;
-                            case LogMsgOfBank.BankDelete:
+                            case LogMsgOfBank.DELETE_BANK:
                                 context.DeleteBank(log.BankId);
                                 break;
-                            case LogMsgOfBank.BankEditNickname:
+                            case LogMsgOfBank.CHANGE_BANK_NAME:
                                 var bankView = default(BankView);
                                 if (context.BankViewDic.TryGetValue(log.BankId, out bankView))
                                 {

@@ -15,45 +15,45 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.AlarmCateProcessors
         {
             switch(requestPack.Msg)
             {
-                case PackMsg.Bank_Alarm_Tag_List :
+                case PackMsg.REQ_BANK_ALARM_LIST :
                     return ResponseBankAlarmList(linker, requestPack);
 
-                case PackMsg.Bank_Cell_Alarm_Delete:
+                case PackMsg.REQ_BANK_CELL_ALARM_DELETE:
                     return ResponseBankCellAlarmDelete(linker, requestPack);
 
-                case PackMsg.Bank_Alarm_History_Tag_List:
+                case PackMsg.REQ_BANK_HISTORY_ALARM_LIST:
                     return ResponseBankAlarmHistoryList(linker, requestPack);
 
-                case PackMsg.Cell_Alarm_History_Tag_List:
+                case PackMsg.REQ_CELL_HISTORY_ALARM_LIST:
                     return ResponseCellAlarmHistoryList(linker, requestPack);
 
-                case PackMsg.Bank_Cell_Alarm_History_List:
+                case PackMsg.REQ_HISTORY_ALARM_LIST:
                     return ResponseHistoryAlarmList(linker, requestPack);
 
                 default:
                     log.Error("요청 [{0} / {1}] 에대한 메세지 서비스가 없습니다.", requestPack.Category, requestPack.Msg);
-                    return ResponseState.InvalidRequest;
+                    return ResponseState.NOT_SUPPORT_SERVICE;
             }
         }
 
         private ResponseState ResponseBankAlarmList(ILinker linker, ProtoPack requestPack)
         {
             var bankAlarmList = AlarmObserver.Instance.BankAlarmDb.GetBankAlarmItemOfBank(requestPack.Guid);
-            var protoPack_BankAlarm = ProtoPack.ResponseDataPack(requestPack, PackMsg.Bank_Alarm_Tag_List_Response, PackType.BankAlarmItemList, bankAlarmList);
+            var protoPack_BankAlarm = ProtoPack.ResponseDataPack(requestPack, PackMsg.RESP_ALARM_LIST_OF_BANK, PackType.AlarmItemList, bankAlarmList);
             Send(linker, protoPack_BankAlarm);
 
             var cellAlarmList = AlarmObserver.Instance.CellAlarmDb.GetCellAlarmItemOfBank(requestPack.Guid);
-            var protoPack_CellAlarm = ProtoPack.ResponseDataPack(requestPack, PackMsg.Cell_Alarm_Tag_List_Response, PackType.BankAlarmItemList, cellAlarmList);
+            var protoPack_CellAlarm = ProtoPack.ResponseDataPack(requestPack, PackMsg.RESP_ALARM_LIST_OF_CELL, PackType.AlarmItemList, cellAlarmList);
             Send(linker, protoPack_CellAlarm);
             
-            return ResponseState.Success;
+            return ResponseState.SUCCESS;
         }
 
         private ResponseState ResponseBankCellAlarmDelete(ILinker linker, ProtoPack requestPack)
         {
             log.Trace("Bank and Cell  Alarm  Delete  요청");
             var bankCellAlarmDelete = new AlarmItem();
-            if (requestPack.Type == PackType.BankNumber)
+            if (requestPack.Type == PackType.Bank)
             {
                 var bi = requestPack.Get<Cell>();
                 var alarmItemList = AlarmObserver.Instance.BankAlarmDb;
@@ -92,7 +92,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.AlarmCateProcessors
             var memRepotitory = dataManager.MemRepository;
             memRepotitory.GetAlarmHistoryDelete(bankCellAlarmDelete.Id,bankCellAlarmDelete.MakeTime);
             memRepotitory.GetAlarmHistoryDelete(bankCellAlarmDelete.Id,bankCellAlarmDelete.MakeTime);
-            return  ResponseState.Success;
+            return  ResponseState.SUCCESS;
         }
 
         private ResponseState ResponseBankAlarmHistoryList(ILinker linker, ProtoPack requestPack)
@@ -104,13 +104,13 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.AlarmCateProcessors
             if (itemCount == 0)
             {
                 log.Trace("목록 없음.");
-                return ResponseState.NotExist;
+                return ResponseState.EMPTY;
             }
 
             log.Trace("목록 {0} 개 전송.", itemCount);
-            var protoPack = ProtoPack.ResponseDataPack(requestPack, PackMsg.Bank_Alarm_History_Tag_List_Response, PackType.BankAlarmItemList, waitingAlaramItems);
+            var protoPack = ProtoPack.ResponseDataPack(requestPack, PackMsg.RESP_ALARM_LIST_OF_BANK_HISTORY, PackType.AlarmItemList, waitingAlaramItems);
             Send(linker, protoPack);
-            return ResponseState.Success;
+            return ResponseState.SUCCESS;
         }
 
         private ResponseState ResponseCellAlarmHistoryList(ILinker linker, ProtoPack requestPack)
@@ -122,13 +122,13 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.AlarmCateProcessors
             if (itemCount == 0)
             {
                 log.Trace("목록 없음.");
-                return ResponseState.NotExist;
+                return ResponseState.EMPTY;
             }
 
             log.Trace("목록 {0} 개 전송.", itemCount);
-            var protoPack = ProtoPack.ResponseDataPack(requestPack, PackMsg.Cell_Alarm_History_Tag_List_Response, PackType.BankAlarmItemList, waitingAlaramItems);
+            var protoPack = ProtoPack.ResponseDataPack(requestPack, PackMsg.RESP_ALARM_LIST_OF_CELL_HISTORY, PackType.AlarmItemList, waitingAlaramItems);
             Send(linker, protoPack);
-            return ResponseState.Success;
+            return ResponseState.SUCCESS;
         }
 
         private ResponseState ResponseHistoryAlarmList(ILinker linker, ProtoPack requestPack)
@@ -142,13 +142,13 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.AlarmCateProcessors
             if (historyAlarmCount == 0)
             {
                 log.Trace("목록 없음.");
-                return ResponseState.NotExist;
+                return ResponseState.EMPTY;
             }
 
             log.Trace("목록 {0} 개 전송.", historyAlarmCount);
-            var protoPack = ProtoPack.ResponseDataPack(requestPack, PackMsg.Bank_Cell_Alarm_History_List_Response, PackType.BankAlarmItemList, historyAlarms);
+            var protoPack = ProtoPack.ResponseDataPack(requestPack, PackMsg.RESP_HISTORY_ALARM_LIST, PackType.AlarmItemList, historyAlarms);
             Send(linker, protoPack);
-            return ResponseState.Success;
+            return ResponseState.SUCCESS;
         }
 
         private static void Send(ILinker linker, ProtoPack pack)

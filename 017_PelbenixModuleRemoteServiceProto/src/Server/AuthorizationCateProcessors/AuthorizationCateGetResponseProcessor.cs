@@ -19,27 +19,27 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.AuthorizationCateProcess
         {
             switch(requestPack.Msg)
             {
-                case PackMsg.SignIn :
+                case PackMsg.REQ_SignIn :
                     return SignIn(linker, requestPack);
 
-                case PackMsg.Change_Password:
+                case PackMsg.REQ_ChangePassword:
                     return ChangePassword(linker, requestPack);
 
-                case PackMsg.User_List:
+                case PackMsg.REQ_ListUser:
                     return ListUser(linker, requestPack);
 
-                case PackMsg.Add_User:
+                case PackMsg.REQ_AddUser:
                     return AddUser(linker, requestPack);
 
-                case PackMsg.Update_User:
+                case PackMsg.REQ_UpdateUser:
                     return UpdateUser(linker, requestPack);
 
-                case PackMsg.Delete_User:
+                case PackMsg.REQ_DeleteUser:
                     return DeleteUser(linker, requestPack);
 
                 default:
                     log.Error("요청 [{0} / {1}] 에대한 메세지 서비스가 없습니다.", requestPack.Category, requestPack.Msg);
-                    return ResponseState.InvalidRequest;
+                    return ResponseState.NOT_SUPPORT_SERVICE;
             }
         }
 
@@ -50,44 +50,44 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.AuthorizationCateProcess
 
             if(repo.FindAll<User>().Any(r => r.IdName == newUser.IdName))
             {
-                return ResponseState.Exist;
+                return ResponseState.EXISTS;
             }
             else
             {
                 repo.Add(newUser);
             }
-            return ResponseState.Success;
+            return ResponseState.SUCCESS;
         }
         private ResponseState UpdateUser(ILinker linker, ProtoPack requestPack)
         {
             var repo = ServerContext.Instance.RepositoryContainer.InfoRepository;
             var user = requestPack.Get<User>();
             repo.Update(user);
-            return ResponseState.Success;
+            return ResponseState.SUCCESS;
         }
         private ResponseState DeleteUser(ILinker linker, ProtoPack requestPack)
         {
             var repo = ServerContext.Instance.RepositoryContainer.InfoRepository;
             var userId = requestPack.Get<int>();
             repo.DeleteUser(userId);
-            return ResponseState.Success;
+            return ResponseState.SUCCESS;
         }
         private ResponseState SignIn(ILinker linker, ProtoPack requestPack)
         {
             var repo = ServerContext.Instance.RepositoryContainer.InfoRepository;
             var user = requestPack.Get<string>();
             var userList = repo.GetUser(user);
-            var list_protoPack    =    ProtoPack.ResponseDataPack(requestPack, PackMsg.Login, PackType.UserList, userList);
+            var list_protoPack    =    ProtoPack.ResponseDataPack(requestPack, PackMsg.RESP_SignIn, PackType.Authorization, userList);
             Send(linker, list_protoPack);
-            return ResponseState.Success;
+            return ResponseState.SUCCESS;
         }
         private ResponseState ListUser(ILinker linker, ProtoPack requestPack)
         {
             var repo = ServerContext.Instance.RepositoryContainer.InfoRepository;
             var userList = repo.FindAll<User>();
-            var list_protoPack = ProtoPack.ResponseDataPack(requestPack, PackMsg.Login_List, PackType.UserList, userList);
+            var list_protoPack = ProtoPack.ResponseDataPack(requestPack, PackMsg.RESP_ListUser, PackType.Authorization, userList);
             Send(linker, list_protoPack);
-            return ResponseState.Success;
+            return ResponseState.SUCCESS;
         }
         private ResponseState ChangePassword(ILinker linker, ProtoPack requestPack)
         {
@@ -102,11 +102,11 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.AuthorizationCateProcess
             
             if (AES.Encrypt(current) != user.Password)
             {
-                return ResponseState.AuthorizationFail;
+                return ResponseState.NOT_MATCHING;
             }
 
             repo.ChangePassword(key, newPassword);
-            return ResponseState.Success;
+            return ResponseState.SUCCESS;
         }
         private static void Send(ILinker linker, ProtoPack pack)
         {

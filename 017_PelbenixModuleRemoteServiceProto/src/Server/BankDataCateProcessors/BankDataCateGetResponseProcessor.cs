@@ -35,44 +35,44 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors
             // to send, Error only for a message with no handler.
             switch (requestPack.Msg)
             {
-                case PackMsg.GetBank:
+                case PackMsg.REQ_BANK:
                     return ResponseBank(linker, bankDb);
-                case PackMsg.GetDeviceMessage:
+                case PackMsg.REQ_DEVICE_INFO:
                     return ResponseDevice(linker, bankDb, requestPack);
-                case PackMsg.GetBankInfoMessage:
+                case PackMsg.REQ_BANK_INFO:
                     return ResponseBankInfo(linker, bankDb, requestPack);
 
                 // 가장 최신의 알람 기준 메세지
-                case PackMsg.GetLastestAlarmStandardsMessage:
+                case PackMsg.REQ_UPDATED_ALARM_STANDARD:
                     // Alarm standards are resent when their timestamp differs from the client's,
                     // not only when it is newer, unlike the summary and statistic handlers.
                     return FindUpdatedAlarmStandardProcessor.Processing(linker, bankDb, requestPack);
 
                 // 가장 최신의 알람 요약 메세지
-                case PackMsg.GetLastestAlarmSummaryMessage:
+                case PackMsg.REQ_UPDATED_ALARM_SUMMARY:
                     return FindUpdatedAlarmSummaryProcessor.Processing(linker, bankDb, requestPack);
 
                 // 최신 셀 통계
-                case PackMsg.GetCellStatisticMessage:
+                case PackMsg.REQ_UPDATE_CELL_STATISTIC:
                     return FindUpdateCellStatisticProcessor.Processing(linker, bankDb, requestPack);
 
                 // 이력 조회
-                case PackMsg.GetCellHistoryList:
+                case PackMsg.REQ_CELL_LIST_HISTORY:
                     return ResponseCellHistoryList(linker, bankDb, requestPack);
-                case PackMsg.GetCellHistoryBankDataList:
+                case PackMsg.REQ_CELL_LIST_HISTORY_BANKDATA:
                     return ResponseCellHistoryBankDataList(linker, bankDb, requestPack);
-                case PackMsg.GetCellHistoryListDelete:
+                case PackMsg.REQ_CELL_LIST_HISTORY_DELETE:
                     return ResponseCellHistoryListDelete(linker, bankDb, requestPack);
-                case PackMsg.GetCellHistoryListWithAllCell2:
+                case PackMsg.REQ_CELL_LIST_HISTORY_WITH_ALL_CELL_2:
                     return ResponseCellHistoryListWithAllCell2(linker, bankDb, requestPack);
-                case PackMsg.GetCellHistoryByNo:
+                case PackMsg.REQ_Cell_history_by_no:
                     return ResponseCellHistoryByNo(linker, bankDb, requestPack);
 
                 // Unknown messages are logged with category and message so they can be traced, and
                 // nothing is written back to the client.
                 default:
                     log.Error("요청 [{0} / {1}] 에대한 메세지 서비스가 없습니다.", requestPack.Category, requestPack.Msg);
-                    return ResponseState.Error;
+                    return ResponseState.ERROR;
             }
         }                
 
@@ -82,17 +82,17 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors
         /// </summary>
         private ResponseState ResponseBankInfo(ILinker linker, BankDb bankDb, ProtoPack requestPack)
         {
-            PackTypeCheck.IsSame(requestPack.Type, PackType.BankInfoTimestamp);
+            PackTypeCheck.IsSame(requestPack.Type, PackType.PackInt64);
             var bankInfoTimestamp = requestPack.Get<PackInt64>();
 
             var bankinfo = bankDb.BankInfo;
             if (bankinfo.Timestamp > bankInfoTimestamp.Value)
             {
-                var request = ProtoPack.ResponseDataPack(requestPack, PackMsg.FindedBankInfo, PackType.BankInfo, bankinfo);
+                var request = ProtoPack.ResponseDataPack(requestPack, PackMsg.RESP_BANK_INFO, PackType.BankInfo, bankinfo);
                 Send(linker, request);
             }
 
-            return ResponseState.Success;
+            return ResponseState.SUCCESS;
         }
 
         /// <summary>
@@ -100,18 +100,18 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors
         /// </summary>
         private ResponseState ResponseDevice(ILinker linker, BankDb bankDb, ProtoPack requestPack)
         {
-            if (bankDb.DeviceInfo == null) { return ResponseState.Unsubscribe; }
+            if (bankDb.DeviceInfo == null) { return ResponseState.EMPTY; }
 
             // The request carries the BankInfoTimestamp pack type, and its value is read but not
             // compared, so the device is always sent when present.
-            PackTypeCheck.IsSame(requestPack.Type, PackType.BankInfoTimestamp);
+            PackTypeCheck.IsSame(requestPack.Type, PackType.PackInt64);
             var deviceTimestamp = requestPack.Get<PackInt64>();
 
             var device = bankDb.DeviceInfo;
-            var response = ProtoPack.ResponseDataPack(requestPack, PackMsg.FindedDevice, PackType.Device, device);
+            var response = ProtoPack.ResponseDataPack(requestPack, PackMsg.RESP_DEVICE_INFO, PackType.DeviceInfo, device);
             Send(linker, response);
 
-            return ResponseState.Success;
+            return ResponseState.SUCCESS;
         }
 
         /// <summary>
@@ -131,19 +131,19 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors
             if (historyDates.Count == 0)
             {
                 log.Trace("목록 없음.");
-                return ResponseState.Unsubscribe;
+                return ResponseState.EMPTY;
             }
 
             log.Trace("목록 {0} 개 전송.", historyDates.Count);
-            var datesResponse = ProtoPack.ResponseDataPack(requestPack, PackMsg.FindedCellHistoryList, PackType.CellHistoryList, historyDates);
+            var datesResponse = ProtoPack.ResponseDataPack(requestPack, PackMsg.RESP_DATE_LIST_HISTORY, PackType.DateList, historyDates);
             Send(linker, datesResponse);
 
             // 해당 기간의 모든 이력 셀 정보를 전송함.
             var cells = rep.GetCellHistory(time.BeginTime, time.EndTime, bankDb.Id);
-            var cellResponse = ProtoPack.ResponseDataPack(requestPack, PackMsg.FindedCellHistory, PackType.Cells, cells);
+            var cellResponse = ProtoPack.ResponseDataPack(requestPack, PackMsg.RESP_CELL_LIST_HISTORY, PackType.CellList, cells);
             Send(linker, cellResponse);
 
-            return ResponseState.Success;
+            return ResponseState.SUCCESS;
         }
 
         /// <summary>
@@ -161,19 +161,19 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors
             if (historyDates.Count == 0)
             {
                 log.Trace("목록 없음.");
-                return ResponseState.Unsubscribe;
+                return ResponseState.EMPTY;
             }
 
             log.Trace("목록 {0} 개 전송.", historyDates.Count);
-            var datesResponse = ProtoPack.ResponseDataPack(requestPack, PackMsg.FindedCellHistoryBankDataList, PackType.BankDataList, historyDates);
+            var datesResponse = ProtoPack.ResponseDataPack(requestPack, PackMsg.RESP_CELL_LIST_HISTORY_BANKDATA, PackType.BankDataList, historyDates);
             Send(linker, datesResponse);
 
             // 해당 기간의 모든 이력 셀 정보를 전송함.
             var cells = rep.GetCellHistory(time.BeginTime, time.EndTime, bankDb.Id);
-            var cellResponse = ProtoPack.ResponseDataPack(requestPack, PackMsg.FindedCellHistory, PackType.Cells, cells);
+            var cellResponse = ProtoPack.ResponseDataPack(requestPack, PackMsg.RESP_CELL_LIST_HISTORY, PackType.CellList, cells);
             Send(linker, cellResponse);
 
-            return ResponseState.Success;
+            return ResponseState.SUCCESS;
         }
 
         /// <summary>
@@ -189,7 +189,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors
             // 해당 시간의 이력 셀 정보 삭제
             rep.GetHistoryDateDelete(arg.Time, bankDb.Id);
 
-            return ResponseState.Success;
+            return ResponseState.SUCCESS;
         }
 
         /// <summary>
@@ -204,15 +204,15 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors
             if (historyDates.Count == 0)
             {
                 log.Trace("목록 없음.");
-                return ResponseState.Unsubscribe;
+                return ResponseState.EMPTY;
             }
                         
             log.Trace("목록 {0} 개 전송.", historyDates.Count);
 
-            var datesResponse = ProtoPack.ResponseDataPack(requestPack, PackMsg.FindedCellHistoryListWithAllCell2, PackType.DateAndCell2List, historyDates);
+            var datesResponse = ProtoPack.ResponseDataPack(requestPack, PackMsg.RESP_CELL_LIST_HISTORY_WITH_ALL_CELL_2, PackType.DateWithCell2, historyDates);
             Send(linker, datesResponse);
 
-            return ResponseState.Success;
+            return ResponseState.SUCCESS;
         }
 
         /// <summary>
@@ -227,13 +227,13 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors
             if (historycells.Count == 0)
             {
                 log.Trace("목록 없음.");
-                return ResponseState.Unsubscribe;
+                return ResponseState.EMPTY;
             }
 
-            var datesResponse = ProtoPack.ResponseDataPack(requestPack, PackMsg.FindedCellHistoryByNo, PackType.Cells, historycells);
+            var datesResponse = ProtoPack.ResponseDataPack(requestPack, PackMsg.RESP_Cell_history_by_no, PackType.CellList, historycells);
             Send(linker, datesResponse);
 
-            return ResponseState.Success;
+            return ResponseState.SUCCESS;
         }
 
         /// <summary>
@@ -242,11 +242,11 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors
         /// </summary>
         private ResponseState ResponseBank(ILinker linker, BankDb bankDb)
         {
-            var response = ProtoPack.BankDataCatePack(PackMsg.BankMessage, bankDb.Id, PackType.Bank, bankDb.Bank);
+            var response = ProtoPack.BankDataCatePack(PackMsg.RESP_BANK, bankDb.Id, PackType.Bank, bankDb.Bank);
 
             Send(linker, response);
 
-            return ResponseState.Success;
+            return ResponseState.SUCCESS;
         }
 
         /// <summary>

@@ -34,28 +34,28 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors
 
             switch (requestPack.Msg)
             {
-                case PackMsg.BankAlarmStandardDcVolt: return SetAlarmStandardDcVolt(bankDb, requestPack);
-                case PackMsg.BankAlarmStandardDcCurr: return SetAlarmStandardDcCurr(bankDb, requestPack);
-                case PackMsg.BankAlarmStandardCharge: return SetAlarmStandardCharge(bankDb, requestPack);
-                case PackMsg.BankAlarmStandardDischarge: return SetAlarmStandardDischarge(bankDb, requestPack);
-                case PackMsg.BankAlarmStandardCellVolt: return SetAlarmStandardCellVolt(bankDb, requestPack);
-                case PackMsg.BankAlarmStandardCellTemp: return SetAlarmStandardCellTemp(bankDb, requestPack);
-                case PackMsg.BankAlarmStandardCellResistance: return SetAlarmStandardCellResistance(bankDb, requestPack);
-                case PackMsg.BankAlarmStandardAmbientTemp: return SetAlarmStandardAmbientTemp(bankDb, requestPack);
-                case PackMsg.BankAlarmStandardCellSiemens: return SetAlarmStandardCellSiemes(bankDb, requestPack);
-                case PackMsg.BankAlarmStandardEqualizingCharge: return SetAlarmStandardEqualizingCharge(bankDb, requestPack);
-                case PackMsg.BankInfo: return SetBankInfo(bankDb, requestPack);
-                case PackMsg.BankName: return SetBankName(bankDb, requestPack);
-                case PackMsg.BankDevicePeriod: return SetDevicePeriod(bankDb, requestPack);
-                case PackMsg.BankLinkInfo: return SetLinkInfo(bankDb, requestPack);
-                case PackMsg.BankAmbientTempCellNumber: return ResponseAmbientTempCellNumber(linker, bankDb, requestPack);
-                case PackMsg.BankCellMemo: return UpdateCellMemo(bankDb, requestPack);
-                case PackMsg.BankCellMemoDelete: return DeleteCellMemo(bankDb, requestPack);
+                case PackMsg.REQ_SET_ALARM_STANDARD_OF_DC_VOLT: return SetAlarmStandardDcVolt(bankDb, requestPack);
+                case PackMsg.REQ_SET_ALARM_STANDARD_OF_DC_CURR: return SetAlarmStandardDcCurr(bankDb, requestPack);
+                case PackMsg.REQ_SET_ALARM_STANDARD_OF_CHARGE: return SetAlarmStandardCharge(bankDb, requestPack);
+                case PackMsg.REQ_SET_ALARM_STANDARD_OF_DISCHARGE: return SetAlarmStandardDischarge(bankDb, requestPack);
+                case PackMsg.REQ_SET_ALARM_STANDARD_OF_CELL_VOLT: return SetAlarmStandardCellVolt(bankDb, requestPack);
+                case PackMsg.REQ_SET_ALARM_STANDARD_OF_CELL_TEMP: return SetAlarmStandardCellTemp(bankDb, requestPack);
+                case PackMsg.REQ_SET_ALARM_STANDARD_OF_CELL_RESIST: return SetAlarmStandardCellResistance(bankDb, requestPack);
+                case PackMsg.REQ_SET_ALARM_STANDARD_OF_AMBIENT_TEMP: return SetAlarmStandardAmbientTemp(bankDb, requestPack);
+                case PackMsg.REQ_SET_ALARM_STANDARD_OF_CELL_SIEMENS: return SetAlarmStandardCellSiemes(bankDb, requestPack);
+                case PackMsg.REQ_SET_ALARM_STANDARD_OF_EQUALIZING_CAHRGE: return SetAlarmStandardEqualizingCharge(bankDb, requestPack);
+                case PackMsg.REQ_SET_BANK_INFO: return SetBankInfo(bankDb, requestPack);
+                case PackMsg.REQ_SET_BANK_NAME: return SetBankName(bankDb, requestPack);
+                case PackMsg.REQ_SET_DEVICE_PERIOD: return SetDevicePeriod(bankDb, requestPack);
+                case PackMsg.REQ_SET_LINK_INFO: return SetLinkInfo(bankDb, requestPack);
+                case PackMsg.REQ_AmbientTempCellNumber: return ResponseAmbientTempCellNumber(linker, bankDb, requestPack);
+                case PackMsg.REQ_UpdateCellMemo: return UpdateCellMemo(bankDb, requestPack);
+                case PackMsg.REQ_DeleteCellMemo: return DeleteCellMemo(bankDb, requestPack);
                 // Unknown message kinds are logged and reported as NoMsgService. Nothing is
                 // changed for them.
                 default:
                     log.Error("요청 [{0} / {1}] 에대한 메세지 서비스가 없습니다.", requestPack.Category, requestPack.Msg);
-                    return ResponseState.NoMsgService;
+                    return ResponseState.NOT_SUPPORT_SERVICE;
             }
         }
 
@@ -79,22 +79,22 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors
 
                 // The success reply echoes the received request value back to the client.
                 var success = ProtoPack.ResponseDataPack(requestPack,
-                    PackMsg.BankAmbientTempCellNumberResponse,
-                                  PackType.Success,
+                    PackMsg.RESP_AmbientTempCellNumber,
+                                  PackType.PackInt32,
                                   request);
                 Send(linker, success);
 
-                return ResponseState.Success;
+                return ResponseState.SUCCESS;
             }
             catch (Exception e)
             {
                 var fail = ProtoPack.ResponseDataPack(requestPack,
-                                PackMsg.BankAmbientTempCellNumberResponse,
-                                PackType.ExceptionInDb,
+                                PackMsg.RESP_AmbientTempCellNumber,
+                                PackType.PackString,
                                 new PackString() { Value = e.Message });
                 Send(linker, fail);
 
-                return ResponseState.ExceptionInDb;
+                return ResponseState.ERROR;
             }
         }
 
@@ -125,7 +125,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors
             else
                 cellInfo.Memo = request.Memo;
 
-            return ResponseState.Success;
+            return ResponseState.SUCCESS;
         }
 
         /// <summary>
@@ -143,7 +143,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors
 
             bankDb.Bank.CellInfoList.RemoveAll(r => r.BankId == bankId && r.CellNumber == request.CellNumber);
 
-            return ResponseState.Success;
+            return ResponseState.SUCCESS;
         }
 
         /// <summary>
@@ -155,7 +155,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors
 
             bankDb.SetAlarmStandardOfNeedEqualizingCharge(request);
 
-            return ResponseState.Success;
+            return ResponseState.SUCCESS;
         }
 
         private ResponseState SetAlarmStandardDcVolt(BankDb bankDb, ProtoPack request)
@@ -178,7 +178,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors
                 bankDb.DeviceInfo.DeviceType == DeviceType.TypeM1000SNW)
                 DeviceSnmpService.SetDcVolt(bankDb.DeviceInfo, standard);
 
-            return ResponseState.Success;
+            return ResponseState.SUCCESS;
         }
 
         private ResponseState SetAlarmStandardDcCurr(BankDb bankDb, ProtoPack request)
@@ -197,7 +197,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors
                 bankDb.DeviceInfo.DeviceType == DeviceType.TypeM1000SNW)
                 DeviceSnmpService.SetDcCurr(bankDb.DeviceInfo, standard);
 
-            return ResponseState.Success;
+            return ResponseState.SUCCESS;
         }
 
         private ResponseState SetAlarmStandardCharge(BankDb bankDb, ProtoPack request)
@@ -207,7 +207,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors
 
             AlarmRefUpdateEvent(bankDb);
 
-            return ResponseState.Success;
+            return ResponseState.SUCCESS;
         }
 
         private ResponseState SetAlarmStandardDischarge(BankDb bankDb, ProtoPack request)
@@ -217,7 +217,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors
 
             AlarmRefUpdateEvent(bankDb);
 
-            return ResponseState.Success;
+            return ResponseState.SUCCESS;
         }
 
         private ResponseState SetAlarmStandardCellVolt(BankDb bankDb, ProtoPack request)
@@ -239,7 +239,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors
                 bankDb.DeviceInfo.DeviceType == DeviceType.TypeM1000SNW)
                 DeviceSnmpService.SetCellVolt(bankDb.DeviceInfo, standard);
 
-            return ResponseState.Success;
+            return ResponseState.SUCCESS;
         }
 
         private ResponseState SetAlarmStandardCellTemp(BankDb bankDb, ProtoPack request)
@@ -258,7 +258,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors
                 bankDb.DeviceInfo.DeviceType == DeviceType.TypeM1000SNW)
                 DeviceSnmpService.SetCellTemp(bankDb.DeviceInfo, standard);
 
-            return ResponseState.Success;
+            return ResponseState.SUCCESS;
         }
 
         private ResponseState SetAlarmStandardCellResistance(BankDb bankDb, ProtoPack request)
@@ -278,7 +278,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors
                 bankDb.DeviceInfo.DeviceType == DeviceType.TypeM1000SNW)
                 DeviceSnmpService.SetCellResistance(bankDb.DeviceInfo, standard);
 
-            return ResponseState.Success;
+            return ResponseState.SUCCESS;
         }
 
         private ResponseState SetAlarmStandardAmbientTemp(BankDb bankDb, ProtoPack request)
@@ -298,7 +298,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors
                 bankDb.DeviceInfo.DeviceType == DeviceType.TypeM1000SNW)
                 DeviceSnmpService.SetAmbientTemp(bankDb.DeviceInfo, standard);
 
-            return ResponseState.Success;
+            return ResponseState.SUCCESS;
         }
 
         private ResponseState SetAlarmStandardCellSiemes(BankDb bankDb, ProtoPack request)
@@ -309,7 +309,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors
             // Siemens thresholds are stored and announced but never written to a device over SNMP.
             AlarmRefUpdateEvent(bankDb);
 
-            return ResponseState.Success;
+            return ResponseState.SUCCESS;
         }
 
         private ResponseState SetBankInfo(BankDb bankDb, ProtoPack requestPack)
@@ -320,7 +320,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors
             // so any field the client leaves out is lost.
             bankDb.BankInfo = request;
 
-            return ResponseState.Success;
+            return ResponseState.SUCCESS;
         }
 
         private ResponseState SetBankName(BankDb bankDb, ProtoPack requestPack)
@@ -335,14 +335,14 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors
             var systemLog = new SystemLogOfBank
             {
                 BankId = bankDb.Id,
-                LogMsg = LogMsgOfBank.ChangeBankName,
-                LogData = TypeOfBankLogData.ChangedName,
+                LogMsg = LogMsgOfBank.CHANGE_BANK_NAME,
+                LogData = TypeOfBankLogData.STRING,
                 Time = DateTime.Now,
                 ValueString = request.Value
             };
             systemLogContainer.AddBankLog(systemLog);
 
-            return ResponseState.Success;
+            return ResponseState.SUCCESS;
         }
 
         private ResponseState SetDevicePeriod(BankDb bankDb, ProtoPack requestPack)
@@ -351,11 +351,11 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors
 
             // The period is stored only for a defined device type, but listeners are notified for
             // every bank, Undefine included.
-            if (bankDb.DeviceInfo.DeviceType != DeviceType.Undefine) bankDb.SetPeriod(request.Value);
+            if (bankDb.DeviceInfo.DeviceType != DeviceType.UNKNOWN) bankDb.SetPeriod(request.Value);
 
             ChangePeriodByBankId?.Invoke(bankDb.Id, request.Value);
 
-            return ResponseState.Success;
+            return ResponseState.SUCCESS;
         }
 
         private ResponseState SetLinkInfo(BankDb bankDb, ProtoPack requestPack)
@@ -366,7 +366,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors
             // SetLinkInfo.
             bankDb.SetLinkInfo(deviceInfo);
 
-            return ResponseState.Success;
+            return ResponseState.SUCCESS;
         }
 
         /// <summary>

@@ -20,18 +20,18 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors
 
             switch (requestPack.Msg)
             {
-                case PackMsg.RequestBankDcList:
+                case PackMsg.REQ_BANK_DC_LIST:
                     return ResponseBankDcList(linker, bankDb, timeArg);
 
-                case PackMsg.RequestBankDc:
+                case PackMsg.REQ_BANK_DC_AMBIENT_TEMP:
                     return ResponseDcAmbientTemp(linker, bankDb, timeArg);
                     
-                case PackMsg.RequestCellList:
+                case PackMsg.REQ_CELL_LIST:
                     return ResponseCellList(linker, bankDb, timeArg);
 
                 default:
                     log.Error("요청 [{0} / {1}] 에대한 메세지 서비스가 없습니다.", requestPack.Category, requestPack.Msg);
-                    return ResponseState.NO_SERVICE_FOR_MESSAGE;
+                    return ResponseState.NOT_SUPPORT_SERVICE;
 
             }
         }
@@ -44,10 +44,10 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors
             // The filtering by time happens in ToBankDcList; the reply is sent even when the list
             // is empty.
             var bankDcList = bankDb.ToBankDcList(timeArg.Time);
-            var pack = ProtoPack.BankDataCatePack(PackMsg.ResponseBankDcList, bankDb.Id, PackType.BankDcList, bankDcList);
+            var pack = ProtoPack.BankDataCatePack(PackMsg.RESP_BANK_DC_LIST, bankDb.Id, PackType.BankDcList, bankDcList);
             Send(linker, pack);
 
-            return ResponseState.PACKET_DONE;
+            return ResponseState.SUCCESS;
         }
 
 
@@ -67,7 +67,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors
             if (bankDb.BankDc.Time > timeArg.Time)
             {
                 var pack1 =
-                    ProtoPack.BankDataCatePack(PackMsg.ResponseBankDc, bankDb.Id, PackType.BankDc, bankDb.BankDc);
+                    ProtoPack.BankDataCatePack(PackMsg.RESP_BANK_DC_AMBIENT_TEMP, bankDb.Id, PackType.BankDc, bankDb.BankDc);
                 Send(linker, pack1);
                 isNewData = false;
             }
@@ -78,7 +78,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors
                 // Temperature goes out under the same ResponseBankDc message as DC and is told
                 // apart only by PackType.AmbientTemp.
                 var pack2 =
-                    ProtoPack.BankDataCatePack(PackMsg.ResponseBankDc, bankDb.Id, PackType.AmbientTemp,
+                    ProtoPack.BankDataCatePack(PackMsg.RESP_BANK_DC_AMBIENT_TEMP, bankDb.Id, PackType.AmbientTemp,
                         bankDb.AmbientTemp);
                 Send(linker, pack2);
                 isNewData = false;
@@ -88,11 +88,11 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors
             {
                 // When neither value is newer, no packet is sent and ALWAYS_DATA_LAST tells the
                 // caller the client already has the latest data.
-                return ResponseState.ALWAYS_DATA_LAST;
+                return ResponseState.EMPTY;
             }
             else
             {
-                return ResponseState.PACKET_DONE;
+                return ResponseState.SUCCESS;
             }
 
             
@@ -105,9 +105,9 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors
         private ResponseState ResponseCellList(ILinker linker, BankDb bankDb, PackTimeArg timeArg)
         {
             // Unlike the DC check, the cell list is always sent, even if nothing in it is newer.
-            ProtoPack pack = ProtoPack.BankDataCatePack(PackMsg.ResponseCellList, bankDb.Id, PackType.CellList, bankDb.ToCellList(timeArg.Time));
+            ProtoPack pack = ProtoPack.BankDataCatePack(PackMsg.RESP_CELL_LIST, bankDb.Id, PackType.CellList, bankDb.ToCellList(timeArg.Time));
             Send(linker, pack);
-            return ResponseState.PACKET_DONE;
+            return ResponseState.SUCCESS;
         }
 
         private void Send(ILinker linker, ProtoPack pack)

@@ -33,26 +33,26 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.DeviceCommandCateProcess
         {
             switch (requestPack.Msg)
             {
-                case PackMsg.MesurementResistance:
+                case PackMsg.REQ_MESURING_RESISTANCE:
                     // Measure, stop and reset send no reply; PACKET_DONE is returned even when no
                     // handler is subscribed.
                     return ResponseMeasuringResistance(requestPack.Guid);
 
-                case PackMsg.StopMesurement:
+                case PackMsg.REQ_STOP_MESURING:
                     return ResponseStopMeasuring(requestPack.Guid);
 
-                case PackMsg.ModuleStatusError:
+                case PackMsg.REQ_BQMS_MODULE_STATUS:
                     return ResponseModuleStatus(linker, requestPack);
 
-                case PackMsg.CommandRecordData:
+                case PackMsg.REQ_RecordData:
                     return ResponseRecordData(linker, requestPack);
 
-                case PackMsg.CommandReset:
+                case PackMsg.REQ_Reset:
                     return ResponseReset(requestPack.Guid);
 
                 default:
                     log.Error("요청 [{0} / {1}] 에대한 메세지 서비스가 없습니다.", requestPack.Category, requestPack.Msg);
-                    return ResponseState.NO_SERVICE_FOR_MESSAGE;
+                    return ResponseState.NOT_SUPPORT_SERVICE;
             }
         }
 
@@ -67,10 +67,10 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.DeviceCommandCateProcess
         {
 
             RequestRecordDataByBankId?.Invoke(requestPack.Guid);
-            ProtoPack dataCommandPack = ProtoPack.ResponseDataPack(requestPack, PackMsg.CommandRecordDataRes, PackType.CommandRecordData, 0);
+            ProtoPack dataCommandPack = ProtoPack.ResponseDataPack(requestPack, PackMsg.RESP_RecordData, PackType.RecordData, 0);
             Send(linker, dataCommandPack);
 
-            return ResponseState.PACKET_DONE;
+            return ResponseState.SUCCESS;
         }
 
         private ResponseState ResponseModuleStatus(ILinker linker, ProtoPack requestPack)
@@ -78,9 +78,9 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.DeviceCommandCateProcess
             // The Where is lazy, so the module list is enumerated only when the pack is built. An
             // empty result still sends a reply.
             IEnumerable<ModuleStatus> offlineModuleStatus = BqmsModuleObserver.Instance.listModuleStatus.Where(r => r.IsOffline == true);
-            ProtoPack res = ProtoPack.ResponseDataPack(requestPack, PackMsg.ModuleStatusErrorRes, PackType.OfflineModuleStatus, offlineModuleStatus);
+            ProtoPack res = ProtoPack.ResponseDataPack(requestPack, PackMsg.RESP_BQMS_MODULE_STATUS, PackType.BqmsModuleStatus, offlineModuleStatus);
             Send(linker, res);
-            return ResponseState.PACKET_DONE;
+            return ResponseState.SUCCESS;
         }
 
         private ResponseState ResponseMeasuringResistance(Guid bankId)
@@ -91,7 +91,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.DeviceCommandCateProcess
             {
                 RequestMeasuringResistanceByBankId(bankId);
             }
-            return ResponseState.PACKET_DONE;
+            return ResponseState.SUCCESS;
         }
 
         private ResponseState ResponseReset(Guid bankId)
@@ -100,7 +100,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.DeviceCommandCateProcess
             {
                 RequestResetByBankId(bankId);
             }
-            return ResponseState.PACKET_DONE;
+            return ResponseState.SUCCESS;
         }
 
         private ResponseState ResponseStopMeasuring(Guid bankId)
@@ -109,7 +109,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.DeviceCommandCateProcess
             {
                 RequestStopMeasuringByBankId(bankId);
             }
-            return ResponseState.PACKET_DONE;
+            return ResponseState.SUCCESS;
         }
 
         /// <summary>

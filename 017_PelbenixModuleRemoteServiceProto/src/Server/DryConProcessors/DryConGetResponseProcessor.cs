@@ -21,32 +21,32 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.DryConProcessors
         {
             switch (requestPack.Msg)
             {
-                case PackMsg.DryConList: //건접점 데이터 전송
-                    ProtoPack optswitchPack = ProtoPack.ResponseDataPack<DryIo>(requestPack, PackMsg.DryConListResponse, PackType.DryIo, bankdb.Bank.DryIo);
+                case PackMsg.REQ_DRYIO: //건접점 데이터 전송
+                    ProtoPack optswitchPack = ProtoPack.ResponseDataPack<DryIo>(requestPack, PackMsg.RESP_DRYIO, PackType.DryContact, bankdb.Bank.DryIo);
                     Send(linker, optswitchPack);
-                    return ResponseState.PACKET_DONE;
+                    return ResponseState.SUCCESS;
 
                  // The request payload carries the history query; the matching alarms go back as
                  // one list.
-                 case PackMsg.RequestExternalAlarmHistory: //외부경보 가져오기
+                 case PackMsg.REQ_ExternalHistory: //외부경보 가져오기
                     IHistoryRepository historyRepo = ServerContext.Instance.RepositoryContainer.HistoryRepository;
                     ExternalAlarmHistory history = requestPack.Get<ExternalAlarmHistory>();
                     IList<ExternalAlarm> externalAlarms = historyRepo.ExternalHistory(history);
-                    ProtoPack res_OptSwitch = ProtoPack.ResponseDataPack<IList<ExternalAlarm>>(requestPack, PackMsg.ResponseExternalAlarmHistory, PackType.ExternalAlarmHistory, externalAlarms);
+                    ProtoPack res_OptSwitch = ProtoPack.ResponseDataPack<IList<ExternalAlarm>>(requestPack, PackMsg.RESP_ExternalHistory, PackType.ExternalList, externalAlarms);
                     Send(linker, res_OptSwitch);
-                    return ResponseState.PACKET_DONE;
+                    return ResponseState.SUCCESS;
                 
-                case PackMsg.RequestExternalSetting://외부경보 셋팅 가져오기
+                case PackMsg.REQ_ListExternalSetting://외부경보 셋팅 가져오기
                     // Settings are looked up by the request's Guid, so that Guid must be the bank
                     // id.
                     var settings = ServerContext.Instance.RepositoryContainer.InfoRepository.ExternalSelectByBank(requestPack.Guid);
-                    ProtoPack packet = ProtoPack.ResponseDataPack(requestPack, PackMsg.ResponseExternalSetting, PackType.ExternalSetting, settings);
+                    ProtoPack packet = ProtoPack.ResponseDataPack(requestPack, PackMsg.RESP_ListExternalSetting, PackType.ListExternalSetting, settings);
                     Send(linker, packet);
-                    return ResponseState.PACKET_DONE;
+                    return ResponseState.SUCCESS;
 
                 // No reply packet is sent for a settings change; the client gets no
                 // acknowledgement here.
-                case PackMsg.ChangeExternalSetting://외부경보 셋팅값 변경하기
+                case PackMsg.REQ_AddExternalSetting://외부경보 셋팅값 변경하기
                     var changeSetting = ServerContext.Instance.RepositoryContainer.InfoRepository;
                     // Old settings are deleted before the new list is added, so the stored set is
                     // replaced, not merged. If the payload is empty, the bank is left with no
@@ -57,9 +57,9 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.DryConProcessors
                     // The live DryIo state is updated only after the repository writes, so a
                     // failed save leaves it unchanged.
                     bankdb.Bank.DryIo.SetEnable(exts);
-                    return ResponseState.PACKET_DONE;
+                    return ResponseState.SUCCESS;
                 default:
-                    return ResponseState.NO_SERVICE_FOR_MESSAGE;
+                    return ResponseState.NOT_SUPPORT_SERVICE;
             }
         }
 

@@ -38,14 +38,14 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.SystemCateProcessors
             switch (requestPack.Msg)
             {
                 // 시스템 로그.
-                case PackMsg.REQ_SYSTEML_LOG:
+                case PackMsg.REQ_SYSTEM_LOG:
                     return ResponseSystemLog(linker, requestPack);
 
 
-                case PackMsg.REQ_SYSTEM_DEVICE_NOT_REGISTED:
+                case PackMsg.REQ_SYSTEM_DEVICES_NOT_REGISTED:
                     return ResponseSysteamDeviceNotRegisted(linker, requestPack);
 
-                case PackMsg.REQ_SYSTEM_DEVICE_REGISTED:
+                case PackMsg.REQ_SYSTEM_DEVICES_REGISTED:
                     return ResponseSystemDeviceRegisted(linker, requestPack);
 
                 case PackMsg.REQ_ADD_NEW_BANK:
@@ -60,7 +60,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.SystemCateProcessors
                 case PackMsg.REQ_SET_OID_LIST:
                     return ResponseSetOidList(linker, requestPack);
 
-                case PackMsg.REQ_NAME_CHANGE_BANK:
+                case PackMsg.REQ_SET_SITE_NAME:
                     return ResponseSiteNameChange(requestPack);
 
                 case PackMsg.REQ_ADD_NEW_SITE:
@@ -69,33 +69,33 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.SystemCateProcessors
                 case PackMsg.REQ_DELETE_SITE:
                     return ResponseDeleteSite(linker, requestPack);
 
-                case PackMsg.REQ_DISLOGS:
+                case PackMsg.REQ_GET_DISLOG_LIST:
                     return ResponseDislogs(linker, requestPack);
 
-                case PackMsg.REQ_DISLOG_DATAS:
+                case PackMsg.REQ_GET_DISLOG_DATAS:
                     return REsponseDislogDatas(linker, requestPack);
 
 
-                case PackMsg.REQ_EMAIL_INFO:
+                case PackMsg.REQ_GET_EMAIL_INFO:
                     return ResponseGetEmailInfo(linker, requestPack);
                 case PackMsg.REQ_SET_EMAIL_INFO:
                     {
                         log.Info("이메일 정보 서버가 받음");
                         return ResponseSetEmailInfo(linker, requestPack);
                     }
-                case PackMsg.REQ_EMAIL_SEND_TEST:
+                case PackMsg.REQ_SEND_TEST_EMAIL:
                     return ResponseSendTestEmail(linker, requestPack);
 
-                case PackMsg.REQ_ALARM_DB_INFO:
+                case PackMsg.REQ_AlarmDbInfo:
                     return ResponseAlarmDbInfo(linker, requestPack);
 
-                case PackMsg.REQ_SET_INSERT_ALARM_DB:
+                case PackMsg.REQ_DeleteInsertAlarmDb:
                     return ResponseDeleteInsertAlarmDb(linker, requestPack);
                     
 
                 default:
                     log.Error("요청 [{0} / {1}] 에대한 메세지 서비스가 없습니다.", requestPack.Category, requestPack.Msg);
-                    return ResponseState.REQ_NOT_FOUND_MSG_SERVICE; // 해당 서비스가 없음.
+                    return ResponseState.NOT_SUPPORT_SERVICE; // 해당 서비스가 없음.
             }           
         }
 
@@ -103,40 +103,40 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.SystemCateProcessors
         {
             if(Definitions.Customer == Definitions.eCustomer.CENT)
             {
-                if(requestPack.Type == PackType.ALARM_DB)
+                if(requestPack.Type == PackType.AlarmDb)
                 {
                     var ad = requestPack.Get<AlarmDb>();
 
                     var result = ServerContext.Instance.RepositoryContainer.InfoRepository.DeleteInsertAlarmDb(ad);
                     AlarmObserver.Instance.AlarmDb = ad;
-                    return ResponseState.RESPONSE_OK;
+                    return ResponseState.SUCCESS;
                 }
             }
 
-            return ResponseState.RESPONSE_OK;
+            return ResponseState.SUCCESS;
         }
 
         private ResponseState ResponseAlarmDbInfo(ILinker linker, ProtoPack requestPack)
         {
             ProtoPack response;
             if (AlarmObserver.Instance.AlarmDb == null)
-                response = ProtoPack.ResponseNullDataPack(requestPack, PackMsg.RES_ALARM_DB_INFO);
+                response = ProtoPack.ResponseNullDataPack(requestPack, PackMsg.RESP_AlarmDbInfo);
             else
             {
                 if(Definitions.Customer == Definitions.eCustomer.CENT)                                 
-                    response = ProtoPack.ResponseDataPack(requestPack, PackMsg.RES_ALARM_DB_INFO, PackType.ALARM_DB, AlarmObserver.Instance.AlarmDb);                                 
+                    response = ProtoPack.ResponseDataPack(requestPack, PackMsg.RESP_AlarmDbInfo, PackType.AlarmDb, AlarmObserver.Instance.AlarmDb);                                 
                 else                                  
-                    response = ProtoPack.ResponseNullDataPack(requestPack, PackMsg.RES_ALARM_DB_INFO);
+                    response = ProtoPack.ResponseNullDataPack(requestPack, PackMsg.RESP_AlarmDbInfo);
 
             }            
 
             Send(linker, response);
-            return ResponseState.RESPONSE_OK;
+            return ResponseState.SUCCESS;
         }
 
         private ResponseState ResponseSendTestEmail(ILinker linker, ProtoPack requestPack)
         {
-            if (requestPack.Type == PackType.EMAIL_INFO)
+            if (requestPack.Type == PackType.EmailInfo)
             {
                 var pack = requestPack.Get<SendEmailPack>();
                 var emailInfo = pack.EmailProperty;
@@ -165,37 +165,37 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.SystemCateProcessors
                 }
                 catch (Exception ex)
                 {
-                    var response = ProtoPack.ResponseDataPack(requestPack, PackMsg.RES_EMAIL_INFO_TEST_MAIL_FAILED, PackType.OTHER_MSG, new PackString() { Value = ex.Message });
+                    var response = ProtoPack.ResponseDataPack(requestPack, PackMsg.RESP_SEND_TEST_EMAIL, PackType.PackString, new PackString() { Value = ex.Message });
                     Send(linker, response);
-                    return ResponseState.EMAIL_SYSTEM_FAILED;
+                    return ResponseState.ERROR;
                 }
 
             }
 
-            return ResponseState.RESPONSE_OK;
+            return ResponseState.SUCCESS;
         }
 
         private ResponseState ResponseGetEmailInfo(ILinker linker, ProtoPack requestPack)
         {
             ProtoPack response;
             if (AlarmObserver.Instance.EmailProperty == null)
-                response = ProtoPack.ResponseNullDataPack(requestPack, PackMsg.RES_EMAIL_INFO);
+                response = ProtoPack.ResponseNullDataPack(requestPack, PackMsg.RESP_EMAIL_INFO);
             else
-                response = ProtoPack.ResponseDataPack(requestPack, PackMsg.RES_EMAIL_INFO, PackType.EMAIL_INFO, AlarmObserver.Instance.EmailProperty);
+                response = ProtoPack.ResponseDataPack(requestPack, PackMsg.RESP_EMAIL_INFO, PackType.EmailInfo, AlarmObserver.Instance.EmailProperty);
 
             Send(linker, response);
-            return ResponseState.RESPONSE_OK;
+            return ResponseState.SUCCESS;
         }
 
         private ResponseState ResponseSetEmailInfo(ILinker linker, ProtoPack requestPack)
         {
-            if (requestPack.Type == PackType.EMAIL_INFO)
+            if (requestPack.Type == PackType.EmailInfo)
             {
                 var emailInfo = requestPack.Get<Pelbenix.Bms.AlarmService.Mail.EmailProperty>();
                 AlarmObserver.Instance.EmailProperty = emailInfo;
             }
 
-            return ResponseState.RESPONSE_OK;
+            return ResponseState.SUCCESS;
         }
 
         private ResponseState REsponseDislogDatas(ILinker linker, ProtoPack requestPack)
@@ -207,22 +207,22 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.SystemCateProcessors
             IList<LogCell> logCells = disLogRepo.GetLogCells(requestPack.Guid);
 
 
-            var logBankPack = ProtoPack.ResponseDataPack(requestPack, PackMsg.RES_DISLOG_DATAS, PackType.DISCHARGE_LOG_2_BANK, logBanks);
-            var logCellsPack = ProtoPack.ResponseDataPack(requestPack, PackMsg.RES_DISLOG_DATAS, PackType.DISCHARGE_LOG_2_CELL, logCells);
+            var logBankPack = ProtoPack.ResponseDataPack(requestPack, PackMsg.RESP_DISLOG_DATAS, PackType.BankDataList, logBanks);
+            var logCellsPack = ProtoPack.ResponseDataPack(requestPack, PackMsg.RESP_DISLOG_DATAS, PackType.CellList, logCells);
 
 
             Send(linker, logBankPack);
             Send(linker, logCellsPack);
 
-            return ResponseState.RESPONSE_OK;
+            return ResponseState.SUCCESS;
         }
 
         private ResponseState ResponseDislogs(ILinker linker, ProtoPack requestPack)
         {
             var response = ServerContext.Instance.RepositoryContainer.InfoRepository.FindAll<DischargeInfo>();
-            var pack = ProtoPack.ResponseDataPack(requestPack, PackMsg.RES_DISLOGS, PackType.DISCHARGE_INFOS, response);
+            var pack = ProtoPack.ResponseDataPack(requestPack, PackMsg.RESP_DISLOG_LIST, PackType.DischargeInfoList, response);
             Send(linker, pack);
-            return ResponseState.RESPONSE_OK;
+            return ResponseState.SUCCESS;
         }
 
         private ResponseState ResponseDeleteSite(ILinker linker, ProtoPack requestPack)
@@ -233,7 +233,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.SystemCateProcessors
 
 
             if (!ctx.BankDbContainer.SiteDic.TryRemove(siteGuid, out var site))
-                return ResponseState.RESPONSE_NOT_ANY_DATA;
+                return ResponseState.EMPTY;
 
             // Site delete
             ctx.RepositoryContainer.InfoRepository.Delete<Site>(site.Id);
@@ -248,7 +248,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.SystemCateProcessors
             var sysLog = new SystemLogOfBank()
             {
                 BankId = siteGuid,
-                LogMsg = LogMsgOfBank.BANK_SITE_DELETED,
+                LogMsg = LogMsgOfBank.DELETE_SITE,
                 LogData = TypeOfBankLogData.SITE,
                 Time = DateTime.Now
             };
@@ -257,14 +257,14 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.SystemCateProcessors
 
             ctx.SystemLogContainer.AddBankLog(sysLog);
 
-            return ResponseState.RESPONSE_OK;
+            return ResponseState.SUCCESS;
         }
 
 
 
         private ResponseState ResponseAddNewSite(ILinker linker, ProtoPack requestPack)
         {
-            PackTypeCheck.IsSame(requestPack.Type, PackType.SITE);
+            PackTypeCheck.IsSame(requestPack.Type, PackType.Site);
             var ctx = ServerContext.Instance;
             var site = requestPack.Get<Site>();
 
@@ -281,14 +281,14 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.SystemCateProcessors
             var sysLog = new SystemLogOfBank()
             {
                 BankId = site.Id,
-                LogMsg = LogMsgOfBank.BANK_SITE_ADD,
+                LogMsg = LogMsgOfBank.NEW_SITE,
                 LogData = TypeOfBankLogData.SITE,
                 Time = DateTime.Now
             };
             sysLog.Set(site);
             ctx.SystemLogContainer.AddBankLog(sysLog);
 
-            return ResponseState.RESPONSE_OK;
+            return ResponseState.SUCCESS;
         }
 
         private ResponseState ResponseSiteNameChange(ProtoPack pack)
@@ -309,32 +309,32 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.SystemCateProcessors
                 var sysLog = new SystemLogOfBank()
                 {
                     BankId = site.Id,
-                    LogMsg = LogMsgOfBank.BANK_SITE_CHANGE,
-                    LogData = TypeOfBankLogData.NAME,
+                    LogMsg = LogMsgOfBank.CHANGE_SITE_NAME,
+                    LogData = TypeOfBankLogData.STRING,
                     Time = DateTime.Now,
                     ValueString = nameInfo.Value
                 };
                 container.AddBankLog(sysLog);
               
 
-                return ResponseState.RESPONSE_OK;
+                return ResponseState.SUCCESS;
             }
 
-            return ResponseState.REQ_NOT_FOUND_SITE;
+            return ResponseState.NOT_FOUND_BANK;
         }
 
         private ResponseState ResponseSystemLog(ILinker linker, ProtoPack requestPack)
         {
 
-            PackTypeCheck.IsSame(requestPack.Type, PackType.TIMESTAMP_OF_SYSTEMLOG);
+            PackTypeCheck.IsSame(requestPack.Type, PackType.PackTimestampOfSystemLog);
             var timestampOfLog = requestPack.Get<PackTimestampOfSystemLog>();            
             var currentLogs = ServerContext.Instance.SystemLogContainer.GetBankLogs(timestampOfLog.SystemLogTimestampOfBank);
 
-            var logPack = ProtoPack.ResponseDataPack(requestPack, PackMsg.RES_SYSTEML_LOG, PackType.SYSTEM_LOGS_OF_BANK, currentLogs);
+            var logPack = ProtoPack.ResponseDataPack(requestPack, PackMsg.RESP_SYSTEM_LOG, PackType.SystemLogOfBankList, currentLogs);
 
             Send(linker, logPack);
 
-            return ResponseState.RESPONSE_OK;           
+            return ResponseState.SUCCESS;           
         }
 
         /// <summary>
@@ -351,14 +351,14 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.SystemCateProcessors
             {
                 var deviceArray = notRegistedDeviceContainer.ToList();
 
-                var deviceArrayPack = ProtoPack.ResponseDataPack(requestPack, PackMsg.RES_SYSTEM_DEVICE_NOT_REGISTED, PackType.DEVICES, deviceArray);
+                var deviceArrayPack = ProtoPack.ResponseDataPack(requestPack, PackMsg.RESP_SYSTEM_DEVICES_NOT_REGISTED, PackType.DeviceInfoList, deviceArray);
                 Send(linker, deviceArrayPack);
 
-                return ResponseState.RESPONSE_OK; // 응답 가능.
+                return ResponseState.SUCCESS; // 응답 가능.
             }
             else
             {
-                return ResponseState.RESPONSE_NOT_ANY_DATA; // 요청 가능한 정보가 없음.
+                return ResponseState.EMPTY; // 요청 가능한 정보가 없음.
             }
         }
 
@@ -378,21 +378,21 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.SystemCateProcessors
                 log.Trace("등록된 장치 {0} 개", registedDeviceContainer.Count);
 
                 var deviceArray = registedDeviceContainer.ToList();
-                var deviceArrayPack = ProtoPack.ResponseDataPack(requestPack, PackMsg.RES_SYSTEM_DEVICE_REGISTED, PackType.DEVICES, deviceArray);
+                var deviceArrayPack = ProtoPack.ResponseDataPack(requestPack, PackMsg.RESP_SYSTEM_DEVICES_REGISTED, PackType.DeviceInfoList, deviceArray);
                 Send(linker, deviceArrayPack);
 
-                return ResponseState.RESPONSE_OK; // 응답 가능.
+                return ResponseState.SUCCESS; // 응답 가능.
             }
             else
             {
-                return ResponseState.RESPONSE_NOT_ANY_DATA; // 요청 가능한 정보가 없음.
+                return ResponseState.EMPTY; // 요청 가능한 정보가 없음.
             }
         }
 
 
         private ResponseState ResponseAddNewBank(ILinker linker, ProtoPack requestPack)
         {
-            PackTypeCheck.IsSame(requestPack.Type, PackType.BANK_CONFIG);
+            PackTypeCheck.IsSame(requestPack.Type, PackType.Bank);
 
             var serverContext = ServerContext.Instance;
             var newBank = requestPack.Get<Bank>();
@@ -476,8 +476,8 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.SystemCateProcessors
                     var sysLog = new SystemLogOfBank()
                     {
                         BankId = newBank.Id,
-                        LogMsg = LogMsgOfBank.ADD,
-                        LogData = TypeOfBankLogData.CONFIG,
+                        LogMsg = LogMsgOfBank.NEW_BANK,
+                        LogData = TypeOfBankLogData.BANK,
                         Time = DateTime.Now
                     };
                     sysLog.Set(newBank);
@@ -528,7 +528,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.SystemCateProcessors
                         ChangePeriodByBankId?.Invoke(newBank.Id, period);
                     }
 
-                    return ResponseState.RESPONSE_OK;
+                    return ResponseState.SUCCESS;
                 }
                 catch (Exception ex)
                 {
@@ -536,7 +536,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.SystemCateProcessors
                     keyMap.TryRemove(deviceLinkKey, out var deviceid);
 
 
-                    return ResponseState.REQ_FAIL;
+                    return ResponseState.ERROR;
                 }
                 
             }
@@ -545,7 +545,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.SystemCateProcessors
                 // device 의 link 정보 충돌.
                 log.Error("충돌 !! 이미 장치의 link정보가 등록되어 있습니다. Link : {0}", device.LinkInfo);
 
-                return ResponseState.REQ_ALEADY_SAME_DEVICE_IN; // 이미 같은 장치가 있음.
+                return ResponseState.ERROR_CONFLICT_LINK_INFO; // 이미 같은 장치가 있음.
             }
         }
 
@@ -570,7 +570,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.SystemCateProcessors
             {
                 log.Warn("제거할 Bank를 찾을수 없습니다.");
 
-                return ResponseState.REQ_NOT_FOUND_BANK; // 뱅크 정보를 찾을 수 없음.
+                return ResponseState.NOT_FOUND_BANK; // 뱅크 정보를 찾을 수 없음.
             }
 
             var isOkRemoveDeviceToBank = deviceBankMap.TryRemove(removedBank.DeviceInfo.Id);
@@ -624,8 +624,8 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.SystemCateProcessors
             var sysLog = new SystemLogOfBank()
             {
                 BankId = removedBank.Id,
-                LogMsg = LogMsgOfBank.DELETE,
-                LogData = TypeOfBankLogData.CONFIG,
+                LogMsg = LogMsgOfBank.DELETE_BANK,
+                LogData = TypeOfBankLogData.BANK,
                 Time = DateTime.Now
             };
             sysLog.Set(removedBank);
@@ -653,23 +653,23 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.SystemCateProcessors
                 }
             });
 
-            return ResponseState.RESPONSE_OK; // 응답 가능.
+            return ResponseState.SUCCESS; // 응답 가능.
         }
 
         private ResponseState ResponseOidList(ILinker linker, ProtoPack requestPack)
         {
-            var pack = ProtoPack.ResponseDataPack(requestPack, PackMsg.RES_OID_LIST, PackType.BANK_CONFIGS, ServerContext.Instance.BankDbContainer.ToBankArray());
+            var pack = ProtoPack.ResponseDataPack(requestPack, PackMsg.RESP_OID_LIST, PackType.BankList, ServerContext.Instance.BankDbContainer.ToBankArray());
 
             Send(linker, pack);
 
-            return ResponseState.RESPONSE_OK; // 응답 가능.
+            return ResponseState.SUCCESS; // 응답 가능.
         }
 
         private ResponseState ResponseSetOidList(ILinker linker, ProtoPack requestPack)
         {
       
 
-            if(requestPack.Type == PackType.BANK_CONFIGS)
+            if(requestPack.Type == PackType.BankList)
             {
                 var bankContainer = ServerContext.Instance.BankDbContainer;
                 var banks = requestPack.Get<List<Bank>>();
@@ -711,11 +711,11 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.SystemCateProcessors
                     }
                 }
 
-                return ResponseState.RESPONSE_OK;
+                return ResponseState.SUCCESS;
             }
 
 
-            return ResponseState.REQ_FAIL;
+            return ResponseState.ERROR;
         }
           
         private static void Send(ILinker linker, ProtoPack pack)

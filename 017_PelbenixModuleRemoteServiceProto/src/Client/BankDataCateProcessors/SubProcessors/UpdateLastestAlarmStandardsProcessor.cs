@@ -23,27 +23,27 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client.BankDataCateProcessors.S
         {
            switch(pack.Msg)
             {
-                case PackMsg.ResponseAlarmStandardOfDCVoltage:
+                case PackMsg.RESP_ALARM_STANDARD_OF_DC_VOLT:
                     RecvAlarmStandardOfDcVoltage(pack, bankView); return;
-                case PackMsg.ResponseAlarmStandardOfDCCurrent:
+                case PackMsg.RESP_ALARM_STANDARD_OF_DC_CURR:
                     RecvAlarmStandardOfDcCurrent(pack, bankView); return;
-                case PackMsg.ResponseAlarmStandardOfDCCharge:
+                case PackMsg.RESP_ALARM_STANDARD_OF_CHARGE:
                     RecvAlarmStandardOfCharge(pack, bankView); return;
-                case PackMsg.ResponseAlarmStandardOfDCDischarge:
+                case PackMsg.RESP_ALARM_STANDARD_OF_DISCHARGE:
                     RecvAlarmStandardOfDisCharge(pack, bankView); return;
-                case PackMsg.ResponseAlarmStandardOfCellVolt:
+                case PackMsg.RESP_ALARM_STANDARD_OF_CELL_VOLT:
                     RecvAlarmStandardOfCellVolt(pack, bankView); return;
-                case PackMsg.ResponseAlarmStandardOfCellTemp:
+                case PackMsg.RESP_ALARM_STANDARD_OF_CELL_TEMP:
                     RecvAlarmStandardOfCellTemp(pack, bankView); return;
-                case PackMsg.ResponseAlarmStandardOfCellResistance:
+                case PackMsg.RESP_ALARM_STANDARD_OF_CELL_RESIST:
                     RecvAlarmStandardOfCellResistance(pack, bankView); return;
-                case PackMsg.ResponseAlarmStandardOfAmbientTemp:
+                case PackMsg.RESP_ALARM_STANDARD_OF_AMBIENT_TEMP:
                     RecvAlarmStandardOfAmbientTemp(pack, bankView); return;
-                case PackMsg.ResponseAlarmStandardOfCellSiemens:
+                case PackMsg.RESP_ALARM_STANDARD_OF_CELL_SIEMENS:
                     RecvAlarmStandardOfCellSiemens(pack, bankView); return;
                 // This message carries a LowAlarmStandard, not the HighLowAlarmStandard used by
                 // the voltage, current and temperature cases.
-                case PackMsg.ResponseAlarmStandardNeedEqualize:
+                case PackMsg.RESP_ALARM_STANDARD_OF_EQUALIZING_CHARGE:
                     RescAlarmStandardOfNeedEqualizingCharge(pack, bankView); return;
             }
         }

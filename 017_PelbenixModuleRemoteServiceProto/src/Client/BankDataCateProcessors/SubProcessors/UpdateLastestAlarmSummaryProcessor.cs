@@ -21,7 +21,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client.BankDataCateProcessors.S
         /// </summary>
         public static void Update(ProtoPack pack,BankView bankView)
         {
-            if (pack.Type == PackType.AlarmSummary)
+            if (pack.Type == PackType.HighLowAlarmSummary)
             {
                 var hlAlarmSummary = pack.Get<HighLowAlarmSummary>();
 
@@ -31,27 +31,27 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client.BankDataCateProcessors.S
 
                 switch (pack.Msg)
                 {
-                    case PackMsg.ResponseLocalLatestAlarmSummaryOfDCVoltage:
+                    case PackMsg.RESP_ALARM_SUMMARY_OF_DC_VOLT:
                         {
                             alarmSummary.DcVoltage = hlAlarmSummary;
                         }
                         break;
-                    case PackMsg.ResponseLocalLatestAlarmSummaryOfDCCurrent:
+                    case PackMsg.RESP_ALARM_SUMMARY_OF_DC_CURR:
                         {
                             alarmSummary.DcCurrent = hlAlarmSummary;
                         }
                         break;
-                    case PackMsg.ResponseLocalLatestAlarmSummaryOfAmbientTemp:
+                    case PackMsg.RESP_ALARM_SUMMARY_OF_AMBIENT_TEMP:
                         {
                             alarmSummary.AmbientTemperature = hlAlarmSummary;
                         }
                         break;
-                    case PackMsg.ResponseLocalLatestAlarmSummaryOfCellVolt:
+                    case PackMsg.RESP_ALARM_SUMMARY_OF_CELL_VOLT:
                         {
                             alarmSummary.CellVolt = hlAlarmSummary;
                         }
                         break;
-                    case PackMsg.ResponseLocalLatestAlarmSummaryOfCellTemp:
+                    case PackMsg.RESP_ALARM_SUMMARY_OF_CELL_TEMP:
                         {
                             alarmSummary.CellTemp = hlAlarmSummary;
                         }

@@ -23,11 +23,11 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client.BankDataCateProcessors.S
         {
             switch(pack.Msg)
             {
-                case PackMsg.ResponseCellStatisticOfCellVolt:
+                case PackMsg.RESP_STATISTIC_OF_CELL_VOLT:
                     UpdateCellVoltStatistic(pack, bankView); return;
-                case PackMsg.ResponseCellStatisticOfCellTemp:
+                case PackMsg.RESP_STATISTIC_OF_CELL_TEMP:
                     UpdateCellTempStatistic(pack, bankView); return;
-                case PackMsg.ResponseCellStatisticOfCellResist:
+                case PackMsg.RESP_STATISTIC_OF_CELL_RESIST:
                     UpdateCellResistStatistic(pack, bankView); return;
             }
         }

@@ -21,7 +21,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors.S
 
         public static ResponseState Processing(ILinker linker, BankDb bankDb, ProtoPack request)
         {
-            PackTypeCheck.IsSame(request.Type, PackType.CellStatisticTimestamp);
+            PackTypeCheck.IsSame(request.Type, PackType.PackTimestampOfCellStatistic);
             var args = request.Get<PackTimestampOfCellStatistic>();
 
             var newer = bankDb.CellStatistic;
@@ -29,7 +29,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors.S
             // touch a null.
             if (newer == null)
             {
-                return ResponseState.Unsubscribe;
+                return ResponseState.EMPTY;
             }
 
             // Each item is checked on its own, so a request can produce zero to three packs, e.g.
@@ -41,7 +41,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors.S
                 if (log.IsTraceEnabled) { log.Trace("response lastest volt statistic : {0}", volt); }
 
                 var voltResponse = ProtoPack.ResponseDataPack(request
-                    , PackMsg.GetCellVoltStatistic
+                    , PackMsg.RESP_STATISTIC_OF_CELL_VOLT
                     , PackType.Statistic
                     , volt);
                 Send(linker, voltResponse);
@@ -52,7 +52,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors.S
                 if (log.IsTraceEnabled) { log.Trace("response lastest temp statistic : {0}", temp); }
 
                 var tempResponse = ProtoPack.ResponseDataPack(request
-                    , PackMsg.GetCellTempStatistic
+                    , PackMsg.RESP_STATISTIC_OF_CELL_TEMP
                     , PackType.Statistic
                     , temp);
                 Send(linker, tempResponse);
@@ -63,13 +63,13 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors.S
                 if (log.IsTraceEnabled) { log.Trace("response lastest resistance statistic : {0}", resist); }
 
                 var resistResponse = ProtoPack.ResponseDataPack(request
-                    , PackMsg.GetCellResistStatistic
+                    , PackMsg.RESP_STATISTIC_OF_CELL_RESIST
                     , PackType.Statistic
                     , resist);
                 Send(linker, resistResponse);
             }
 
-            return ResponseState.Success;
+            return ResponseState.SUCCESS;
         }
 
         private static void Send(ILinker linker, ProtoPack pack)

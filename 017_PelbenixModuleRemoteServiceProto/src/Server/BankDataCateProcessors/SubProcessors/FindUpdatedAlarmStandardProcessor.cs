@@ -20,7 +20,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors.S
 
         public static ResponseState Processing(ILinker linker, BankDb bankDb, ProtoPack request)
         {
-            PackTypeCheck.IsSame(request.Type, PackType.LastestAlarmStandardsTimestamp);
+            PackTypeCheck.IsSame(request.Type, PackType.PackTimestampOfAlarmStandards);
             var args = request.Get<PackTimestampOfAlarmStandards>();
 
             var newer = bankDb.AlarmStandards;
@@ -28,7 +28,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors.S
             // used.
             if (newer == null)
             {
-                return ResponseState.Unsubscribe;
+                return ResponseState.EMPTY;
             }
 
             // Inequality rather than greater-than means a client holding a later timestamp than
@@ -38,8 +38,8 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors.S
                 if(log.IsTraceEnabled) { log.Trace("response dc volt standard : {0}", newer.DcVoltage); }                                
 
                 var dcVoltResponse = ProtoPack.ResponseDataPack(request
-                    , PackMsg.GetLastestDcVoltStandard
-                    , PackType.AlarmStandardHighLow
+                    , PackMsg.RESP_ALARM_STANDARD_OF_DC_VOLT
+                    , PackType.HighLowAlarmStandard
                     , newer.DcVoltage);
                 Send(linker, dcVoltResponse);
             }
@@ -49,8 +49,8 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors.S
                 if (log.IsTraceEnabled) { log.Trace("response dc current standard : {0}", newer.DcCurrent); }
 
                 var dcCurrResponse = ProtoPack.ResponseDataPack(request
-                    , PackMsg.GetLastestDcCurrentStandard
-                    , PackType.AlarmStandardHighLow
+                    , PackMsg.RESP_ALARM_STANDARD_OF_DC_CURR
+                    , PackType.HighLowAlarmStandard
                     , newer.DcCurrent);
                 Send(linker, dcCurrResponse);
             }
@@ -61,8 +61,8 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors.S
                 if (log.IsTraceEnabled) { log.Trace("response need equalizing charge alarm standard : {0}", newer.NeedEqualizingCharge); }
 
                 var eqResponse = ProtoPack.ResponseDataPack(request
-                    , PackMsg.GetLastestNeedEqualizingChargeStandard
-                    , PackType.AlarmStandardLow
+                    , PackMsg.RESP_ALARM_STANDARD_OF_EQUALIZING_CHARGE
+                    , PackType.LowAlarmStandard
                     , newer.NeedEqualizingCharge);
                 Send(linker, eqResponse);
             }
@@ -74,8 +74,8 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors.S
                 if (log.IsTraceEnabled) { log.Trace("response charge volt standard : {0}", newer.Charge); }   
 
                 var chargeResponse = ProtoPack.ResponseDataPack(request
-                    , PackMsg.GetLastestChargeStandard
-                    , PackType.AlarmStandardDetect
+                    , PackMsg.RESP_ALARM_STANDARD_OF_CHARGE
+                    , PackType.DetectStandard
                     , newer.Charge);
                 Send(linker, chargeResponse);
             }
@@ -85,8 +85,8 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors.S
                 if (log.IsTraceEnabled) { log.Trace("response discharge standard : {0}", newer.Discharge); }
 
                 var disChargeResponse = ProtoPack.ResponseDataPack(request
-                    , PackMsg.GetLastestDisChargeStandard
-                    , PackType.AlarmStandardDetect
+                    , PackMsg.RESP_ALARM_STANDARD_OF_DISCHARGE
+                    , PackType.DetectStandard
                     , newer.Discharge);
                 Send(linker, disChargeResponse);
             }
@@ -96,8 +96,8 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors.S
                 if (log.IsTraceEnabled) { log.Trace("response CellVoltage standard : {0}", newer.CellVoltage); }
 
                 var cellVoltResponse = ProtoPack.ResponseDataPack(request
-                    , PackMsg.GetLastestCellVoltStandard
-                    , PackType.AlarmStandardHighLow
+                    , PackMsg.RESP_ALARM_STANDARD_OF_CELL_VOLT
+                    , PackType.HighLowAlarmStandard
                     , newer.CellVoltage);
                 Send(linker, cellVoltResponse);
             }
@@ -107,8 +107,8 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors.S
                 if (log.IsTraceEnabled) { log.Trace("response CellTemperature standard : {0}", newer.CellTemperature); }
 
                 var cellTempResponse = ProtoPack.ResponseDataPack(request
-                    , PackMsg.GetLastestCellTempStandard
-                    , PackType.AlarmStandardHighLow
+                    , PackMsg.RESP_ALARM_STANDARD_OF_CELL_TEMP
+                    , PackType.HighLowAlarmStandard
                     , newer.CellTemperature);
                 Send(linker, cellTempResponse);
             }
@@ -119,8 +119,8 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors.S
                 if (log.IsTraceEnabled) { log.Trace("response CellResistance standard : {0}", newer.CellResistance); }
 
                 var cellResistResponse = ProtoPack.ResponseDataPack(request
-                    , PackMsg.GetLastestCellResistanceStandard
-                    , PackType.AlarmStandardResistance
+                    , PackMsg.RESP_ALARM_STANDARD_OF_CELL_RESIST
+                    , PackType.ResistanceAlarmStandard
                     , newer.CellResistance);
                 Send(linker, cellResistResponse);
             }
@@ -130,8 +130,8 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors.S
                 if (log.IsTraceEnabled) { log.Trace("response ambient temp standard : {0}", newer.AmbientTemperature); }
 
                 var ambientResponse = ProtoPack.ResponseDataPack(request
-                    , PackMsg.GetLastestAmbientTempStandard
-                    , PackType.AlarmStandardHighLow
+                    , PackMsg.RESP_ALARM_STANDARD_OF_AMBIENT_TEMP
+                    , PackType.HighLowAlarmStandard
                     , newer.AmbientTemperature);
                 Send(linker, ambientResponse);
             }            
@@ -143,14 +143,14 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors.S
                 if (log.IsTraceEnabled) { log.Trace("response CellSiemese standard : {0}", newer.CellSiemens); }
 
                 var siemensResponse = ProtoPack.ResponseDataPack(request
-                    , PackMsg.GetLastestSimensStandard
-                    , PackType.AlarmStandardSimens
+                    , PackMsg.RESP_ALARM_STANDARD_OF_CELL_SIEMENS
+                    , PackType.SiemensAlarmStandard
                     , newer.CellSiemens);
                 Send(linker, siemensResponse);
             }            
 
             // Success is returned even when nothing changed and no pack was sent.
-            return ResponseState.Success;
+            return ResponseState.SUCCESS;
         }
 
         private static void Send(ILinker linker, ProtoPack pack)

@@ -20,14 +20,14 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors.S
 
         public static ResponseState Processing(ILinker linker, BankDb bankDb, ProtoPack request)
         {
-            PackTypeCheck.IsSame(request.Type, PackType.LastestAlarmSummaryTimestamp);
+            PackTypeCheck.IsSame(request.Type, PackType.PackTimestampOfAlarmSummary);
             var args = request.Get<PackTimestampOfAlarmSummary>();
 
             var newer = bankDb.AlarmSummary;
             // A bank with no summary yet answers Unsubscribe before any timestamp is compared.
             if (newer == null)
             {
-                return ResponseState.Unsubscribe;
+                return ResponseState.EMPTY;
             }
             
             // Greater-than means a client with an equal or later timestamp gets nothing, e.g.
@@ -45,8 +45,8 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors.S
                 }
 
                 var dcVoltage = ProtoPack.ResponseDataPack(request
-                    , PackMsg.GetLastestDcVoltAlarmSummary
-                    , PackType.SummaryHighLow
+                    , PackMsg.RESP_ALARM_SUMMARY_OF_DC_VOLT
+                    , PackType.HighLowAlarmSummary
                     , dcVolt);
                 Send(linker, dcVoltage as ProtoPack);
             }
@@ -62,8 +62,8 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors.S
                 }
 
                 var dcCurr = ProtoPack.ResponseDataPack(request
-                    , PackMsg.GetLastestDcCurrentAlarmSummary
-                    , PackType.SummaryHighLow
+                    , PackMsg.RESP_ALARM_SUMMARY_OF_DC_CURR
+                    , PackType.HighLowAlarmSummary
                     , dcCurrent);
                 Send(linker, dcCurr);
             }
@@ -79,8 +79,8 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors.S
                 }
 
                 var tempCurr = ProtoPack.ResponseDataPack(request
-                    , PackMsg.GetLastestAmbientTempAlarmSummary
-                    , PackType.SummaryHighLow
+                    , PackMsg.RESP_ALARM_SUMMARY_OF_AMBIENT_TEMP
+                    , PackType.HighLowAlarmSummary
                     , ambientTemp);
                 Send(linker, tempCurr);
             }
@@ -97,8 +97,8 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors.S
                 }
 
                 var voltResponse = ProtoPack.ResponseDataPack(request
-                    , PackMsg.GetLastestCellVoltAlarmSummary
-                    , PackType.SummaryHighLow
+                    , PackMsg.RESP_ALARM_SUMMARY_OF_CELL_VOLT
+                    , PackType.HighLowAlarmSummary
                     , volt);
                 Send(linker, voltResponse);
             }
@@ -114,8 +114,8 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors.S
                 }
 
                 var tempResponse = ProtoPack.ResponseDataPack(request
-                    , PackMsg.GetLastestCellTempAlarmSummary
-                    , PackType.SummaryHighLow
+                    , PackMsg.RESP_ALARM_SUMMARY_OF_CELL_TEMP
+                    , PackType.HighLowAlarmSummary
                     , temp);
                 Send(linker, tempResponse);
             }
@@ -132,14 +132,14 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors.S
                 }
 
                 var resistResponse = ProtoPack.ResponseDataPack(request
-                    , PackMsg.GetLastestCellResistanceAlarmSummary
-                    , PackType.SummaryResist
+                    , PackMsg.RESP_ALARM_SUMMARY_OF_CELL_RESIST
+                    , PackType.OverWarnAlarmSummary
                     , resist);
                 Send(linker, resistResponse);
             }
 
             // Returns success whether zero or all six summaries were sent.
-            return ResponseState.Success;
+            return ResponseState.SUCCESS;
         }
 
         private static void Send(ILinker linker, ProtoPack pack)
