@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using Pelbenix.Bms.Remote;
 using Pelbenix.Bms.ViewLayer;
 using Pelbenix.Bms.Util;
-using Pelbenix.Parallel;
+using Pelbenix.Linkers.Atomic;
 
 namespace Pelbenix.Module.RemoteService.Protobuf.Client
 {

@@ -3,7 +3,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Pelbenix.Bms.Remote;
 using Pelbenix.Bms.ViewLayer;
-using Pelbenix.Parallel;
+using Pelbenix.Linkers.Atomic;
 
 namespace Pelbenix.Module.RemoteService.Protobuf.Client
 {

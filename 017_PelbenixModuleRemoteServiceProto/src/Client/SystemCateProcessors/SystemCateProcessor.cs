@@ -5,7 +5,6 @@ using Pelbenix.Bms.Remote;
 using NLog;
 using System;
 using System.Collections.Generic;
-using Pelbenix.Bms.Api;
 using System.Linq;
 using Pelbenix.Bms.ViewLayer;
 

@@ -350,7 +350,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors
             var request = requestPack.Get<PackInt32>();
 
             // The period is stored only for a defined device type, but listeners are notified for
-            // every bank, Undefine included.
+            // every bank, UNKNOWN included.
             if (bankDb.DeviceInfo.DeviceType != DeviceType.UNKNOWN) bankDb.SetPeriod(request.Value);
 
             ChangePeriodByBankId?.Invoke(bankDb.Id, request.Value);
