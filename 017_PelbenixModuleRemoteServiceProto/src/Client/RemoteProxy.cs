@@ -440,7 +440,8 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
                     CellTemperatureTimestamp = value.CellTemperature.Timestamp,
                     CellResistanceTimestamp = value.CellResistance.Timestamp,
                     AmbientTemperatureTimestamp = value.AmbientTemperature.Timestamp,
-                    CellSiemensTimestamp = value.CellSiemens.Timestamp
+                    CellSiemensTimestamp = value.CellSiemens.Timestamp,
+                    NeedEqualizingChargeTimestamp = value.NeedEqualizingCharge.Timestamp
                 }
                 : new PackTimestampOfAlarmStandards { };
 
@@ -652,15 +653,15 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
             var guid = System.Guid.NewGuid();
             var celldelnumber = cellnumber;
             // Cell number 0 builds a bank-level pack that carries alarmid with PackType.Bank. Any
-            // other number builds a per-cell pack that carries the request guid. The callback is
-            // stored under guid in both cases.
+            // other number builds a per-cell pack that carries the request guid. The ack comes
+            // back with that RequestGuid, so the bank-level callback is stored under alarmid.
             var pack = (celldelnumber == 0)
                         ? ProtoPack.AlarmNotifyCate(PackMsg.REQ_BANK_CELL_ALARM_DELETE, alarmid, PackType.Bank, celldelnumber, bankId)
                         : ProtoPack.AlarmNotifyCate(PackMsg.REQ_BANK_CELL_ALARM_DELETE, guid, PackType.Cell, celldelnumber, bankId);
 
             if (celldelnumber == 0)
             {
-                _responseAction.TryAdd(guid, action);
+                _responseAction.TryAdd(alarmid, action);
                 this.Send(pack);
                 return;
             }
@@ -758,6 +759,8 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
             var Guid = System.Guid.NewGuid();
             var pack = ProtoPack.SystemCate(PackMsg.REQ_ADD_NEW_SITE, this.Id, PackType.Site, site, Guid);
 
+            _responseAction.TryAdd(Guid, action);
+
             this.Send(pack);
         }
 
@@ -765,6 +768,8 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
         {
             var Guid = System.Guid.NewGuid();
             var pack = ProtoPack.SystemCate(PackMsg.REQ_DELETE_SITE, site.Id, Guid);
+
+            _responseAction.TryAdd(Guid, action);
 
             this.Send(pack);
         }
@@ -992,7 +997,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
         {
             var dic = new Dictionary<string, string>();
 
-            dic.Add("id", UserSession.Instance.Id.ToString());
+            dic.Add("id", id.ToString());
             dic.Add("current", currentPassword);
             dic.Add("new", newPassword);
             var guid = System.Guid.NewGuid();

@@ -52,7 +52,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
             {
                 try
                 {
-                    log.Trace($"pack : [{pack.Category} / {pack.Msg} / {pack.Type}], size {pack.Buffer.Length:0,000}");
+                    log.Trace($"pack : [{pack.Category} / {pack.Msg} / {pack.Type}], size {pack.Buffer?.Length ?? 0:0,000}");
 
                     // Response acks are checked before the category switch, so an ack of any
                     // category goes to RecvResponseAck and never reaches a category handler.

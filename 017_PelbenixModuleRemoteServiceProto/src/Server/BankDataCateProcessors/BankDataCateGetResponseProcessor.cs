@@ -222,6 +222,8 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors
         private ResponseState ResponseCellHistoryByNo(ILinker linker, BankDb bankDb, ProtoPack requestPack)
         {
             var arg = requestPack.Get<PackCellNoPeriod>();
+            // The client leaves BankId empty; the repository filters on it.
+            arg.BankId = bankDb.Id;
 
             var historycells = ServerContext.Instance.RepositoryContainer.HistoryRepository.GetHistoryByCellNo(arg);
             if (historycells.Count == 0)

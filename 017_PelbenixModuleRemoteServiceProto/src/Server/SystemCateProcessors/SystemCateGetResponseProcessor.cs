@@ -107,7 +107,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.SystemCateProcessors
                 {
                     var ad = requestPack.Get<AlarmDb>();
 
-                    var result = ServerContext.Instance.RepositoryContainer.InfoRepository.DeleteInsertAlarmDb(ad);
+                    ServerContext.Instance.RepositoryContainer.InfoRepository.DeleteInsertAlarmDb(ad);
                     AlarmObserver.Instance.AlarmDb = ad;
                     return ResponseState.SUCCESS;
                 }
@@ -136,7 +136,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.SystemCateProcessors
 
         private ResponseState ResponseSendTestEmail(ILinker linker, ProtoPack requestPack)
         {
-            if (requestPack.Type == PackType.EmailInfo)
+            if (requestPack.Type == PackType.SendEmailPack)
             {
                 var pack = requestPack.Get<SendEmailPack>();
                 var emailInfo = pack.EmailProperty;
