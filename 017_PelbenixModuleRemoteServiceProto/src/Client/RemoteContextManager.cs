@@ -103,6 +103,14 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
             _scheduler.Run();
         }
 
+        /// <summary>
+        /// 원격 측정 스케줄러를 멈춘다. RunSchedule이 반환된다.
+        /// </summary>
+        public void StopSchedule()
+        {
+            _scheduler.Stop();
+        }
+
         /// <summary> 이벤트 생성 함수
         /// </summary>
         /// <param name="remoteContext">원격 관리 객체</param>
