@@ -10,6 +10,7 @@ namespace Pelbenix.Bms.Domain
         Outbreak = 2,
         Checked  = 3,
         Fixing   = 4,
-        Clear    = 5
+        Clear    = 5,
+        Delete   = 6
     }
 }

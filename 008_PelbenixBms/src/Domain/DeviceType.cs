@@ -21,6 +21,15 @@ namespace Pelbenix.Bms.Domain
         BDS_SNMP            = 12,
         BMS3G_SNMP          = 13,
         BMS3G_SNMP_Ripple   = 14,
-        BQMS12L             = 15
+        BQMS12L             = 15,
+        TypeM2000SN         = 16,
+        TypeM2000SNW        = 17,
+        TypeM2000SNWP       = 18,
+        TypeM1000SN         = 19,
+        TypeM1000SNW        = 20,
+        TypeGAlphaN5        = 21,
+        TypeGAlphaN6        = 22,
+        TypeGAlphaN7        = 23,
+        POSEICO             = 24
     }
 }

@@ -460,8 +460,8 @@ namespace Pelbenix.Bms.Remote
         }
 
         /// <summary>
-        /// A null ambientTempCellNumber is serialized as well, so the receiver must accept a
-        /// nullable int.
+        /// The value travels as a PackInt32; protobuf-net cannot write a null int? as a root
+        /// value, so null is sent as an empty PackInt32 (0, no ambient-temperature cell).
         /// </summary>
         public static ProtoPack AmbientTempCellNumber(Guid bankId, int? ambientTempCellNumber, Guid requestId)
         {
@@ -473,7 +473,10 @@ namespace Pelbenix.Bms.Remote
                 Type = PackType.PackInt32,
                 RequestGuid = requestId
             };
-            pack.Set(ambientTempCellNumber);
+            if (ambientTempCellNumber.HasValue)
+                pack.Set(ambientTempCellNumber);
+            else
+                pack.Set(new PackInt32());
             return pack;
         }
 

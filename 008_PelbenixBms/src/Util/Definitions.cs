@@ -42,12 +42,14 @@ namespace Pelbenix.Bms.Util
         {
             Korea,
             EEPS,
-            Client_0
+            Client_0,
+            ems
         }
         public enum eCustomer
         {
             Normal,
-            HDRenritec
+            HDRenritec,
+            CENT
         }
 
         public enum eLogo
