@@ -1,8 +1,6 @@
 using System;
-using System.Threading;
 using NUnit.Framework;
 using Pelbenix.Bms.Domain;
-using Pelbenix.Module.RemoteService.Protobuf.Client;
 using static Pelbenix.Module.RemoteService.Tests.RemoteServer;
 
 namespace Pelbenix.Module.RemoteService.Tests
@@ -14,7 +12,7 @@ namespace Pelbenix.Module.RemoteService.Tests
         {
             Assert.AreEqual("site A", Client.SiteViewDic[SiteA.Id].Name);
             var view = Client.BankViewDic[BankDb.Id];
-            Assert.AreEqual("bank 1", view.Name);
+            Assert.AreEqual(SiteA.Id, view.SiteId);
             Assert.AreEqual(4, view.NumOfCells);
 
             // Changes made on the server after the tree load reach the view through the polls.
@@ -28,10 +26,6 @@ namespace Pelbenix.Module.RemoteService.Tests
             bank.AlarmStandards.DcVoltage = new HighLowAlarmStandard { IsEnable = true, HighOverLimit = 2.7, Time = later };
             bank.AlarmSummary.DcVoltage = new HighLowAlarmSummary { NumOfHighOver = 1, Time = later };
             bank.CellStatistic.CellVolt = new Statistic { High = 2.345, HighNo = 3, Time = later };
-
-            Manager.ScheduleMode = RemoteScheduleMode.BatteryView;
-            Client.RemoteBankScheduleItemDic[BankDb.Id].WatchingBankAtRealTime = true;
-            new Thread(Manager.RunSchedule) { IsBackground = true }.Start();
 
             WaitFor(() => view.BankDc.Voltage == 53.1 && view.BankDc.Current == -1.5, "DC values");
             WaitFor(() => view.AmbientTemp.Value == 24.5, "ambient temperature");

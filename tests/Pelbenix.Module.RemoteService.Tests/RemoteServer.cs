@@ -54,6 +54,11 @@ namespace Pelbenix.Module.RemoteService.Tests
             Client.BankViewListAdded += (c, list) => loaded.Set();
             Client.Proxy.Connect();
             Assert.IsTrue(loaded.Wait(10000), "tree loaded");
+
+            // The screen showing the bank: the scheduler polls it in real time.
+            Manager.ScheduleMode = RemoteScheduleMode.BatteryView;
+            Client.RemoteBankScheduleItemDic[BankDb.Id].WatchingBankAtRealTime = true;
+            new Thread(Manager.RunSchedule) { IsBackground = true }.Start();
         }
 
         [OneTimeTearDown]
