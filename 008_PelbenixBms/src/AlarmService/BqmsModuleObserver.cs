@@ -3,18 +3,24 @@ using System.Collections.Generic;
 namespace Pelbenix.Bms.AlarmService
 {
     /// <summary>
-    /// Module states of the BQMS banks: written by the BQMS proxies on the server, replaced as a
-    /// whole on a remote client from the server's module status reply.
+    /// Holds the offline BQMS modules of all banks: the server's BQMS proxies update the list,
+    /// a remote client sets it from the server's answer. Several threads use the list, so users
+    /// lock this instance around each access.
     /// </summary>
     public class BqmsModuleObserver
     {
-        public static BqmsModuleObserver Instance { get; } = new BqmsModuleObserver();
+        private static readonly BqmsModuleObserver _instance = new BqmsModuleObserver();
 
-        public List<ModuleStatus> listModuleStatus = new List<ModuleStatus>();
+        public static BqmsModuleObserver Instance => _instance;
+
+        public List<ModuleStatus> listModuleStatus { get; private set; } = new List<ModuleStatus>();
 
         public void SetListModuleStatus(List<ModuleStatus> list)
         {
-            listModuleStatus = list ?? new List<ModuleStatus>();
+            lock (this)
+            {
+                listModuleStatus = list ?? new List<ModuleStatus>();
+            }
         }
     }
 }

@@ -4,8 +4,8 @@ using ProtoBuf;
 namespace Pelbenix.Bms.AlarmService
 {
     /// <summary>
-    /// Online/offline state of one BQMS module of a bank; sent to remote clients in the module
-    /// status reply.
+    /// Online state of one BQMS cell module of a bank, as the BQMS proxy's module watch finds it.
+    /// Sent to remote clients in a list, so it is a protobuf contract.
     /// </summary>
     [ProtoContract]
     public class ModuleStatus

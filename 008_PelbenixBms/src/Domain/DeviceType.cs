@@ -22,14 +22,14 @@ namespace Pelbenix.Bms.Domain
         BMS3G_SNMP          = 13,
         BMS3G_SNMP_Ripple   = 14,
         BQMS12L             = 15,
-        TypeM2000SN         = 16,
-        TypeM2000SNW        = 17,
-        TypeM2000SNWP       = 18,
-        TypeM1000SN         = 19,
-        TypeM1000SNW        = 20,
-        TypeGAlphaN5        = 21,
-        TypeGAlphaN6        = 22,
-        TypeGAlphaN7        = 23,
-        POSEICO             = 24
+        TypeM2000SN         = 19,
+        TypeM2000SNW        = 20,
+        TypeM2000SNWP       = 21,
+        TypeM1000SN         = 22,
+        TypeM1000SNW        = 23,
+        TypeGAlphaN5        = 24,
+        TypeGAlphaN6        = 25,
+        TypeGAlphaN7        = 26,
+        POSEICO             = 27
     }
 }

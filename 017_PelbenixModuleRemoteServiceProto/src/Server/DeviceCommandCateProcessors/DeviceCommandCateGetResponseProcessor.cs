@@ -75,9 +75,11 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.DeviceCommandCateProcess
 
         private ResponseState ResponseModuleStatus(ILinker linker, ProtoPack requestPack)
         {
-            // The Where is lazy, so the module list is enumerated only when the pack is built. An
-            // empty result still sends a reply.
-            IEnumerable<ModuleStatus> offlineModuleStatus = BqmsModuleObserver.Instance.listModuleStatus.Where(r => r.IsOffline == true);
+            // The BQMS proxies change the module list from their own threads, so it is read under
+            // the observer's lock. An empty result still sends a reply.
+            IEnumerable<ModuleStatus> offlineModuleStatus;
+            lock (BqmsModuleObserver.Instance)
+                offlineModuleStatus = BqmsModuleObserver.Instance.listModuleStatus.Where(r => r.IsOffline == true).ToList();
             ProtoPack res = ProtoPack.ResponseDataPack(requestPack, PackMsg.RESP_BQMS_MODULE_STATUS, PackType.BqmsModuleStatus, offlineModuleStatus);
             Send(linker, res);
             return ResponseState.SUCCESS;
