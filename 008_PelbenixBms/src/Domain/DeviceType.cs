@@ -22,14 +22,16 @@ namespace Pelbenix.Bms.Domain
         BMS3G_SNMP          = 13,
         BMS3G_SNMP_Ripple   = 14,
         BQMS12L             = 15,
+        BCU                 = 20,
+        FA200               = 21,
         TypeM2000SN         = 19,
-        TypeM2000SNW        = 20,
-        TypeM2000SNWP       = 21,
-        TypeM1000SN         = 22,
-        TypeM1000SNW        = 23,
-        TypeGAlphaN5        = 24,
-        TypeGAlphaN6        = 25,
-        TypeGAlphaN7        = 26,
-        POSEICO             = 27
+        TypeM2000SNW        = 22,
+        TypeM2000SNWP       = 23,
+        TypeM1000SN         = 24,
+        TypeM1000SNW        = 25,
+        TypeGAlphaN5        = 26,
+        TypeGAlphaN6        = 27,
+        TypeGAlphaN7        = 28,
+        POSEICO             = 29
     }
 }
