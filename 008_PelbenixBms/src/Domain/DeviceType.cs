@@ -32,6 +32,9 @@ namespace Pelbenix.Bms.Domain
         TypeGAlphaN5        = 26,
         TypeGAlphaN6        = 27,
         TypeGAlphaN7        = 28,
-        POSEICO             = 29
+        POSEICO             = 29,
+        // Named by 012's own tests.
+        BMS                 = 30,
+        FCU                 = 31
     }
 }

@@ -49,7 +49,8 @@ namespace Pelbenix.Bms.Util
         {
             Normal,
             HDRenritec,
-            CENT
+            CENT,
+            DordaLix
         }
 
         public enum eLogo
