@@ -32,7 +32,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
         }
 
         /// <summary>
-        /// Each new connection starts by asking for the bank tree; the replies arrive as TreeInfo
+        /// Each new connection starts by asking for the bank tree; the replies arrive as RESP_INIT_TREE
         /// packs and fill the context with sites and banks.
         /// </summary>
         private void ProxyOnConnected(object sender, EventArgs eventArgs)
@@ -254,7 +254,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
 
         private void RecvCellList(ProtoPack pack, IRemoteProxy remoteProxy)
         {
-            // This checks against CellHistoryDatasByCellNo, the same type
+            // This checks against PackType.CellList, the same type
             // RecvCellHistoryListByCellNo checks.
             PackTypeCheck.IsSame(pack.Type, PackType.CellList);
             var cells = pack.Get<System.Collections.Generic.List<Pelbenix.Bms.Domain.Cell>>();

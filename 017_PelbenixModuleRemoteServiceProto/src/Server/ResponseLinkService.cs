@@ -247,7 +247,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server
         /// <summary>
         /// Packs are handled in arrival order and each one gets exactly one ack. A processor
         /// failure becomes ResponseState.ERROR and an unknown category becomes
-        /// ServiceNotExistInService, so the client still receives a reply in both cases.
+        /// NOT_SUPPORT_SERVICE, so the client still receives a reply in both cases.
         /// </summary>
         private void DoService(ILinker linker, IEnumerable<ProtoPack> packList)
         {
@@ -278,7 +278,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server
                                     log.Error("요청 [{0}] 에대한 뱅크가 존재하지 않습니다.", protoPack.Msg);
                                     state = ResponseState.NOT_FOUND_BANK;
                                     // This break only leaves the switch. The ack with
-                                    // SessionNodExist is still sent below.
+                                    // NOT_FOUND_BANK is still sent below.
                                     break;
                                 }
 
@@ -315,7 +315,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server
 			                    {
 			                        log.Error("요청 [{0}] 에대한 뱅크가 존재하지 않습니다.", protoPack.Msg);
 			                        state = ResponseState.NOT_FOUND_BANK;
-			                        // This break leaves the switch with SessionNodExist, skipping
+			                        // This break leaves the switch with NOT_FOUND_BANK, skipping
 			                        // the dry contact processor while still sending the ack.
 			                        break;
 			                    }

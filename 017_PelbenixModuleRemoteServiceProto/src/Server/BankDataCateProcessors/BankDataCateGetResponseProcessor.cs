@@ -31,7 +31,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors
         /// <returns></returns>
         public ResponseState Response(ILinker linker, ProtoPack requestPack, BankDb bankDb)
         {
-            // Every branch returns a ResponseState; Unsubscribe is used when the bank has nothing
+            // Every branch returns a ResponseState; EMPTY is used when the bank has nothing
             // to send, Error only for a message with no handler.
             switch (requestPack.Msg)
             {
@@ -96,13 +96,13 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors
         }
 
         /// <summary>
-        /// A missing device answers Unsubscribe before the request payload is read.
+        /// A missing device answers EMPTY before the request payload is read.
         /// </summary>
         private ResponseState ResponseDevice(ILinker linker, BankDb bankDb, ProtoPack requestPack)
         {
             if (bankDb.DeviceInfo == null) { return ResponseState.EMPTY; }
 
-            // The request carries the BankInfoTimestamp pack type, and its value is read but not
+            // The request carries the PackInt64 pack type, and its value is read but not
             // compared, so the device is always sent when present.
             PackTypeCheck.IsSame(requestPack.Type, PackType.PackInt64);
             var deviceTimestamp = requestPack.Get<PackInt64>();
@@ -217,7 +217,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors
 
         /// <summary>
         /// Looks up history for the cell number and period in the request; an empty result answers
-        /// Unsubscribe.
+        /// EMPTY.
         /// </summary>
         private ResponseState ResponseCellHistoryByNo(ILinker linker, BankDb bankDb, ProtoPack requestPack)
         {

@@ -51,7 +51,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors
                 case PackMsg.REQ_AmbientTempCellNumber: return ResponseAmbientTempCellNumber(linker, bankDb, requestPack);
                 case PackMsg.REQ_UpdateCellMemo: return UpdateCellMemo(bankDb, requestPack);
                 case PackMsg.REQ_DeleteCellMemo: return DeleteCellMemo(bankDb, requestPack);
-                // Unknown message kinds are logged and reported as NoMsgService. Nothing is
+                // Unknown message kinds are logged and reported as NOT_SUPPORT_SERVICE. Nothing is
                 // changed for them.
                 default:
                     log.Error("요청 [{0} / {1}] 에대한 메세지 서비스가 없습니다.", requestPack.Category, requestPack.Msg);
@@ -69,7 +69,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors
             {
                 // Storage is written before the in-memory BankInfo. If the repository call or the
                 // Int32 conversion throws, memory stays unchanged and the client gets
-                // ExceptionInDb with the exception message.
+                // a PackString reply with the exception message.
                 var infoRepository = ServerContext.Instance.RepositoryContainer.InfoRepository;
 
                 var request = requestPack.Get<PackInt32>();

@@ -75,7 +75,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors
             log.Trace("check temp {0} > {1}", bankDb.AmbientTemp.Time, timeArg.Time);
             if (bankDb.AmbientTemp.Time > timeArg.Time)
             {
-                // Temperature goes out under the same ResponseBankDc message as DC and is told
+                // Temperature goes out under the same RESP_BANK_DC_AMBIENT_TEMP message as DC and is told
                 // apart only by PackType.AmbientTemp.
                 var pack2 =
                     ProtoPack.BankDataCatePack(PackMsg.RESP_BANK_DC_AMBIENT_TEMP, bankDb.Id, PackType.AmbientTemp,
@@ -86,7 +86,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors
 
             if (isNewData)
             {
-                // When neither value is newer, no packet is sent and ALWAYS_DATA_LAST tells the
+                // When neither value is newer, no packet is sent and EMPTY tells the
                 // caller the client already has the latest data.
                 return ResponseState.EMPTY;
             }

@@ -34,7 +34,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.DeviceCommandCateProcess
             switch (requestPack.Msg)
             {
                 case PackMsg.REQ_MESURING_RESISTANCE:
-                    // Measure, stop and reset send no reply; PACKET_DONE is returned even when no
+                    // Measure, stop and reset send no reply; SUCCESS is returned even when no
                     // handler is subscribed.
                     return ResponseMeasuringResistance(requestPack.Guid);
 

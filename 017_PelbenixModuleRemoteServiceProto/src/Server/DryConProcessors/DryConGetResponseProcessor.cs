@@ -11,7 +11,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.DryConProcessors
 {
     /// <summary>
     /// Answers dry-contact and external-alarm requests for one bank; every handled message returns
-    /// PACKET_DONE, anything else NO_SERVICE_FOR_MESSAGE without logging.
+    /// SUCCESS, anything else NOT_SUPPORT_SERVICE without logging.
     /// </summary>
     class DryConGetResponseProcessor
     {

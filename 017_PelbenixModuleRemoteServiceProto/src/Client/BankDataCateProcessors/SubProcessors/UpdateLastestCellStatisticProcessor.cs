@@ -7,7 +7,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client.BankDataCateProcessors.S
 {
     /// <summary>
     /// Resv Type : CellStatistic(31)
-    /// Msg : ResponseCellStatisticOfCellVolt(65) ~ ResponseCellStatisticOfCellResist(67)
+    /// Msg : RESP_STATISTIC_OF_CELL_VOLT(65) ~ RESP_STATISTIC_OF_CELL_RESIST(67)
     /// </summary>
     internal static class UpdateLastestCellStatisticProcessor
     {

@@ -25,7 +25,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors.S
             var args = request.Get<PackTimestampOfCellStatistic>();
 
             var newer = bankDb.CellStatistic;
-            // A bank with no statistic yet answers Unsubscribe, so the per-item checks below never
+            // A bank with no statistic yet answers EMPTY, so the per-item checks below never
             // touch a null.
             if (newer == null)
             {

@@ -24,7 +24,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors.S
             var args = request.Get<PackTimestampOfAlarmStandards>();
 
             var newer = bankDb.AlarmStandards;
-            // No standards stored yet means Unsubscribe; the client's timestamps are not otherwise
+            // No standards stored yet means EMPTY; the client's timestamps are not otherwise
             // used.
             if (newer == null)
             {

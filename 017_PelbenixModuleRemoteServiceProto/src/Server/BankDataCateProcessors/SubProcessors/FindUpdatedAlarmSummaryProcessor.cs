@@ -24,7 +24,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors.S
             var args = request.Get<PackTimestampOfAlarmSummary>();
 
             var newer = bankDb.AlarmSummary;
-            // A bank with no summary yet answers Unsubscribe before any timestamp is compared.
+            // A bank with no summary yet answers EMPTY before any timestamp is compared.
             if (newer == null)
             {
                 return ResponseState.EMPTY;
