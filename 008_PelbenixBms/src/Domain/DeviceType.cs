@@ -22,6 +22,9 @@ namespace Pelbenix.Bms.Domain
         BMS3G_SNMP          = 13,
         BMS3G_SNMP_Ripple   = 14,
         BQMS12L             = 15,
+        BQMS_V3             = 16,
+        DnpLma              = 17,   // two-cell DNP monitor (LMA), polled by the DNPMS service
+        DnpPms              = 18,   // two-cell DNP monitor (PMS), polled by the DNPMS service
         BCU                 = 20,
         FA200               = 21,
         TypeM2000SN         = 19,

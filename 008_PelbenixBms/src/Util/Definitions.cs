@@ -43,14 +43,17 @@ namespace Pelbenix.Bms.Util
             Korea,
             EEPS,
             Client_0,
+            MONSTER_STRING,
+            MONSTER_BMS,
             ems
         }
         public enum eCustomer
+
         {
             Normal,
             HDRenritec,
-            CENT,
-            DordaLix
+            DordaLix,
+            CENT
         }
 
         public enum eLogo
