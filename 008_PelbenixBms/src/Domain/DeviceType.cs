@@ -27,6 +27,15 @@ namespace Pelbenix.Bms.Domain
         DnpPms              = 18,   // two-cell DNP monitor (PMS), polled by the DNPMS service
         BCU                 = 20,
         FA200               = 21,
+        TypeM2000SN         = 19,
+        TypeM2000SNW        = 22,
+        TypeM2000SNWP       = 23,
+        TypeM1000SN         = 24,
+        TypeM1000SNW        = 25,
+        TypeGAlphaN5        = 26,
+        TypeGAlphaN6        = 27,
+        TypeGAlphaN7        = 28,
+        POSEICO             = 29,
         // Named by 012's own tests.
         BMS                 = 30,
         FCU                 = 31,

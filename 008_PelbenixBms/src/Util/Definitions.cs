@@ -44,14 +44,16 @@ namespace Pelbenix.Bms.Util
             EEPS,
             Client_0,
             MONSTER_STRING,
-            MONSTER_BMS
+            MONSTER_BMS,
+            ems
         }
         public enum eCustomer
 
         {
             Normal,
             HDRenritec,
-            DordaLix
+            DordaLix,
+            CENT
         }
 
         public enum eLogo
