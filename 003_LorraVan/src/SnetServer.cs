@@ -119,10 +119,6 @@ namespace LorraVan
 
             _modbusService?.Stop();
             _serverContext.ModbusService = null;
-
-            // Releases what is still linked and forgets the link definitions, so Init can load
-            // them again.
-            _linkerContext.Reset();
             log.Info("SnetServer stopped");
         }
 

@@ -12,6 +12,7 @@ using Pelbenix.Bms.Domain;
 using Pelbenix.Bms.Remote;
 using Pelbenix.Bms.ServerLayer;
 using Pelbenix.IO;
+using Pelbenix.Linkers;
 using Pelbenix.Module.DataService.MariadbMybatis;
 using Pelbenix.Module.LinkService.Ipqms.Model;
 
@@ -62,10 +63,10 @@ namespace LorraVan.Tests
                 }
             }
 
-            // Any reply (an error status for an unknown OID) shows the agent answers; silence times out.
-            var oid = new List<Variable> { new Variable(new ObjectIdentifier("1.3.6.1.4.1.33558.10.1.1.1.0")) };
+            // No bank has OID 0, so the agent answers NoSuchName; no answer would time out instead.
+            var oid = new List<Variable> { new Variable(new ObjectIdentifier("1.3.6.1.4.1.33558.10.0.1.1.0")) };
             Assert.That(() => Messenger.Get(VersionCode.V1, new IPEndPoint(IPAddress.Loopback, 161), new OctetString("public"), oid, 2000),
-                Throws.Nothing.Or.InstanceOf<SnmpException>());
+                Throws.InstanceOf<SnmpException>());
         }
 
         [Test, Order(2)]
@@ -137,7 +138,9 @@ namespace LorraVan.Tests
         {
             Assume.That(_bankId, Is.Not.EqualTo(Guid.Empty));
             _host.End();
-            ServerContext.Instance.Reset(); // a new process starts with nothing in memory
+            // a new process starts with nothing in memory
+            ServerContext.Instance.Reset();
+            LinkerContext.Default.Reset();
             _host.Begin();
 
             Assert.That(ServerContext.Instance.BankDbContainer.TryGetBank(_bankId, out var bank), Is.True);

@@ -341,38 +341,43 @@ namespace LorraVan.Device
         /// </summary>
         private void TempSaveUnregistDeviceLinker(string key, ILinker linker)
         {
-            if (_unregistLinkerDic.TryGetValue(key, out var linkerTemp))
+            // Serialized: a device that opens both device ports at once is accepted on two
+            // threads, and both would otherwise miss the key and make two waiting devices.
+            lock (_unregistLinkerDic)
             {
-                // The same linker arriving again is ignored so its close handler is not attached
-                // twice.
-                if (linkerTemp != linker)
+                if (_unregistLinkerDic.TryGetValue(key, out var linkerTemp))
                 {
-                    linker.TagId = linkerTemp.TagId;
-                    linkerTemp.LinkClosed -= LinkerOnLinkClosed;
-                    linkerTemp.Release();
-                    _unregistLinkerDic.TryRemove(key, out linkerTemp);
+                    // The same linker arriving again is ignored so its close handler is not attached
+                    // twice.
+                    if (linkerTemp != linker)
+                    {
+                        linker.TagId = linkerTemp.TagId;
+                        linkerTemp.LinkClosed -= LinkerOnLinkClosed;
+                        linkerTemp.Release();
+                        _unregistLinkerDic.TryRemove(key, out linkerTemp);
+                    }
+                    else return;
                 }
-                else return;
-            }
             
-            linker.LinkClosed += LinkerOnLinkClosed;
-            _unregistLinkerDic.TryAdd(key, linker);
+                linker.LinkClosed += LinkerOnLinkClosed;
+                _unregistLinkerDic.TryAdd(key, linker);
 
-            // The entry under this id stays if it already exists, so a reconnect keeps the same
-            // unregistered device.
-            if (!_serverContext.DeviceContainerWithoutRegisted.TryGet(linker.TagId, out var deviceInfo))
-            {
-                log.Info("등록된 키에 없어서 새로운 등록되지 않은 장비로 처리.");
-                deviceInfo = new DeviceInfo
+                // The entry under this id stays if it already exists, so a reconnect keeps the same
+                // unregistered device.
+                if (!_serverContext.DeviceContainerWithoutRegisted.TryGet(linker.TagId, out var deviceInfo))
                 {
-                    Id = linker.TagId,
-                    DeviceType = DeviceType.UNKNOWN,
-                    LinkInfo = key,
-                    MonitorState = MonitorState.Online,
-                    Time = DateTime.Now,
-                    IsNotRegisted = true
-                };
-                _serverContext.DeviceContainerWithoutRegisted.Add(deviceInfo);
+                    log.Info("등록된 키에 없어서 새로운 등록되지 않은 장비로 처리.");
+                    deviceInfo = new DeviceInfo
+                    {
+                        Id = linker.TagId,
+                        DeviceType = DeviceType.UNKNOWN,
+                        LinkInfo = key,
+                        MonitorState = MonitorState.Online,
+                        Time = DateTime.Now,
+                        IsNotRegisted = true
+                    };
+                    _serverContext.DeviceContainerWithoutRegisted.Add(deviceInfo);
+                }
             }
         }
 
