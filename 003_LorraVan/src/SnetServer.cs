@@ -182,20 +182,17 @@ namespace LorraVan
                 bankDbContainer.SiteDic[site.Id] = site;
             }
 
-            var devices = infoRepository.FindAll<DeviceInfo>();
-            var bankInfos = infoRepository.FindAll<BankInfo>();
             var unitChannels = infoRepository.FindAll<UnitChannel>();
+            // Each bank comes with its device and bank info.
             foreach (var bank in infoRepository.FindAll<Bank>())
             {
-                var device = devices.FirstOrDefault(d => d.BankId == bank.Id);
-                if (device == null)
+                var device = bank.DeviceInfo;
+                if (device == null || device.Id == Guid.Empty)
                 {
                     log.Warn("bank {0} has no device, not loaded", bank.Id);
                     continue;
                 }
 
-                bank.DeviceInfo = device;
-                bank.BankInfo = bankInfos.FirstOrDefault(i => i.BankId == bank.Id) ?? new BankInfo();
                 var alarmStandards = new AlarmStandards();
                 foreach (var item in infoRepository.FindAlarmStandards(bank.Id))
                 {
