@@ -47,6 +47,7 @@ namespace LorraVan
         private DeviceService _deviceService;
         private RemoteResponseService _remoteResponseService;
         private Timer _runTimer;
+        private readonly object _runTimerLock = new object();
 
         public SnetServer(IContainer container)
         {
@@ -106,9 +107,11 @@ namespace LorraVan
         public void Stop()
         {
             log.Info("Stop SnetServer");
-            var runTimer = _runTimer;
-            _runTimer = null;
-            runTimer?.Dispose();
+            lock (_runTimerLock)
+            {
+                _runTimer?.Dispose();
+                _runTimer = null;
+            }
 
             _remoteResponseService?.Stop();
             _deviceService?.Stop();
@@ -134,7 +137,10 @@ namespace LorraVan
                 log.Error(ex);
             }
 
-            _runTimer?.Change(RunInterval, Timeout.Infinite);
+            lock (_runTimerLock)
+            {
+                _runTimer?.Change(RunInterval, Timeout.Infinite);
+            }
         }
 
         /// <summary>
