@@ -32,8 +32,8 @@ namespace LorraVan
         public const string SnmpOptionFileName = "Snmpd.xml";
 
         /// <summary>
-        /// DoRun pass of the device services; the next pass is armed when one ends, so a slow pass
-        /// never overlaps the next.
+        /// Pause between DoRun passes of the device services; the next pass is armed when one ends,
+        /// so a slow pass never overlaps the next.
         /// </summary>
         private const int RunInterval = 500;
 
