@@ -110,7 +110,7 @@ namespace LorraVan.Device
         {
             switch (type)
             {
-                case DeviceType.BMU:
+                case DeviceType.BDS_ICOM:
                     return _bdsLinkService.RequestFirmwareVersion(proxyId);
                 default:
                     break;
@@ -123,7 +123,7 @@ namespace LorraVan.Device
         {
             switch (type)
             {
-                case DeviceType.BMU:
+                case DeviceType.BDS_ICOM:
                     return _bdsLinkService.RequestRecordData(proxyId);
                 case DeviceType.IPQMS:
                     return _ipqmsLinkService.RequestRecordData(proxyId);
@@ -145,8 +145,8 @@ namespace LorraVan.Device
                 case DeviceType.IPQMS:
                     _ipqmsLinkService.RequestStartMeasuring(proxyId);
                     break;
-                case DeviceType.BMU:
-                case DeviceType.BDS:
+                case DeviceType.BDS_ICOM:
+                case DeviceType.BDS_PRO:
                     _bdsLinkService.RequestStartMeasuring(proxyId);
                     break;
                 case DeviceType.HMU:
@@ -159,7 +159,7 @@ namespace LorraVan.Device
                     //중앙 snmp db영역 변경하여 명령 수행.
                     DeviceSnmpService.SetStatus(
                         DeviceSnmpService.DeviceInfoFromProxyId(_serverContext, proxyId),
-                        DeviceState.Mesearuring);
+                        DeviceState.MEASURING_RESISTANCE);
                     break;
                 default:
                     break;
@@ -193,8 +193,8 @@ namespace LorraVan.Device
                 case DeviceType.IPQMS:
                     _ipqmsLinkService.RequestStopMeasuring(proxyId);
                     break;
-                case DeviceType.BMU:
-                case DeviceType.BDS:
+                case DeviceType.BDS_ICOM:
+                case DeviceType.BDS_PRO:
                     _bdsLinkService.RequestStopMeasuring(proxyId);
                     break;
                 case DeviceType.HMU:
@@ -203,7 +203,7 @@ namespace LorraVan.Device
                 case DeviceType.TU:
                 case DeviceType.NAU:
                     //중앙 snmp db영역 변경하여 명령 수행.
-                    DeviceSnmpService.SetStatus(DeviceSnmpService.DeviceInfoFromProxyId(_serverContext, proxyId), DeviceState.Normal);
+                    DeviceSnmpService.SetStatus(DeviceSnmpService.DeviceInfoFromProxyId(_serverContext, proxyId), DeviceState.NORMAL);
                     break;
                 default:
                     break;
@@ -214,7 +214,7 @@ namespace LorraVan.Device
         public void DcAlarmSetToDevice(Guid proxyId, int NumOfUnit, AlarmStandards alarm, DeviceInfo deviceinfo)
         {
             // Any type other than BMU, including BDS, goes to the IPQMS service.
-            if (deviceinfo.DeviceType == DeviceType.BMU)
+            if (deviceinfo.DeviceType == DeviceType.BDS_ICOM)
             {
                 _bdsLinkService.DcAlarmSetToDevice(proxyId, NumOfUnit, alarm);
             }
@@ -225,7 +225,7 @@ namespace LorraVan.Device
         }
         public void CellAlarmSetToDevice(Guid proxyId, int NumOfUnit, AlarmStandards alarm, DeviceInfo deviceinfo)
         {
-            if (deviceinfo.DeviceType == DeviceType.BMU)
+            if (deviceinfo.DeviceType == DeviceType.BDS_ICOM)
             {
                 _bdsLinkService.CellAlarmSetToDevice(proxyId, NumOfUnit, alarm);
             }
@@ -319,8 +319,8 @@ namespace LorraVan.Device
             //8BDS, 9BMU는 동일한 Codeset이지만 Bds Service의 Codeset } Switch case부에 Bds Case 2개 추가로  변경
             switch (deviceType)
             {
-                case DeviceType.BDS:
-                case DeviceType.BMU:
+                case DeviceType.BDS_PRO:
+                case DeviceType.BDS_ICOM:
                     _bdsLinkService.BindLinker(linker, deviceInfo, dc);
                     break;
                 case DeviceType.IPQMS:
@@ -341,38 +341,43 @@ namespace LorraVan.Device
         /// </summary>
         private void TempSaveUnregistDeviceLinker(string key, ILinker linker)
         {
-            if (_unregistLinkerDic.TryGetValue(key, out var linkerTemp))
+            // Serialized: a device that opens both device ports at once is accepted on two
+            // threads, and both would otherwise miss the key and make two waiting devices.
+            lock (_unregistLinkerDic)
             {
-                // The same linker arriving again is ignored so its close handler is not attached
-                // twice.
-                if (linkerTemp != linker)
+                if (_unregistLinkerDic.TryGetValue(key, out var linkerTemp))
                 {
-                    linker.TagId = linkerTemp.TagId;
-                    linkerTemp.LinkClosed -= LinkerOnLinkClosed;
-                    linkerTemp.Release();
-                    _unregistLinkerDic.TryRemove(key, out linkerTemp);
+                    // The same linker arriving again is ignored so its close handler is not attached
+                    // twice.
+                    if (linkerTemp != linker)
+                    {
+                        linker.TagId = linkerTemp.TagId;
+                        linkerTemp.LinkClosed -= LinkerOnLinkClosed;
+                        linkerTemp.Release();
+                        _unregistLinkerDic.TryRemove(key, out linkerTemp);
+                    }
+                    else return;
                 }
-                else return;
-            }
             
-            linker.LinkClosed += LinkerOnLinkClosed;
-            _unregistLinkerDic.TryAdd(key, linker);
+                linker.LinkClosed += LinkerOnLinkClosed;
+                _unregistLinkerDic.TryAdd(key, linker);
 
-            // The entry under this id stays if it already exists, so a reconnect keeps the same
-            // unregistered device.
-            if (!_serverContext.DeviceContainerWithoutRegisted.TryGet(linker.TagId, out var deviceInfo))
-            {
-                log.Info("등록된 키에 없어서 새로운 등록되지 않은 장비로 처리.");
-                deviceInfo = new DeviceInfo
+                // The entry under this id stays if it already exists, so a reconnect keeps the same
+                // unregistered device.
+                if (!_serverContext.DeviceContainerWithoutRegisted.TryGet(linker.TagId, out var deviceInfo))
                 {
-                    Id = linker.TagId,
-                    DeviceType = DeviceType.Unknown,
-                    LinkInfo = key,
-                    MonitorState = MonitorState.Monitor,
-                    Time = DateTime.Now,
-                    IsNotRegisted = true
-                };
-                _serverContext.DeviceContainerWithoutRegisted.Add(deviceInfo);
+                    log.Info("등록된 키에 없어서 새로운 등록되지 않은 장비로 처리.");
+                    deviceInfo = new DeviceInfo
+                    {
+                        Id = linker.TagId,
+                        DeviceType = DeviceType.UNKNOWN,
+                        LinkInfo = key,
+                        MonitorState = MonitorState.Online,
+                        Time = DateTime.Now,
+                        IsNotRegisted = true
+                    };
+                    _serverContext.DeviceContainerWithoutRegisted.Add(deviceInfo);
+                }
             }
         }
 
@@ -391,7 +396,7 @@ namespace LorraVan.Device
             }
 
             _serverContext.DeviceContainerWithRegisted.TryGet(linker.TagId, out var deviceInfo);
-            deviceInfo.MonitorState = MonitorState.UnMonitor;
+            deviceInfo.MonitorState = MonitorState.Offline;
             deviceInfo.DeviceState = DeviceState.Off;
 
             // Re-adding stores the changed states back into the registered container.
