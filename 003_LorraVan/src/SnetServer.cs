@@ -62,6 +62,13 @@ namespace LorraVan
             var baseDirectory = AppDomain.CurrentDomain.BaseDirectory;
 
             _linkerContext.LoadConfiguration(Path.Combine(baseDirectory, LinkerConfigFileName));
+            // The program type picks the Modbus map and the remote and alarm variants; absent or
+            // unknown keeps the current type.
+            if (Enum.TryParse(ConfigurationManager.AppSettings["ProgramType"], out Definitions.eProgramType programType)
+                && Enum.IsDefined(typeof(Definitions.eProgramType), programType))
+            {
+                Definitions.ProgramType = programType;
+            }
             ServerOption.Instance.LinkKeyMode = LinkKeyMode.ModeBank;
 
             var repositoryContainer = new RepositoryContainer();
@@ -131,6 +138,10 @@ namespace LorraVan
             {
                 _deviceService.DoRun();
                 _dnpmsProxyService.DoRun();
+                foreach (var bank in _serverContext.BankDbContainer.ToBankArray())
+                {
+                    _modbusService?.UpdateNetState(bank);
+                }
             }
             catch (Exception ex)
             {
@@ -176,7 +187,7 @@ namespace LorraVan
 
         /// <summary>
         /// Puts the stored sites, banks and their devices back into the server context, each bank
-        /// starting as a bank added by a remote client does, then the open alarms.
+        /// starting as a bank added by a remote client does, with its cell memos, then the open alarms.
         /// </summary>
         private void LoadStoredBanks(IRepositoryContainer repositoryContainer)
         {
@@ -189,6 +200,7 @@ namespace LorraVan
             }
 
             var unitChannels = infoRepository.FindAll<UnitChannel>();
+            var cellInfos = infoRepository.FindAll<CellInfo>();
             // Each bank comes with its device and bank info.
             foreach (var bank in infoRepository.FindAll<Bank>())
             {
@@ -207,6 +219,7 @@ namespace LorraVan
                 bank.AlarmStandards = alarmStandards;
                 bank.DeviceChannel = new DeviceChannel(device.Id, unitChannels.Where(uc => uc.Id == device.Id).ToList());
                 bank.CellList = Enumerable.Range(1, bank.NumOfCells).Select(no => new Cell { CellNo = no }).ToList();
+                bank.CellInfoList = cellInfos.Where(ci => ci.BankId == bank.Id).ToList();
                 bank.CellStatistic = new CellStatistic();
                 bank.AlarmSummary = new AlarmSummary();
                 bank.DryIo = new DryIo();

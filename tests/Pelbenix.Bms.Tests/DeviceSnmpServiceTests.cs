@@ -1,12 +1,7 @@
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
-using Lextm.SharpSnmpLib;
-using Lextm.SharpSnmpLib.Messaging;
 using NUnit.Framework;
 using Pelbenix.Bms.Domain;
 using Pelbenix.Bms.ServerLayer;
@@ -28,7 +23,7 @@ namespace Pelbenix.Bms.Tests
         [Test]
         public void PollingReadsBankAndCellValuesFromTheDevice()
         {
-            using (var agent = new TestAgent())
+            using (var agent = new SnmpTestAgent())
             {
                 agent.Values[H + ".2.4.1"] = "10";
                 agent.Values[H + ".2.11.1.10"] = "58, 44, 100";
@@ -72,7 +67,7 @@ namespace Pelbenix.Bms.Tests
         [Test]
         public void CommandsGoOutAsSnmpSet()
         {
-            using (var agent = new TestAgent())
+            using (var agent = new SnmpTestAgent())
             {
                 var device = new DeviceInfo { DeviceType = DeviceType.BDS_SNMP, LinkInfo = "127.0.0.1", MonitorState = MonitorState.Online };
                 Assert.That(DeviceSnmpService.SetPeriod(device, 30), Is.EqualTo("30"));
@@ -80,60 +75,6 @@ namespace Pelbenix.Bms.Tests
                 // An unknown OID is answered with noSuchName, which the service reports as null.
                 Assert.That(DeviceSnmpService.GetBankData(device), Is.Null);
             }
-        }
-
-        /// <summary>
-        /// Answers GETs from Values (noSuchName for others) and stores SETs into Values.
-        /// </summary>
-        private sealed class TestAgent : IDisposable
-        {
-            public readonly ConcurrentDictionary<string, string> Values = new ConcurrentDictionary<string, string>();
-            private readonly UdpClient _udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 161));
-
-            public TestAgent() => new Thread(Serve) { IsBackground = true }.Start();
-
-            private void Serve()
-            {
-                try
-                {
-                    while (true)
-                    {
-                        var from = new IPEndPoint(IPAddress.Any, 0);
-                        var data = _udp.Receive(ref from);
-                        var request = SnmpMessage.Parse(data, data.Length);
-                        var variables = new List<Variable>();
-                        var error = ErrorCode.NoError;
-                        var index = 0;
-                        for (var i = 0; i < request.Variables.Count && error == ErrorCode.NoError; i++)
-                        {
-                            var v = request.Variables[i];
-                            if (request.PduType == SnmpType.SetRequestPdu)
-                            {
-                                Values[v.Id.ToString()] = v.Data.ToString();
-                                variables.Add(v);
-                            }
-                            else if (Values.TryGetValue(v.Id.ToString(), out var text))
-                            {
-                                variables.Add(new Variable(v.Id, new OctetString(text)));
-                            }
-                            else
-                            {
-                                error = ErrorCode.NoSuchName;
-                                index = i + 1;
-                            }
-                        }
-                        var response = new SnmpMessage(request.Version, request.Community, SnmpType.GetResponsePdu, request.RequestId,
-                            error, index, error == ErrorCode.NoError ? variables : request.Variables).ToBytes();
-                        _udp.Send(response, response.Length, from);
-                    }
-                }
-                catch (Exception)
-                {
-                    // Closed by Dispose.
-                }
-            }
-
-            public void Dispose() => _udp.Close();
         }
     }
 }

@@ -244,13 +244,17 @@ namespace Pelbenix.Module.DataService.MariadbMybatis.Tests
 
             var log = _rc.DisLogRepository;
             var logId = discharge.Id;
+            // A second row of the same second replaces the first.
             log.Add(new LogBankData {LogId = logId, KeyTime = DateTime.Today, TotalVolt = 52});
+            log.Add(new LogBankData {LogId = logId, KeyTime = DateTime.Today, TotalVolt = 51.5});
             var cell = new LogCell {LogId = logId, CellNo = 1, KeyTime = DateTime.Today};
             cell.Voltage.Value = 2.1;
+            log.Add(cell);
+            cell.Voltage.Value = 2.0;
             log.AddOrUpdate(cell);
             cell.Voltage.Value = 1.95;
-            log.AddOrUpdate(cell);
-            Assert.That(log.GetLogBanks(logId).Single().TotalVolt, Is.EqualTo(52));
+            log.Add(cell);
+            Assert.That(log.GetLogBanks(logId).Single().TotalVolt, Is.EqualTo(51.5));
             Assert.That(log.GetLogCells(logId).Single().Voltage.Value, Is.EqualTo(1.95));
         }
 

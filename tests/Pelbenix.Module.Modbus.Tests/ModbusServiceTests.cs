@@ -60,48 +60,6 @@ namespace Pelbenix.Module.Modbus.Tests
             return port;
         }
 
-        /// <summary>One Modbus TCP request to unit 1 on 127.0.0.1; returns the response PDU.</summary>
-        private static byte[] Request(int port, byte function, int start, int count, params ushort[] values)
-        {
-            var pdu = new List<byte> { function, (byte)(start >> 8), (byte)start, (byte)(count >> 8), (byte)count };
-            if (values.Length > 0)
-            {
-                pdu.Add((byte)(values.Length * 2));
-                pdu.AddRange(values.SelectMany(v => new[] { (byte)(v >> 8), (byte)v }));
-            }
-            var frame = new List<byte> { 0, 7, 0, 0, (byte)((pdu.Count + 1) >> 8), (byte)(pdu.Count + 1), 1 };
-            frame.AddRange(pdu);
-            using (var client = new TcpClient())
-            {
-                client.Connect(IPAddress.Loopback, port);
-                client.ReceiveTimeout = 3000;
-                var stream = client.GetStream();
-                stream.Write(frame.ToArray(), 0, frame.Count);
-                var header = ReadExactly(stream, 7);
-                Assert.That(header[1], Is.EqualTo(7), "transaction id echoed");
-                return ReadExactly(stream, ((header[4] << 8) | header[5]) - 1);
-            }
-        }
-
-        private static byte[] ReadExactly(NetworkStream stream, int count)
-        {
-            var buffer = new byte[count];
-            for (int read = 0; read < count;)
-            {
-                var n = stream.Read(buffer, read, count - read);
-                Assert.That(n, Is.GreaterThan(0), "connection closed early");
-                read += n;
-            }
-            return buffer;
-        }
-
-        private static ushort[] Read(int port, byte function, int start, int count)
-        {
-            var pdu = Request(port, function, start, count);
-            Assert.That(pdu[0], Is.EqualTo(function), "exception response");
-            return Enumerable.Range(0, count).Select(i => (ushort)((pdu[2 + 2 * i] << 8) | pdu[3 + 2 * i])).ToArray();
-        }
-
         [Test]
         public void ModbusService_ServesEachBankBlockAsHoldingRegisters()
         {
@@ -111,13 +69,13 @@ namespace Pelbenix.Module.Modbus.Tests
             try
             {
                 // Block of bank "B" (index 1) starts at 31801 + 50.
-                var block = Read(port, 3, 31851, 30);
+                var block = ModbusTestClient.Read(port, 3, 31851, 30);
                 Assert.That(block[0], Is.EqualTo(1), "31851 online");
                 Assert.That(block[13], Is.EqualTo(523), "31864 DC voltage x10");
                 Assert.That(block[14], Is.EqualTo(unchecked((ushort)-45)), "31865 DC current x10");
                 Assert.That(block[20], Is.EqualTo(24), "31871 AR01 cell voltage high x10");
                 Assert.That(block[21], Is.EqualTo(18), "31872 AR02 cell voltage low x10");
-                Assert.That(Read(port, 3, 31814, 1)[0], Is.EqualTo(261), "bank A at block 0");
+                Assert.That(ModbusTestClient.Read(port, 3, 31814, 1)[0], Is.EqualTo(261), "bank A at block 0");
             }
             finally
             {
@@ -141,14 +99,14 @@ namespace Pelbenix.Module.Modbus.Tests
             try
             {
                 // RS01/RS02 of the last bank: cell voltage high 2.5 V and low 1.7 V, written at 31830 + 50 * 19.
-                var response = Request(port, 16, 32780, 2, 25, 17);
+                var response = ModbusTestClient.Request(port, 16, 32780, 2, 25, 17);
                 Assert.That(response, Is.EqualTo(new byte[] { 16, 0x80, 0x0C, 0, 2 }));
 
                 Assert.That(last.AlarmStandards.CellVoltage.HighOverLimit, Is.EqualTo(2.5));
                 Assert.That(last.AlarmStandards.CellVoltage.LowOverLimit, Is.EqualTo(1.7));
                 Assert.That(_b.AlarmStandards.CellVoltage.HighOverLimit, Is.EqualTo(2.4), "other bank unchanged");
                 Mock.Get(repositories.Object.InfoRepository).Verify(r => r.Update(It.Is<AlarmStandardsDbItem>(i => i.BankId == last.Id)), Times.AtLeast(2));
-                Assert.That(Read(port, 3, 32771, 2), Is.EqualTo(new ushort[] { 25, 17 }), "AR01/AR02 echo the new limits");
+                Assert.That(ModbusTestClient.Read(port, 3, 32771, 2), Is.EqualTo(new ushort[] { 25, 17 }), "AR01/AR02 echo the new limits");
             }
             finally
             {
@@ -164,11 +122,11 @@ namespace Pelbenix.Module.Modbus.Tests
             service.Start();
             try
             {
-                var block = Read(502, 4, 1000, 5);
+                var block = ModbusTestClient.Read(502, 4, 1000, 5);
                 Assert.That(block[0], Is.EqualTo(1), "online");
                 Assert.That(block[2], Is.EqualTo(523), "DC voltage x10");
-                Assert.That(Read(502, 4, 1100, 2), Is.EqualTo(new ushort[] { 231, 220 }), "cell voltages x100");
-                Assert.That(Read(502, 4, 2, 1)[0], Is.EqualTo(261), "bank A at block 0");
+                Assert.That(ModbusTestClient.Read(502, 4, 1100, 2), Is.EqualTo(new ushort[] { 231, 220 }), "cell voltages x100");
+                Assert.That(ModbusTestClient.Read(502, 4, 2, 1)[0], Is.EqualTo(261), "bank A at block 0");
             }
             finally
             {
@@ -183,11 +141,11 @@ namespace Pelbenix.Module.Modbus.Tests
             service.Start();
             try
             {
-                var block = Read(502, 4, 1000, 5);
+                var block = ModbusTestClient.Read(502, 4, 1000, 5);
                 Assert.That(block[0], Is.EqualTo(1), "online");
                 Assert.That(block[2], Is.EqualTo(523), "DC voltage x10");
-                Assert.That(Read(502, 4, 1300, 1)[0], Is.EqualTo(512), "cell 1 resistance x1000");
-                Assert.That(Request(502, 3, 0, 1), Is.EqualTo(new byte[] { 0x83, 1 }), "holding registers are not served");
+                Assert.That(ModbusTestClient.Read(502, 4, 1300, 1)[0], Is.EqualTo(512), "cell 1 resistance x1000");
+                Assert.That(ModbusTestClient.Request(502, 3, 0, 1), Is.EqualTo(new byte[] { 0x83, 1 }), "holding registers are not served");
             }
             finally
             {

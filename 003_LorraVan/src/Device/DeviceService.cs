@@ -156,6 +156,7 @@ namespace LorraVan.Device
                 // These types are commanded by changing the shared SNMP state rather than by
                 // sending a message on their link.
                 case DeviceType.NAU:
+                case DeviceType snmpType when DeviceSnmpService.IsSnmpDevice(snmpType):
                     //중앙 snmp db영역 변경하여 명령 수행.
                     DeviceSnmpService.SetStatus(
                         DeviceSnmpService.DeviceInfoFromProxyId(_serverContext, proxyId),
@@ -178,6 +179,7 @@ namespace LorraVan.Device
                 case DeviceType.TS:
                 case DeviceType.TU:
                 case DeviceType.NAU:
+                case DeviceType snmpType when DeviceSnmpService.IsSnmpDevice(snmpType):
                     //중앙 snmp db영역 변경하여 명령 수행.
                     DeviceSnmpService.SetReset(DeviceSnmpService.DeviceInfoFromProxyId(_serverContext, proxyId));
                     break;
@@ -202,6 +204,7 @@ namespace LorraVan.Device
                 case DeviceType.TS:
                 case DeviceType.TU:
                 case DeviceType.NAU:
+                case DeviceType snmpType when DeviceSnmpService.IsSnmpDevice(snmpType):
                     //중앙 snmp db영역 변경하여 명령 수행.
                     DeviceSnmpService.SetStatus(DeviceSnmpService.DeviceInfoFromProxyId(_serverContext, proxyId), DeviceState.NORMAL);
                     break;
@@ -250,7 +253,8 @@ namespace LorraVan.Device
                 }
 
                 //발표주기는 모든단말DB 동일 수행. 
-                if (deviceType == DeviceType.HMU || deviceType == DeviceType.ST || deviceType == DeviceType.TS || deviceType == DeviceType.TU || deviceType == DeviceType.NAU)
+                if (deviceType == DeviceType.HMU || deviceType == DeviceType.ST || deviceType == DeviceType.TS || deviceType == DeviceType.TU || deviceType == DeviceType.NAU
+                    || DeviceSnmpService.IsSnmpDevice(deviceType))
                 {
                     DeviceSnmpService.SetPeriod(DeviceSnmpService.DeviceInfoFromProxyId(_serverContext, proxyId), period);
                     return;

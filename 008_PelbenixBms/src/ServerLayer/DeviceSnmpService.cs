@@ -177,6 +177,11 @@ namespace Pelbenix.Bms.ServerLayer
             }
         }
 
+        /// <summary>
+        /// The types polled here, those with an OID subtree; they take their commands as SETs.
+        /// </summary>
+        public static bool IsSnmpDevice(DeviceType deviceType) => OidHeader(deviceType) != null;
+
         public static string SetRipple(DeviceInfo device)
         {
             // Writing "M" to .2.11.13 starts a ripple measurement. checkOffline is false so the

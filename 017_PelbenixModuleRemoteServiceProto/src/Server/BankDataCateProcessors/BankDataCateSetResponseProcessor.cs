@@ -165,13 +165,14 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors
 
             // Event and SNMP pushes depend on device type. GAlphaN5 and GAlphaN6 raise the
             // alarm-reference event, GAlphaN5 and GAlphaN7 raise the device-set event, and only
-            // the five M1000/M2000 SN models get a direct SNMP write. A GAlphaN5 therefore raises
+            // the polled SNMP types and the five M1000/M2000 SN models get a direct SNMP write. A GAlphaN5 therefore raises
             // both events.
             AlarmRefUpdateEvent(bankDb);
             DcAlarmSet2Device(bankDb);
 
             // 설비의 모델별 설정전송
-            if (bankDb.DeviceInfo.DeviceType == DeviceType.TypeM2000SN ||
+            if (DeviceSnmpService.IsSnmpDevice(bankDb.DeviceInfo.DeviceType) ||
+                bankDb.DeviceInfo.DeviceType == DeviceType.TypeM2000SN ||
                 bankDb.DeviceInfo.DeviceType == DeviceType.TypeM2000SNW ||
                 bankDb.DeviceInfo.DeviceType == DeviceType.TypeM2000SNWP ||
                 bankDb.DeviceInfo.DeviceType == DeviceType.TypeM1000SN ||
@@ -190,7 +191,8 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors
             DcAlarmSet2Device(bankDb);
 
             // 설비의 모델별 설정전송
-            if (bankDb.DeviceInfo.DeviceType == DeviceType.TypeM2000SN ||
+            if (DeviceSnmpService.IsSnmpDevice(bankDb.DeviceInfo.DeviceType) ||
+                bankDb.DeviceInfo.DeviceType == DeviceType.TypeM2000SN ||
                 bankDb.DeviceInfo.DeviceType == DeviceType.TypeM2000SNW ||
                 bankDb.DeviceInfo.DeviceType == DeviceType.TypeM2000SNWP ||
                 bankDb.DeviceInfo.DeviceType == DeviceType.TypeM1000SN ||
@@ -232,7 +234,8 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors
             CellAlarmSet2Device(bankDb);
 
             // 설비의 모델별 설정전송
-            if (bankDb.DeviceInfo.DeviceType == DeviceType.TypeM2000SN ||
+            if (DeviceSnmpService.IsSnmpDevice(bankDb.DeviceInfo.DeviceType) ||
+                bankDb.DeviceInfo.DeviceType == DeviceType.TypeM2000SN ||
                 bankDb.DeviceInfo.DeviceType == DeviceType.TypeM2000SNW ||
                 bankDb.DeviceInfo.DeviceType == DeviceType.TypeM2000SNWP ||
                 bankDb.DeviceInfo.DeviceType == DeviceType.TypeM1000SN ||
@@ -251,7 +254,8 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors
             CellAlarmSet2Device(bankDb);
 
             // 설비의 모델별 설정전송
-            if (bankDb.DeviceInfo.DeviceType == DeviceType.TypeM2000SN ||
+            if (DeviceSnmpService.IsSnmpDevice(bankDb.DeviceInfo.DeviceType) ||
+                bankDb.DeviceInfo.DeviceType == DeviceType.TypeM2000SN ||
                 bankDb.DeviceInfo.DeviceType == DeviceType.TypeM2000SNW ||
                 bankDb.DeviceInfo.DeviceType == DeviceType.TypeM2000SNWP ||
                 bankDb.DeviceInfo.DeviceType == DeviceType.TypeM1000SN ||
@@ -271,7 +275,8 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors
             CellAlarmSet2Device(bankDb);
 
             // 설비의 모델별 설정전송
-            if (bankDb.DeviceInfo.DeviceType == DeviceType.TypeM2000SN ||
+            if (DeviceSnmpService.IsSnmpDevice(bankDb.DeviceInfo.DeviceType) ||
+                bankDb.DeviceInfo.DeviceType == DeviceType.TypeM2000SN ||
                 bankDb.DeviceInfo.DeviceType == DeviceType.TypeM2000SNW ||
                 bankDb.DeviceInfo.DeviceType == DeviceType.TypeM2000SNWP ||
                 bankDb.DeviceInfo.DeviceType == DeviceType.TypeM1000SN ||
@@ -291,7 +296,8 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors
             AlarmRefUpdateEvent(bankDb);
 
             // 설비의 모델별 설정전송
-            if (bankDb.DeviceInfo.DeviceType == DeviceType.TypeM2000SN ||
+            if (DeviceSnmpService.IsSnmpDevice(bankDb.DeviceInfo.DeviceType) ||
+                bankDb.DeviceInfo.DeviceType == DeviceType.TypeM2000SN ||
                 bankDb.DeviceInfo.DeviceType == DeviceType.TypeM2000SNW ||
                 bankDb.DeviceInfo.DeviceType == DeviceType.TypeM2000SNWP ||
                 bankDb.DeviceInfo.DeviceType == DeviceType.TypeM1000SN ||
