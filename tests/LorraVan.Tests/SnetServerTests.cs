@@ -15,8 +15,8 @@ using Pelbenix.Bms.Tests;
 using Pelbenix.IO;
 using Pelbenix.Linkers;
 using Pelbenix.Module.DataService.MariadbMybatis;
-using Pelbenix.Module.Modbus;
 using Pelbenix.Module.LinkService.Ipqms.Model;
+using Pelbenix.Module.Modbus;
 using Pelbenix.Module.Modbus.Tests;
 
 namespace LorraVan.Tests
