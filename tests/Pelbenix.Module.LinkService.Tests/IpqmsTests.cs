@@ -43,6 +43,7 @@ namespace Pelbenix.Module.LinkService.Tests
                     .Concat(Frame(0x52, Cell(5, 2300, 0x0100FB, -15))).ToArray();
                 client.GetStream().Write(bytes, 0, bytes.Length);
                 Rig.WaitFor(() => bankDb.Bank.CellList.Count >= 5 && bankDb.Bank.CellList[4].Voltage.Value > 0, "cell 5 stored");
+                Assert.AreEqual(MonitorState.Online, device.MonitorState, "a bound device is online");
             }
 
             var cells = bankDb.Bank.CellList;

@@ -53,7 +53,7 @@ namespace Pelbenix.Module.LinkService.Ipqms.Proxy
             _linker = linker;
             _linker.TagId = Id;
             _deviceInfo.LinkInfo = _linker.Keyword;
-            _deviceInfo.MonitorState = MonitorState.Offline;
+            _deviceInfo.MonitorState = MonitorState.Online;
             _deviceInfo.DeviceState = DeviceState.WAIT;
             _deviceInfo.UpdateTime();
         }
