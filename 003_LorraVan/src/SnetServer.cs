@@ -124,6 +124,18 @@ namespace LorraVan
             _deviceService?.Stop();
             _dnpmsProxyService?.Reset();
 
+            // Each SNMP polling thread ends once its bank is out of the container, within one pass
+            // of its loop; its entry goes too, so that a later start polls again.
+            foreach (var bank in _serverContext.BankDbContainer.ToBankArray())
+            {
+                _serverContext.BankDbContainer.TryRemove(bank.Id, out _);
+            }
+            foreach (var pair in _serverContext.SnmpThreahMap)
+            {
+                pair.Value.Join(10000);
+                _serverContext.SnmpThreahMap.TryRemove(pair.Key, out _);
+            }
+
             AlarmObserver.Instance.UpdatedAlarmItem -= AlarmObserverOnUpdatedAlarmItem;
             _snmpdService?.Stop();
 

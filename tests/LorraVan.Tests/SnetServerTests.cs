@@ -243,6 +243,15 @@ namespace LorraVan.Tests
                     PackType.HighLowAlarmStandard, dcVoltage, ProtoPack.Option.SET));
                 Assert.That(() => agent.Values.TryGetValue(H + ".2.11.1.2", out var low) ? low : null, Is.EqualTo("44").After(5000, 200), "DC voltage low");
                 Assert.That(agent.Values[H + ".2.11.1.1"], Is.EqualTo("58"), "DC voltage high");
+
+                // The polling ends with the server's stop and comes back with its next start.
+                _host.End();
+                var requests = agent.Requests;
+                Thread.Sleep(4000);
+                Assert.That(agent.Requests, Is.EqualTo(requests), "no request after the stop");
+                LinkerContext.Default.Reset();
+                _host.Begin();
+                Assert.That(() => agent.Requests, Is.GreaterThan(requests).After(10000, 200), "polled after the start");
             }
         }
 

@@ -16,6 +16,7 @@ namespace Pelbenix.Bms.Tests
     internal sealed class SnmpTestAgent : IDisposable
     {
         public readonly ConcurrentDictionary<string, string> Values = new ConcurrentDictionary<string, string>();
+        public int Requests;
         private readonly UdpClient _udp;
 
         public SnmpTestAgent(string address = "127.0.0.1")
@@ -33,6 +34,7 @@ namespace Pelbenix.Bms.Tests
                     var from = new IPEndPoint(IPAddress.Any, 0);
                     var data = _udp.Receive(ref from);
                     var request = SnmpMessage.Parse(data, data.Length);
+                    Interlocked.Increment(ref Requests);
                     var variables = new List<Variable>();
                     var error = ErrorCode.NoError;
                     var index = 0;
