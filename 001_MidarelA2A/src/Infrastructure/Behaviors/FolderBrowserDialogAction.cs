@@ -94,7 +94,7 @@ namespace Midarel.A2A.Infrastructure.Behaviors
             // null, and the next line throws.
             var args = parameter as InteractionRequestedEventArgs;
             // Any context that is not a FolderBrowserDialogConfirmation falls back to the shared
-            // static instance, so the steps below never see a null context.
+            // static instance for reading values, so the dialog setup never sees a null context.
             var context = args.Context as FolderBrowserDialogConfirmation ?? NullObject;
 
             //// ReSharper disable RedundantNameQualifier
@@ -110,7 +110,7 @@ namespace Midarel.A2A.Infrastructure.Behaviors
             if (dialog.ShowDialog(window) == System.Windows.Forms.DialogResult.OK) {
                 // Results are copied back only on OK. On cancel the context keeps the values it
                 // was sent with.
-                this.ApplyDialogPropertyValues(context, dialog);
+                this.ApplyDialogPropertyValues(args.Context as FolderBrowserDialogConfirmation, dialog);
                 if (confirmation != null) {
                     confirmation.Confirmed = true;
                 }
