@@ -356,10 +356,9 @@ namespace Midarel.A2A.Infrastructure
                 return null;
             }
 
-            int airflow = 0;
-            // Entered airflow is parsed as an integer, so text with a fractional part fails to
-            // parse and becomes zero.
-            int.TryParse(value.ToString(), out airflow);
+            double airflow = 0;
+            // Entered airflow is parsed as a double; text that fails to parse becomes zero.
+            double.TryParse(value.ToString(), out airflow);
 
             // user selection
             IUnityContainer locator = ServiceLocator.Current.GetInstance<IUnityContainer>();
