@@ -154,6 +154,7 @@ namespace Midarel.A2A.ViewModels
             // matching any of the names above.
             RaisePropertyChanged(() => this.IsExcelEnabled);
             RaisePropertyChanged(() => this.IsPrintEnabled);
+            RaisePropertyChanged(() => this.CanSubmit);
         }
 
         void OutputReport()
