@@ -210,6 +210,11 @@ namespace Midarel.A2A.Views
                     outputStream.Close();
                 }
                 Trace.Write(ex);
+                this.completeExportCount++;
+                if (this.completeExportCount >= 3)
+                {
+                    this.ExcelAppearance();
+                }
             }
         }
 
@@ -480,6 +485,7 @@ namespace Midarel.A2A.Views
                                 outputStream.Close();
                             }
                             Trace.Write(ex);
+                            this.completePrintCount++;
                         }
                         continue;
                 }
