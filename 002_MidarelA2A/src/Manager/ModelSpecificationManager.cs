@@ -22,7 +22,7 @@ namespace Midarel.A2A.Manager
 			XmlSerializer	serializer = new XmlSerializer( typeof(ModelSpecificationCollection) );
 
 			try {
-				using( FileStream fileStream = new FileStream( filePath, FileMode.Open ) ) {
+				using( FileStream fileStream = new FileStream( filePath, FileMode.Open, FileAccess.Read ) ) {
 					// The as cast yields null if the root is of another type.
 					return serializer.Deserialize( fileStream ) as ModelSpecificationCollection;
 				}

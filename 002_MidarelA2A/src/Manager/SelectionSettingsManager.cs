@@ -22,7 +22,7 @@ namespace Midarel.A2A.Manager
 			XmlSerializer	serializer = new XmlSerializer( typeof(SelectionSettings) );
 
 			try {
-				using( FileStream fileStream = new FileStream( filePath, FileMode.Open ) ) {
+				using( FileStream fileStream = new FileStream( filePath, FileMode.Open, FileAccess.Read ) ) {
 					// Returns null when the root is not a SelectionSettings.
 					return serializer.Deserialize( fileStream ) as SelectionSettings;
 				}
