@@ -92,7 +92,7 @@ namespace Pelbenix.Module.Modbus
                 return;
             }
 
-            SetDataStore(bank, address, (ushort)value);
+            SetDataStore(bank, address, (ushort)(int)value);
         }
 
         private void SetDataStore(Bank bank, Address address, ushort value)
@@ -116,7 +116,7 @@ namespace Pelbenix.Module.Modbus
                 return;
             }
 
-            SetDataStore(bankIndex, address, (ushort)value);
+            SetDataStore(bankIndex, address, (ushort)(int)value);
         }
 
         private void SetDataStore(ushort? bankIndex, Address address, ushort value)
@@ -199,7 +199,7 @@ namespace Pelbenix.Module.Modbus
 
                 if (temperature != null)
                 {
-                    SetDataStore(bankIndex, (ushort)(500 + cellNumber - 1), (ushort)(temperature.Value * 10));
+                    SetDataStore(bankIndex, (ushort)(500 + cellNumber - 1), (ushort)(int)(temperature.Value * 10));
                 }
             }
             catch
