@@ -96,7 +96,7 @@ namespace Pelbenix.Module.Modbus
             if (IsMaxBank()) return;
             // The double is truncated toward zero by the cast, so 52.37 V * 10 = 523.7 is stored
             // as 523.
-            SetDataStore(bank, address, (ushort)value);
+            SetDataStore(bank, address, (ushort)(int)value);
         }
 
         private void SetDataStore(Bank bank, Address address, ushort value)
@@ -114,7 +114,7 @@ namespace Pelbenix.Module.Modbus
         private void SetDataStore(ushort? bankIndex, Address address, double value)
         {
             if (IsMaxBank()) return;
-            SetDataStore(bankIndex, address, (ushort)value);
+            SetDataStore(bankIndex, address, (ushort)(int)value);
         }
 
         private void SetDataStore(ushort? bankIndex, Address address, ushort value)
@@ -171,7 +171,7 @@ namespace Pelbenix.Module.Modbus
                     SetDataStore(bankIndex, (ushort)(300 + cellNumber - 1), (ushort)(resistance.Value * 1000));
 
                 if (temperature != null)
-                    SetDataStore(bankIndex, (ushort)(500 + cellNumber - 1), (ushort)(temperature.Value * 10));
+                    SetDataStore(bankIndex, (ushort)(500 + cellNumber - 1), (ushort)(int)(temperature.Value * 10));
             }
             catch (Exception)
             {
