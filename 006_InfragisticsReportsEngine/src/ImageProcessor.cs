@@ -162,7 +162,7 @@ namespace Infragistics.Reports.Engine
 		private string SaveImageInReportStorage( byte[] imageBytes, string imageUrl )
 		{
 			// Bytes take precedence over the URL when both are present.
-			if( imageBytes != null )
+			if( imageBytes != null && imageBytes.Length > 0 )
 			{
 				return this.ResourcesManager.MappedUrlFromResource( imageBytes, "image", false );
 			}
