@@ -673,16 +673,16 @@ namespace Infragistics.Reports.Engine
         {
             try
             {
+                _timeoutOccurred = false;
+                // The period of -1 makes the timer fire once, after 30 × 1000 = 30000 ms.
+                _reportDownloadTimer = new Timer(TimeoutOccurred, null, DownloadTimeoutInSeconds * 1000, -1);
+
                 _webClient.DownloadStringCompleted += ClientDownloadStringCompleted;
                 // Leading slashes are trimmed, so "/reports/a.xml" becomes the relative URI
                 // "reports/a.xml".
                 _webClient.DownloadStringAsync(new Uri(_reportUri.ToString().TrimStart(new []{'/'}), UriKind.RelativeOrAbsolute));
-
-                _timeoutOccurred = false;
-                // The period of -1 makes the timer fire once, after 30 × 1000 = 30000 ms.
-                _reportDownloadTimer = new Timer(TimeoutOccurred, null, DownloadTimeoutInSeconds * 1000, -1);
             }
-            catch { _downloaded = false; _result.Invoke(null); }
+            catch { if (_reportDownloadTimer != null) _reportDownloadTimer.Change(Timeout.Infinite, Timeout.Infinite); _downloaded = false; _result.Invoke(null); }
         }
 
         [System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.Reliability", "CA2000:Dispose objects before losing scope", Justification = "Stream will be disposed by a StreamReader when the report gets loaded. Cannot dispose it here.")]
