@@ -92,7 +92,7 @@ namespace Infragistics.Reports.Engine
 				// later rows' cells are removed so spans do not overlap.
 				for (int i = 1; i < records.Length; i++)
 				{
-					foreach (int column in this.ColumnsToMerge)
+					foreach (int column in this.ColumnsToMerge.OrderByDescending(c => c))
 					{
 						records[0].Fields[column].RowSpan++;
 						records[0].Fields[column].HeightInPx += records[i].HeightInPx;
