@@ -332,12 +332,19 @@ namespace Pelbenix.Bms.AlarmService
                             // The procedure runs once per recipient on one open connection;
                             // receiver, sender and message are bound as parameters, with null
                             // mapped to DBNull.
-                            using (SqlCommand cmd = new SqlCommand("EXEC erp_sms_emfo.sp_InsertMMSData_V2 '','BMS',@recv,@sender,'BMS_ALARM',@msg", conn))
+                            try
                             {
-                                cmd.Parameters.AddWithValue("@recv", (object)text ?? DBNull.Value);
-                                cmd.Parameters.AddWithValue("@sender", (object)AlarmDb.Sender ?? DBNull.Value);
-                                cmd.Parameters.AddWithValue("@msg", (object)msg ?? DBNull.Value);
-                                cmd.ExecuteNonQuery();
+                                using (SqlCommand cmd = new SqlCommand("EXEC erp_sms_emfo.sp_InsertMMSData_V2 '','BMS',@recv,@sender,'BMS_ALARM',@msg", conn))
+                                {
+                                    cmd.Parameters.AddWithValue("@recv", (object)text ?? DBNull.Value);
+                                    cmd.Parameters.AddWithValue("@sender", (object)AlarmDb.Sender ?? DBNull.Value);
+                                    cmd.Parameters.AddWithValue("@msg", (object)msg ?? DBNull.Value);
+                                    cmd.ExecuteNonQuery();
+                                }
+                            }
+                            catch (Exception ex)
+                            {
+                                log.Error("Send SMS Failure : {0}", ex.ToString());
                             }
                         }
                     }
@@ -349,8 +356,9 @@ namespace Pelbenix.Bms.AlarmService
                 }
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                log.Error("Send SMS Failure : {0}", ex.ToString());
             }
 
         }
