@@ -243,9 +243,12 @@ namespace Pelbenix.Bms.AlarmService.Processor
             log.Trace("셀 전압 알람 변경 감지: bank[{0}/{1}] No[{2}], {3} => {4}",
                 bank.Name, bank.Id, cellNo, oldState, newState);
 
-            // Unlike the bank path, this runs even when oldState equals newState. With equal
-            // non-NORMAL states, the chain falls through to the last branch, which clears and
-            // reopens.
+            // As in the bank path, a state that did not change does nothing.
+            if (oldState == newState)
+            {
+                return;
+            }
+
             if (oldState == HighLowState.NORMAL)
             {
                 log.Trace("새로운 알람 발생.");

@@ -18,8 +18,12 @@ namespace Pelbenix.Bms.AlarmService.Processor
             State oldState = oldV == null ? State.NORMAL : oldV.State;
             State newState = newV.State;
             log.Trace("셀 내부저항 알람 변경 감지: bank[{0}/{1}] No[{2}], {3} => {4}", bank.Name, bank.Id, cellNo, oldState, newState);
-            // Comparing old to NORMAL first means NORMAL to NORMAL also reaches the add path;
-            // nothing here skips an unchanged state.
+            // As in the bank path, a state that did not change does nothing.
+            if (oldState == newState)
+            {
+                return;
+            }
+
             if (oldState == State.NORMAL)
             {
                 log.Trace("새로운 알람 발생.");

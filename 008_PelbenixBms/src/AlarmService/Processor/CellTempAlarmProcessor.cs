@@ -17,6 +17,12 @@ namespace Pelbenix.Bms.AlarmService.Processor
             HighLowState oldState = oldV == null ? HighLowState.NORMAL : oldV.State;
             HighLowState newState = newV.State;
             log.Trace("셀 온도 알람 변경 감지: bank[{0}/{1}] No[{2}], {3} => {4}", bank.Name, bank.Id, cellNo, oldState, newState);
+            // As in the bank path, a state that did not change does nothing.
+            if (oldState == newState)
+            {
+                return;
+            }
+
             if (oldState == HighLowState.NORMAL)
             {
                 log.Trace("새로운 알람 발생.");
@@ -46,9 +52,8 @@ namespace Pelbenix.Bms.AlarmService.Processor
             }
             else
             {
-                // Remaining cases, such as a jump from the low side to the high side or an
-                // unchanged non-normal state, clear everything and reopen an alarm for the new
-                // state.
+                // Remaining cases, such as a jump from the low side to the high side, clear
+                // everything and reopen an alarm for the new state.
                 log.Trace("배타적 알람 발생");
                 OnClearAllCellTempAlarms(observer, bank, cellNo, newV);
                 OnNewOutbreakCellTempAlarm(observer, bank, cellNo, newV);
