@@ -129,6 +129,20 @@ namespace Pelbenix.Bms.Tests
         }
 
         [Test]
+        public void EqualizingChargeAlarmReloadedAtStartClearsWhenCellsRecover()
+        {
+            var db = NewBankDb();
+            db.AlarmStandards.NeedEqualizingCharge = new LowAlarmStandard { IsEnable = true, LowOverLimit = 2.0 };
+            db.Bank.NeedEqualizingCharge = true;
+            var stored = new AlarmItemFactory().NewBankAlarmItem(db.Id, AlarmBankSubCategory.NeedEqualizingCharge, 2.0, 0);
+            AlarmObserver.Instance.Init(new[] { stored });
+
+            db.SetCellVoltage(new[] { new Voltage { Value = 2.2 } }, 1, 1);
+            Assert.That(db.Bank.NeedEqualizingCharge, Is.False);
+            Assert.That(AlarmObserver.Instance.BankAlarmDb.GetBankAlarmItemOfBank(db.Id), Is.Empty);
+        }
+
+        [Test]
         public void WorseningKeepsTheWarningAndEasingReplacesBoth()
         {
             var db = NewBankDb();

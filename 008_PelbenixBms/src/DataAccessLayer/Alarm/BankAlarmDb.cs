@@ -307,8 +307,8 @@ namespace Pelbenix.Bms.DataAccessLayer.Alarm {
         public void Init(AlarmItem item) {
             _items.AddOrUpdate(item.Id, item, (g, alarmItem) => item);
             var indexer = GetIndexer(item.TargetId);
-            // NeedEqualizingCharge has no case, so after a reload that alarm cannot be cleared
-            // through ClearNeedEqualizingChargeAlarm.
+            // Each known subcategory restores its slot, so a reloaded alarm can be cleared as
+            // usual.
             switch ((AlarmBankSubCategory)item.SubCategory) {
                 case AlarmBankSubCategory.DcVoltage:
                     indexer.DcVoltAlarms.Add(item);
@@ -321,6 +321,9 @@ namespace Pelbenix.Bms.DataAccessLayer.Alarm {
                     break;
                 case AlarmBankSubCategory.Discharge:
                     indexer.DisCharge = item;
+                    break;
+                case AlarmBankSubCategory.NeedEqualizingCharge:
+                    indexer.NeedEqualizingCharge = item;
                     break;
             }
         }
