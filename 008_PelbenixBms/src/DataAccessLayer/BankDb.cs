@@ -1448,6 +1448,10 @@ namespace Pelbenix.Bms.DataAccessLayer
             UpdateAlarmDb(AlarmStandardCode.DcVolt, value);
 
             var communicationManager = ServerContext.Instance.ModbusService;
+            if (communicationManager == null)
+            {
+                return;
+            }
             communicationManager.UpdateAlarmRef((int)AlarmType.DCVHigh, Bank);
             communicationManager.UpdateAlarmRef((int)AlarmType.DCVLow, Bank);
         }
@@ -1460,6 +1464,10 @@ namespace Pelbenix.Bms.DataAccessLayer
             UpdateAlarmDb(AlarmStandardCode.DcCurrent, value);
 
             var communicationManager = ServerContext.Instance.ModbusService;
+            if (communicationManager == null)
+            {
+                return;
+            }
             communicationManager.UpdateAlarmRef((int)AlarmType.DCCHigh, Bank);
             communicationManager.UpdateAlarmRef((int)AlarmType.DCCLow, Bank);
         }
@@ -1472,6 +1480,10 @@ namespace Pelbenix.Bms.DataAccessLayer
             UpdateAlarmDb(AlarmStandardCode.Charge, value);
 
             var communicationManager = ServerContext.Instance.ModbusService;
+            if (communicationManager == null)
+            {
+                return;
+            }
             communicationManager.UpdateAlarmStandardOfCharge(Bank);
         }
 
@@ -1483,6 +1495,10 @@ namespace Pelbenix.Bms.DataAccessLayer
             UpdateAlarmDb(AlarmStandardCode.DisCharge, value);
 
             var communicationManager = ServerContext.Instance.ModbusService;
+            if (communicationManager == null)
+            {
+                return;
+            }
             communicationManager.UpdateAlarmStandardOfDisCharge(Bank);
         }
 
@@ -1503,6 +1519,10 @@ namespace Pelbenix.Bms.DataAccessLayer
             UpdateAlarmDb(AlarmStandardCode.CellVolt, value);
 
             var communicationManager = ServerContext.Instance.ModbusService;
+            if (communicationManager == null)
+            {
+                return;
+            }
             communicationManager.UpdateAlarmRef((int)AlarmType.CellHigh_Volt, Bank);
             communicationManager.UpdateAlarmRef((int)AlarmType.CellLow_Volt, Bank);
         }
@@ -1515,6 +1535,10 @@ namespace Pelbenix.Bms.DataAccessLayer
             UpdateAlarmDb(AlarmStandardCode.CellTemp, value);
 
             var communicationManager = ServerContext.Instance.ModbusService;
+            if (communicationManager == null)
+            {
+                return;
+            }
             communicationManager.UpdateAlarmRef((int)AlarmType.CellHigh_Temp, Bank);
             communicationManager.UpdateAlarmRef((int)AlarmType.CellLow_Temp, Bank);
         }
@@ -1527,6 +1551,10 @@ namespace Pelbenix.Bms.DataAccessLayer
             UpdateAlarmDb(AlarmStandardCode.CellResist, value);
 
             var communicationManager = ServerContext.Instance.ModbusService;
+            if (communicationManager == null)
+            {
+                return;
+            }
             communicationManager.UpdateAlarmRef((int)AlarmType.CellHigh_Reg, Bank);
             communicationManager.UpdateAlarmRef((int)AlarmType.CellLow_Reg, Bank);
             communicationManager.UpdateCellReg_Ref(Bank);
