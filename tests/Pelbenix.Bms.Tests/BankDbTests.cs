@@ -129,6 +129,16 @@ namespace Pelbenix.Bms.Tests
         }
 
         [Test]
+        public void AmbientTemperatureAlarmSetsTheBankState()
+        {
+            var db = NewBankDb();
+            db.AlarmStandards.AmbientTemperature = new HighLowAlarmStandard { IsEnable = true, HighOverLimit = 40, HighWarningLimit = 35, LowWarningLimit = 0, LowOverLimit = -10 };
+            SetCell(db, 1, 2.2, 2.1, 25);
+            db.AmbientTemp = new AmbientTemp { Value = 45 };
+            Assert.That(db.Bank.State, Is.EqualTo(State.FAIL));
+        }
+
+        [Test]
         public void EqualizingChargeAlarmReloadedAtStartClearsWhenCellsRecover()
         {
             var db = NewBankDb();

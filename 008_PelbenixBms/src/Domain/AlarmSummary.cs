@@ -66,10 +66,12 @@ namespace Pelbenix.Bms.Domain
                 return (State)Math.Max(
                     Math.Max(
                         Math.Max(
-                            Math.Max( (byte)CellVolt.State, (byte)CellTemp.State ),
-                            (byte)CellResistance.State ),
-                        (byte)DcVoltage.State ),
-                    (byte)DcCurrent.State );
+                            Math.Max(
+                                Math.Max( (byte)CellVolt.State, (byte)CellTemp.State ),
+                                (byte)CellResistance.State ),
+                            (byte)DcVoltage.State ),
+                        (byte)DcCurrent.State ),
+                    (byte)AmbientTemperature.State );
             }
         }
     }
