@@ -188,8 +188,7 @@ namespace Pelbenix.Bms.Remote
             return pack;
         }
         /// <summary>
-        /// The DryIo argument is never written into the pack, so the packet carries only its header
-        /// and a null Buffer.
+        /// The DryIo argument is written into the pack as its payload.
         /// </summary>
         public static ProtoPack DryPack(PackMsg msg, Guid bankid, DryIo DryData)
         {
@@ -201,6 +200,7 @@ namespace Pelbenix.Bms.Remote
                 Type = PackType.DryContact,
                 Time = DateTime.Now
             };
+            pack.Set(DryData);
             return pack;
 
         }
