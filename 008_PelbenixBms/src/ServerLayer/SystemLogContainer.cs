@@ -24,20 +24,26 @@ namespace Pelbenix.Bms.ServerLayer
         }
 
         /// <summary>
-        /// ConcurrentBag has no ordering, so this removes at most one item per call, and TryTake
-        /// may return a different item than the one peeked.
+        /// ConcurrentBag has no ordering, so every item is checked and only those from the last
+        /// ten seconds are put back.
         /// </summary>
         private void ClearOldLog()
         {
             var tenSecondAgo = DateTime.Now.AddSeconds(-10);
 
-            _systemLogsOfBank.TryPeek(out SystemLogOfBank systemLog);
-            if (systemLog == null)
+            if (!_systemLogsOfBank.Any(log => log != null && log.Time < tenSecondAgo))
                 return;
 
-            // Entries older than ten seconds are eligible for removal.
-            if (systemLog.Time < tenSecondAgo)
-                _systemLogsOfBank.TryTake(out systemLog);
+            var kept = new List<SystemLogOfBank>();
+            while (_systemLogsOfBank.TryTake(out SystemLogOfBank systemLog))
+            {
+                // Entries older than ten seconds are eligible for removal.
+                if (systemLog == null || systemLog.Time >= tenSecondAgo)
+                    kept.Add(systemLog);
+            }
+
+            foreach (var log in kept)
+                _systemLogsOfBank.Add(log);
         }
 
         /// <summary>
