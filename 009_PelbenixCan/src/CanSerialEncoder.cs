@@ -1,4 +1,5 @@
 using System.IO;
+using System.Text;
 using NLog;
 
 namespace Pelbenix.Can
@@ -86,9 +87,9 @@ namespace Pelbenix.Can
         return false;
       }
 
-      // Disposing the BinaryWriter also closes the caller's stream, so it cannot be written after
+      // The BinaryWriter leaves the caller's stream open, so it can still be written after
       // this call.
-      using (var bw = new BinaryWriter(stream))
+      using (var bw = new BinaryWriter(stream, new UTF8Encoding(false, true), true))
       {
         // Head(1) + ID(2) + Canid(4) + Data(8) + Tail(1)
         bw.Write(CanSerial.Head);
