@@ -77,6 +77,7 @@ namespace Pelbenix.Linkers
                                        catch ( Exception ex )
                                        {
                                            log.Error(() => ex.ToString());
+                                           _connecting.SetValue( false );
                                        }
                                    } );
         }
