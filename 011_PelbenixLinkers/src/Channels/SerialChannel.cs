@@ -187,18 +187,18 @@ namespace Pelbenix.Linkers.Channels
         {
             // Polls every millisecond until data arrives or the channel is closed, occupying a
             // pool thread meanwhile.
-            while (_recvContinue && _serialport.BytesToRead <= 0)
-            {
-                Thread.Sleep(1);
-            }
-
-            if (_recvContinue == false)
-            {
-                return;
-            }
-
             try
             {
+                while (_recvContinue && _serialport.BytesToRead <= 0)
+                {
+                    Thread.Sleep(1);
+                }
+
+                if (_recvContinue == false)
+                {
+                    return;
+                }
+
                 var readMsg = (IReadMessage)state;
 
                 // Appends after bytes already held, for example offset 0, size 10, buffer 64 reads
@@ -208,9 +208,8 @@ namespace Pelbenix.Linkers.Channels
 
                 var msgsize = _serialport.Read(readMsg.MessageData, startpos, available);
 
-                // MsgSize becomes the end position including the offset, not only the bytes held
-                // since the offset.
-                readMsg.MsgSize = startpos + msgsize;
+                // MsgSize counts only the bytes held since the offset.
+                readMsg.MsgSize += msgsize;
 
                 log.Trace("COM : [{0} ~ {1}] readed {2}, total {3} ", startpos, available, msgsize, readMsg.MsgSize);
                 _linker.OnReadCompleteByChannel((IReadMessage)state);
@@ -218,6 +217,7 @@ namespace Pelbenix.Linkers.Channels
             catch (Exception e)
             {
                 log.Error("Channel - Receive Failure : {0}", e);
+                Close();
             }
         }
 
@@ -234,6 +234,7 @@ namespace Pelbenix.Linkers.Channels
             catch (Exception e)
             {
                 log.Error("Channel - Write Failure : {0}", e);
+                Close();
             }
         }
 
