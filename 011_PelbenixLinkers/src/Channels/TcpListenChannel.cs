@@ -156,6 +156,13 @@ namespace Pelbenix.Linkers.Channels
         {
             if (!_isBound.Value) return;
 
+            if (acceptEventArg.SocketError != SocketError.Success)
+            {
+                acceptEventArg.AcceptSocket?.Close();
+                StartAccept(acceptEventArg);
+                return;
+            }
+
             Socket s = acceptEventArg.AcceptSocket;
             var iep = (IPEndPoint)s.RemoteEndPoint;
             var lep = (IPEndPoint)s.LocalEndPoint;
