@@ -166,6 +166,7 @@ namespace Pelbenix.Module.DataService.MariadbMybatis.Test
             var deviceList = InfoRepository.FindAll<DeviceInfo>();
             var oldBankCount = bankList.Count;
             var oldDevVCount = deviceList.Count;
+            var oldInfoCount = InfoRepository.FindAll<BankInfo>().Count;
 
             InfoRepository.AddBankAtFirst(bank);
 
@@ -186,9 +187,9 @@ namespace Pelbenix.Module.DataService.MariadbMybatis.Test
             Assert.That(bankList[0].NumOfCells, Is.EqualTo(192));
 
             var infoList = InfoRepository.FindAll<BankInfo>();
-            // Unlike the bank count, this count is absolute: it passes only while a single
-            // BankInfo row exists.
-            Assert.That(infoList.Count, Is.EqualTo(1));
+            // Like the bank count, this count checks growth: one BankInfo row is added with the
+            // bank.
+            Assert.That(infoList.Count, Is.EqualTo(oldInfoCount + 1));
             Assert.That(infoList[0].BankId, Is.EqualTo(bankId));
             Assert.That(infoList[0].Manufacture, Is.EqualTo("Sample Maker"));
 
