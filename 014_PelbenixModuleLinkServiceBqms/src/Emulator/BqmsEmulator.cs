@@ -106,19 +106,19 @@ namespace Pelbenix.Module.LinkService.Bqms.Emulator
 
         /// <summary>
         /// Long-running consumer of _sendBlock. Frames taken while the linker is missing, disabled
-        /// or SendOn is false are dropped, not held back. Any exception ends the loop for good, and
-        /// nothing restarts it while the timer stays enabled.
+        /// or SendOn is false are dropped, not held back. A frame whose send throws is logged and
+        /// dropped, and the loop goes on with the next one.
         /// </summary>
         private void RunSendLoop()
         {
             Task.Factory.StartNew(() =>
             {
-                try
+                while (true)
                 {
-                    while (true)
+                    try
                     {
                         var send = _sendBlock.Take();
-                        if (this._linker != null && _linker.IsEnable)
+                        if (this._linker != null && _linker.IsEnable && _sender != null)
                         {
                             if (_sendOn)
                             {
@@ -126,10 +126,10 @@ namespace Pelbenix.Module.LinkService.Bqms.Emulator
                             }
                         }
                     }
-                }
-                catch (Exception e)
-                {
-                    log.Error(e);
+                    catch (Exception e)
+                    {
+                        log.Error(e);
+                    }
                 }
             });
         }
