@@ -96,6 +96,12 @@ namespace Pelbenix.Module.LinkService.Tests
             Assert.AreEqual(new[] { 25.0, 25.5, 26.0, -20.0 }, module.Temperatures);
             Assert.AreEqual(1.234, module.Resistance[1].Value, 1e-9);
             Assert.AreEqual(1.5, module.Resistance[1].Correction, 1e-9);
+
+            // dead bands go out in hundredths for the cells: 0.29 V is 29, not 28
+            proxy.RequestDeadBand(1, 0.5, 1.0, 0.5, 1.0, 0.29, 0.57);
+            Rig.WaitFor(() => recorder.Received.Count >= 3, "dead band at the device");
+            var deadBand = recorder.Received.ToArray()[2];
+            Assert.AreEqual(new byte[] { 29, 57 }, new[] { deadBand[5], deadBand[6] });
             context.Reset();
         }
     }

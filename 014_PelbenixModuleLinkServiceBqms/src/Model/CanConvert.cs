@@ -523,8 +523,8 @@ namespace Pelbenix.Module.LinkService.Bqms.Model
             using (var writer = buffer.GetWriter())
             {
                 writer.Write(value.Cocflag);
-                writer.Write((short)(value.Offset * Factor1000));
-                writer.WriteInt24((int)(value.Phase * Factor1000));
+                writer.Write((short)Math.Round(value.Offset * Factor1000));
+                writer.WriteInt24((int)Math.Round(value.Phase * Factor1000));
             }
         }
 
@@ -584,8 +584,8 @@ namespace Pelbenix.Module.LinkService.Bqms.Model
             {
                 foreach (var t in value)
                 {
-                    // Hundredths, truncated toward zero.
-                    writer.Write((short)(t * Factor100)); // îΩâfílÇ),Ç…Ç»ÇÈÇÃÇ≈ÇPÇO
+                    // Hundredths, rounded to the nearest count.
+                    writer.Write((short)Math.Round(t * Factor100)); // îΩâfílÇ),Ç…Ç»ÇÈÇÃÇ≈ÇPÇO
                 }
             }
         }
@@ -764,8 +764,8 @@ namespace Pelbenix.Module.LinkService.Bqms.Model
                     writer.Write((byte)(int)(stringCurrent * Factor10));
                     writer.Write((byte)(int)(temperature * Factor10));
                     writer.Write((byte)(int)(rippleCurrent * Factor10));
-                    writer.Write((byte)(int)(cellVoltage * Factor100));
-                    writer.Write((byte)(int)(cellInternal * Factor100));
+                    writer.Write((byte)(int)Math.Round(cellVoltage * Factor100));
+                    writer.Write((byte)(int)Math.Round(cellInternal * Factor100));
                 }
             }
             else
