@@ -264,9 +264,9 @@ namespace Pelbenix.Module.LinkService.Bqms.Model
             {
                 foreach (var correct in resistCorrections)
                 {
-                    // Inverse of RCorrectFactor; 1.5 is sent as 150. The cast truncates toward
-                    // zero, and values beyond the short range are not checked.
-                    writer.Write((short)(correct * 100));
+                    // Inverse of RCorrectFactor; 1.5 is sent as 150. The value is rounded to the
+                    // nearest step, and values beyond the short range are not checked.
+                    writer.Write((short)Math.Round(correct * 100));
                 }
             }
             return buffer;
