@@ -137,6 +137,7 @@ namespace Pelbenix.Module.LinkService.Dnpms.Proxy
             log.Trace("read({0}) {1}bytes - {2}", linker.HandleKeyword, readMsg.MsgSize, BitConverter.ToString(readMsg.MessageData, readMsg.Offset, readMsg.MsgSize));
 
             int readedSize = 0;
+            bool decoded = false;
             try
             {
                 List<DataPack> dataPacks;
@@ -144,6 +145,7 @@ namespace Pelbenix.Module.LinkService.Dnpms.Proxy
 
                 if (DnpDeserialize.TryDeserialize(readMsg.MessageData, readMsg.Offset, readMsg.MsgSize, out dataPacks, out responPacks, out readedSize))
                 {
+                    decoded = true;
                     // Unsolicited messages are acknowledged before their data is raised. A failed
                     // acknowledgement is only logged and does not stop processing.
                     foreach (var resPack in responPacks)
@@ -163,8 +165,11 @@ namespace Pelbenix.Module.LinkService.Dnpms.Proxy
             }
             catch (Exception ex)
             {
-                System.Console.WriteLine(ex.ToString());
-                readedSize = 0;
+                log.Error("read({0}) handling failed - {1}", linker.HandleKeyword, ex);
+                if (!decoded)
+                {
+                    readedSize = 0;
+                }
             }
             finally
             {
