@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Threading;
 using System.Threading.Tasks;
@@ -21,6 +22,8 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
 
         private DateTime _lastSendTimeOfRequestSysLogTime = DateTime.Now;
         private DateTime _lastSendModuleReqeustTime = DateTime.Now;
+        private readonly ConcurrentDictionary<object, DateTime> _lastSendSysLogTimes = new ConcurrentDictionary<object, DateTime>();
+        private readonly ConcurrentDictionary<object, DateTime> _lastSendModuleTimes = new ConcurrentDictionary<object, DateTime>();
         public RemoteScheduler(RemoteContextManager container)
         {
             _container = container;
@@ -39,9 +42,8 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
                 {
                     try
                     {
-                        // Contexts are polled in parallel. The two shared _lastSend* fields are
-                        // read and written from several workers without a lock, so any one context
-                        // may claim a send slot.
+                        // Contexts are polled in parallel. System-log and module-status send
+                        // times are kept per context in concurrent dictionaries.
                         System.Threading.Tasks.Parallel.ForEach(_container.RemoteContexts, remoteData =>
                         {
                             try
@@ -84,12 +86,11 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
                                 {
                                     aboutTimeOfIoResult = now.AddSeconds(-2);
                                 }
-                                // The system-log timer is shared across all contexts, so when it
-                                // fires only the context that reaches it first sends its request
-                                // in that interval.
-                                if (_lastSendTimeOfRequestSysLogTime < aboutTimeOfRealTime1Second)
+                                // Each context has its own system-log timer, so every context
+                                // sends its request once per interval.
+                                if (_lastSendSysLogTimes.GetOrAdd(remoteData, _lastSendTimeOfRequestSysLogTime) < aboutTimeOfRealTime1Second)
                                 {
-                                    _lastSendTimeOfRequestSysLogTime = now;
+                                    _lastSendSysLogTimes[remoteData] = now;
                                     PackTimestampOfSystemLog t = new PackTimestampOfSystemLog()
                                     {
                                         SystemLogTimestampOfBank = remoteData.LastTimestampOfSysLogOfBank
@@ -99,9 +100,9 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
 
                                 
 
-                                if (_lastSendModuleReqeustTime < aboutTimeOfIoResult)
+                                if (_lastSendModuleTimes.GetOrAdd(remoteData, _lastSendModuleReqeustTime) < aboutTimeOfIoResult)
                                 {
-                                    _lastSendModuleReqeustTime = now;
+                                    _lastSendModuleTimes[remoteData] = now;
                                     proxy.RequestModuleStatus();
                                 }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Threading;
 using System.Threading.Tasks;
 using Pelbenix.Bms.Remote;
@@ -30,17 +31,16 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
             {
                 while (_run.Value)
                 {
-                    // As in RemoteScheduler, the system-log timestamp is shared between parallel
-                    // contexts without a lock.
+                    // As in RemoteScheduler, the system-log send time is kept per context.
                     System.Threading.Tasks.Parallel.ForEach(_container.RemoteContexts, remoteData =>
                     {
                         IRemoteProxy proxy = remoteData.Proxy;
 
                         DateTime now = DateTime.Now;
                         DateTime aboutTimeOfRealTime = now.AddSeconds(-1);
-                        if (_lastSendTimeOfRequestSysLogTime < aboutTimeOfRealTime)
+                        if (_lastSendSysLogTimes.GetOrAdd(remoteData, _lastSendTimeOfRequestSysLogTime) < aboutTimeOfRealTime)
                         {
-                            _lastSendTimeOfRequestSysLogTime = now;
+                            _lastSendSysLogTimes[remoteData] = now;
                             PackTimestampOfSystemLog t = new PackTimestampOfSystemLog()
                             {
                                 SystemLogTimestampOfBank = remoteData.LastTimestampOfSysLogOfBank
@@ -119,6 +119,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
         private readonly AtomicBoolean _run;
 
         private DateTime _lastSendTimeOfRequestSysLogTime = DateTime.Now;
+        private readonly ConcurrentDictionary<object, DateTime> _lastSendSysLogTimes = new ConcurrentDictionary<object, DateTime>();
     }
 
 }
