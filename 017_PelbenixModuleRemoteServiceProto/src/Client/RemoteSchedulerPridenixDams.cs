@@ -29,6 +29,8 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
         {
             if (_run.CompareAndSet(false, true))
             {
+                try
+                {
                 while (_run.Value)
                 {
                     // As in RemoteScheduler, the system-log send time is kept per context.
@@ -81,6 +83,12 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
                     // Only a 1 ms pause between passes, so this loop spins almost constantly while
                     // idle.
                     Thread.Sleep(1);
+                }
+                }
+                catch
+                {
+                    _run.SetValue(false);
+                    throw;
                 }
             }
         }
