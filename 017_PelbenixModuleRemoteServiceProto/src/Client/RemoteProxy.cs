@@ -200,6 +200,9 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
                         catch (Exception e)
                         {
                             log.Error(e);
+                            // The damaged rest of the data is dropped.
+                            remain = 0;
+                            break;
                         }
                     }
                     // Passes the unconsumed tail back to the read message, at offset startPos with

@@ -214,6 +214,9 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server
                             catch (Exception ex)
                             {
                                 log.Error(ex);
+                                // 손상된 나머지 데이터는 버린다.
+                                remain = 0;
+                                break;
                             }
                         }
                         // Whatever was not consumed, from pos for remain bytes, is kept so the
