@@ -68,7 +68,7 @@ namespace Pelbenix.Module.Snmpd
                         XmlAttribute encoding = node.Attributes["encoding"];
                         if (encoding != null)
                         {
-                            // GetEncoding accepts a name such as the BodyName written by
+                            // GetEncoding accepts a name such as the WebName written by
                             // SaveConfig, and throws ArgumentException for an unknown name.
                             option.Encoding = Encoding.GetEncoding(encoding.Value);
                         }
@@ -177,9 +177,9 @@ namespace Pelbenix.Module.Snmpd
                             writer.WriteAttributeString("port", option.Port.ToString());
                             writer.WriteAttributeString("get", option.GetCommunity);
                             writer.WriteAttributeString("set", option.SetCommunity);
-                            // BodyName is written so LoadConfig can pass it back to
+                            // WebName is written so LoadConfig can pass it back to
                             // Encoding.GetEncoding.
-                            writer.WriteAttributeString("encoding", option.Encoding.BodyName);
+                            writer.WriteAttributeString("encoding", option.Encoding.WebName);
 
                             // off is written only when true; on load its absence reads as false,
                             // which keeps the round trip consistent.
@@ -201,7 +201,7 @@ namespace Pelbenix.Module.Snmpd
                                     writer.WriteAttributeString("ip", trap.IpEndPoint.Address.ToString());
                                     writer.WriteAttributeString("port", trap.IpEndPoint.Port.ToString());
                                     writer.WriteAttributeString("community", trap.Community);
-                                    writer.WriteAttributeString("encoding", trap.Encoding.BodyName);
+                                    writer.WriteAttributeString("encoding", trap.Encoding.WebName);
 
                                     if (trap.Off)
                                     {

@@ -141,7 +141,7 @@ namespace Pelbenix.Module.Snmpd.Tests
             try
             {
                 var option = new Option { Port = 1161, GetCommunity = "reader", SetCommunity = "writer", Encoding = Encoding.UTF8, Off = true };
-                option.TrapList.Add(new Trap.Trap { IpEndPoint = new IPEndPoint(IPAddress.Loopback, 1162), Community = "traps", Encoding = Encoding.UTF8, Off = false });
+                option.TrapList.Add(new Trap.Trap { IpEndPoint = new IPEndPoint(IPAddress.Loopback, 1162), Community = "traps", Encoding = Encoding.GetEncoding(1252), Off = false });
                 option.SaveConfig(path);
 
                 var loaded = new Option().LoadConfig(path);
@@ -149,7 +149,7 @@ namespace Pelbenix.Module.Snmpd.Tests
                     Is.EqualTo(new object[] { 1161, "reader", "writer", "utf-8", true }));
                 var trap = loaded.TrapList.Single();
                 Assert.That(new object[] { trap.IpEndPoint, trap.Community, trap.Encoding.WebName, trap.Off },
-                    Is.EqualTo(new object[] { new IPEndPoint(IPAddress.Loopback, 1162), "traps", "utf-8", false }));
+                    Is.EqualTo(new object[] { new IPEndPoint(IPAddress.Loopback, 1162), "traps", "Windows-1252", false }));
             }
             finally
             {
