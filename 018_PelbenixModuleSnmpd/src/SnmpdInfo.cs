@@ -224,8 +224,6 @@ namespace Pelbenix.Module.Snmpd
         /// </summary>
         public override ScalarObject MatchGetNext(ObjectIdentifier id)
         {
-            CheckEnd(ref id);
-
             return _elements.Select(bankObject => bankObject.MatchGetNext(id)).FirstOrDefault(so => so != null);
         }
 

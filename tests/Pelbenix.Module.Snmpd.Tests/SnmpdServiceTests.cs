@@ -87,6 +87,7 @@ namespace Pelbenix.Module.Snmpd.Tests
                 Assert.That(next.Variables[0].Id.ToString(), Is.EqualTo(BankOid + ".3.1.1.0"));
                 Assert.That(next.Variables[0].Data.ToString(), Is.EqualTo("2.21"));
                 Assert.That(GetNext(port, BankOid + ".3.2.4.0").Variables[0].Id.ToString(), Is.EqualTo(BankOid + ".4.1.0"));
+                Assert.That(GetNext(port, BankOid + ".1.1").Variables[0].Id.ToString(), Is.EqualTo(BankOid + ".1.1.0"), "a column starts at its first object");
                 var end = GetNext(port, BankOid + ".4.16.0");
                 Assert.That(end.ErrorStatus, Is.EqualTo(ErrorCode.NoSuchName));
 
