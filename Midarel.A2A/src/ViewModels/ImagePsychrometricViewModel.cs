@@ -199,7 +199,7 @@ namespace Midarel.A2A.ViewModels
                 userSetting.TemporarySetting.PsychrometricImage = psychrometricChart.Image;
 
                 // 終了する
-                Window window = Window.GetWindow(TargetView) as Window;
+                Window window = Window.GetWindow(TargetView);
                 // The window is looked up before ClaerViewEvent sets TargetView to null, so this
                 // order must stay.
                 ClaerViewEvent();

@@ -153,7 +153,7 @@ namespace Midarel.A2A.Views
         private void ExportExcel(XamReportViewer report)
         {
             var container = ServiceLocator.Current.GetInstance<IUnityContainer>();
-            var setting = container.Resolve<IUserSetting>() as IUserSetting;
+            var setting = container.Resolve<IUserSetting>();
             switch (report.Name)
             {
                 case ReportNameSelection:
@@ -254,7 +254,7 @@ namespace Midarel.A2A.Views
         private void ExcelAppearance()
         {
             var container = ServiceLocator.Current.GetInstance<IUnityContainer>();
-            var setting = container.Resolve<IUserSetting>() as IUserSetting;
+            var setting = container.Resolve<IUserSetting>();
             var viewModel = (ReportViewModel)DataContext;
 
             // With Appearance off, no workbook is written, but printing still follows below.
@@ -433,7 +433,7 @@ namespace Midarel.A2A.Views
         private void ExecutePrint()
         {
             var container = ServiceLocator.Current.GetInstance<IUnityContainer>();
-            var setting = container.Resolve<IUserSetting>() as IUserSetting;
+            var setting = container.Resolve<IUserSetting>();
 
             var reportViewers = new List<XamReportViewer>
                 {
