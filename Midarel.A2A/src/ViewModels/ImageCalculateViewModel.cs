@@ -900,16 +900,16 @@ namespace Midarel.A2A.ViewModels
                 // The bitmap takes the control's actual size at 96 DPI, one pixel per
                 // device-independent unit. A zero ActualWidth or ActualHeight makes
                 // RenderTargetBitmap throw, and the catch below handles it.
-                var imageBrush = new RenderTargetBitmap((int)targetControl.ActualWidth,
+                var bitmap = new RenderTargetBitmap((int)targetControl.ActualWidth,
                                                    (int)targetControl.ActualHeight,
                                                    96,
                                                    96,
                                                    PixelFormats.Default);
-                imageBrush.Render(drawingVisual);
+                bitmap.Render(drawingVisual);
 
 
                 var encoder = new PngBitmapEncoder();
-                encoder.Frames.Add(BitmapFrame.Create(imageBrush));
+                encoder.Frames.Add(BitmapFrame.Create(bitmap));
 
                 using (var ms = new MemoryStream())
                 {

@@ -735,7 +735,7 @@ namespace Midarel.A2A.ViewModels
             // Reconcile in two passes: first drop settings whose ID no longer appears in
             // ModelSpecifications, then refresh names and add missing models. Removals are
             // collected first because removing while enumerating the list would throw.
-            List<ModelSetting> same = new List<ModelSetting>();
+            List<ModelSetting> staleModels = new List<ModelSetting>();
 
             foreach (ModelSetting modelSpecification in this.optionSetting.ModelList)
             {
@@ -750,10 +750,10 @@ namespace Midarel.A2A.ViewModels
                 }
                 if (!exist)
                 {
-                    same.Add(modelSpecification);
+                    staleModels.Add(modelSpecification);
                 }
             }
-            foreach (ModelSetting modelSpecification in same)
+            foreach (ModelSetting modelSpecification in staleModels)
             {
                 this.optionSetting.ModelList.Remove(modelSpecification);
             }
