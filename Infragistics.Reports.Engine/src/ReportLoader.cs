@@ -261,7 +261,7 @@ namespace Infragistics.Reports.Engine
         {
             try
             {
-                // Bug fix #151272, #151278, let's make sure we are at the beginning of the stream.
+                // Let's make sure we are at the beginning of the stream.
                 reportStream.Seek(0, System.IO.SeekOrigin.Begin);
 
                 // Before migrating the report we need to get the version, so using
@@ -299,13 +299,13 @@ namespace Infragistics.Reports.Engine
                         // Migrate the report using the ReportMigrator API
                         newReportStream = new MemoryStream();
 
-                        // Bug fix # 151272, let's make sure we are at the beginning of the input stream.
+                        // Let's make sure we are at the beginning of the input stream.
                         reportStream.Seek(0, System.IO.SeekOrigin.Begin);
 
                         // Migrate from version to version + 1 until it matches ReportVersion.CurrentVersion
                         ReportMigrator.Migrate(reportStream, newReportStream);
 
-                        // Bug fix # 151231, seek to the beginning of the output newReportStream before reading from it.
+                        // Seek to the beginning of the output newReportStream before reading from it.
                         newReportStream.Seek(0, System.IO.SeekOrigin.Begin);
 
                         // use Data API to read the report model from a StreamReader of the new Xml data
@@ -324,7 +324,6 @@ namespace Infragistics.Reports.Engine
                     }
                     catch (Exception ex)
                     {
-                        // bug 150455
                         // notify about the error and let it continue externally        
 
                         string message = SR.ReportMigrationErrorMsg(version, ReportVersion.CurrentVersion);

@@ -133,7 +133,7 @@ namespace Infragistics.Reports.Engine.Processing
             // sees the flag while fragments are still open.
             this.ReportSession.ProcessingFinished = true;
 
-            //BUG:251649 [ER2] Reports hang on exporting to Word/Excel/PowerPoint
+            //Reports hang on exporting to Word/Excel/PowerPoint
             //Remove ReportDataSource interception for this report as soon as the instance tree is constructed
             DataSourceManager.RemoveReportDataSources();
         }
