@@ -280,10 +280,10 @@ namespace Infragistics.Reports.Engine
             var objType = processor.GetType();
             // Inherited attributes count as well. Only the first RequireDataStoreAttribute is
             // used.
-            var stuff = objType.GetCustomAttributes(typeof(RequireDataStoreAttribute), true);
-            if (stuff.Length > 0)
+            var attributes = objType.GetCustomAttributes(typeof(RequireDataStoreAttribute), true);
+            if (attributes.Length > 0)
             {
-                var reqAsttribute = stuff[0] as RequireDataStoreAttribute;
+                var reqAsttribute = attributes[0] as RequireDataStoreAttribute;
                 if (reqAsttribute != null)
                 {
                     return new ReportItemProcessorDataStorageProxy(processor, reqAsttribute.DataStoreRequirementsType, reqAsttribute.DataStoreLoaderType, this.Planner, serializer);
