@@ -674,8 +674,8 @@ namespace Infragistics.Reports.Engine
             try
             {
                 _timeoutOccurred = false;
-                // The period of -1 makes the timer fire once, after 30 × 1000 = 30000 ms.
-                _reportDownloadTimer = new Timer(TimeoutOccurred, null, DownloadTimeoutInSeconds * 1000, -1);
+                // The period of Timeout.Infinite (-1) makes the timer fire once, after 30 × 1000 = 30000 ms.
+                _reportDownloadTimer = new Timer(TimeoutOccurred, null, DownloadTimeoutInSeconds * 1000, Timeout.Infinite);
 
                 _webClient.DownloadStringCompleted += ClientDownloadStringCompleted;
                 // Leading slashes are trimmed, so "/reports/a.xml" becomes the relative URI
