@@ -66,9 +66,9 @@ namespace Pelbenix.Module.LinkService.Bds.Proxy
             new ConcurrentQueue<BdsPacket>();
         
 
-        public BdsProxy(DeviceInfo id, DeviceChannel deviceChannel)
+        public BdsProxy(DeviceInfo deviceInfo, DeviceChannel deviceChannel)
         {
-            _deviceInfo = id;
+            _deviceInfo = deviceInfo;
             _deviceChannel = deviceChannel;
         }
 

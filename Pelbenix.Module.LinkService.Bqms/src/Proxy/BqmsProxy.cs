@@ -283,9 +283,9 @@ namespace Pelbenix.Module.LinkService.Bqms.Proxy
         /// NumOfCellModules is taken from the device's unit count. The channel count is fixed at 3
         /// here.
         /// </summary>
-        public BqmsProxy(DeviceInfo id) : this()
+        public BqmsProxy(DeviceInfo deviceInfo) : this()
         {
-            _deviceInfo = id;
+            _deviceInfo = deviceInfo;
             BqmsChannelNum = 3;
             _data.NumOfCellModules = _deviceInfo.NumOfUnit;
         }

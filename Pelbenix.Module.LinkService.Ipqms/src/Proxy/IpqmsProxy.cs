@@ -42,9 +42,9 @@ namespace Pelbenix.Module.LinkService.Ipqms.Proxy
         public ConcurrentQueue<IpqmsPacket> RecvPacketQ => _recvPacketQ;
         public DateTime LastestErrorTimeOfNotFoundBank { get; set; }
 
-        public IpqmsProxy(DeviceInfo id, DeviceChannel deviceChannel)
+        public IpqmsProxy(DeviceInfo deviceInfo, DeviceChannel deviceChannel)
         {
-            _deviceInfo = id;
+            _deviceInfo = deviceInfo;
             _deviceChannel = deviceChannel;
         }
 
