@@ -76,18 +76,18 @@ namespace Pelbenix.Module.LinkService.Dnpms
         public void AddDevice(DeviceInfo deviceInfo)
         {
             // Each device gets its own single-use TCP linker built from its link info.
-            var bqmsLinker = _linkerContext.CreateSingleUseLinker($"c=tcp://{deviceInfo.LinkInfo}");
-            var bqmsProxy  = new DnpmsProxy(deviceInfo, bqmsLinker);
+            var dnpmsLinker = _linkerContext.CreateSingleUseLinker($"c=tcp://{deviceInfo.LinkInfo}");
+            var dnpmsProxy  = new DnpmsProxy(deviceInfo, dnpmsLinker);
 
             // Adding replaces any proxy with the same id, but the replaced one is not released
             // here.
-            _proxyContainer.Add(bqmsProxy);
+            _proxyContainer.Add(dnpmsProxy);
 
             // Handlers are attached before Connect so data arriving right after connecting is not
             // lost.
-            ResistEvents(bqmsProxy);
+            ResistEvents(dnpmsProxy);
 
-            bqmsProxy.Connect();
+            dnpmsProxy.Connect();
         }
 
         #endregion
@@ -201,19 +201,19 @@ namespace Pelbenix.Module.LinkService.Dnpms
             bankDb.SetCellVoltage(volts, 1, 0);
         }
 
-        private bool TryGetBankDa(DnpmsProxy bqmsProxy, out Bms.DataAccessLayer.BankDb bankDb)
+        private bool TryGetBankDa(DnpmsProxy dnpmsProxy, out Bms.DataAccessLayer.BankDb bankDb)
         {
             // Only bank index 1 is looked up for a device.
-            if (_serverContext.DeviceToBankMap.TryGet(bqmsProxy.Id, 1, out bankDb))
+            if (_serverContext.DeviceToBankMap.TryGet(dnpmsProxy.Id, 1, out bankDb))
                 return true;
 
             var now = DateTime.Now;
             // Warning is rate-limited per proxy to at most once every two minutes, since this runs
             // on every received message.
-            if ((now - bqmsProxy.LastestErrorTimeOfNotFoundBank).TotalMinutes > 2)
+            if ((now - dnpmsProxy.LastestErrorTimeOfNotFoundBank).TotalMinutes > 2)
             {
-                log.Warn("DnpmsProxy({0}:[{1}])에 대한 뱅크를 찾을수 없습니다.", bqmsProxy.Keyword, bqmsProxy.Id);
-                bqmsProxy.LastestErrorTimeOfNotFoundBank = now;
+                log.Warn("DnpmsProxy({0}:[{1}])에 대한 뱅크를 찾을수 없습니다.", dnpmsProxy.Keyword, dnpmsProxy.Id);
+                dnpmsProxy.LastestErrorTimeOfNotFoundBank = now;
             }
 
             return false;

@@ -13,7 +13,7 @@ namespace Pelbenix.Module.LinkService.Bds.Proxy
         public void Add(BdsProxy bdsProxy)
         {
             // Adding a proxy whose Id already exists replaces the old proxy.
-            _proxyMap.AddOrUpdate(bdsProxy.Id, bdsProxy, (guid1, bqmsAgent) => bdsProxy);
+            _proxyMap.AddOrUpdate(bdsProxy.Id, bdsProxy, (id, existing) => bdsProxy);
         }
 
         public bool TryGet(Guid proxyId, out BdsProxy bdsProxy)

@@ -17,7 +17,7 @@ namespace Pelbenix.Module.LinkService.Dnpms.Proxy
         {
             // A second proxy with the same id overwrites the first; the old one is returned to no
             // one.
-            _proxyMap.AddOrUpdate(dnpmsProxy.Id, dnpmsProxy, (guid1, bqmsAgent) => dnpmsProxy);
+            _proxyMap.AddOrUpdate(dnpmsProxy.Id, dnpmsProxy, (id, existing) => dnpmsProxy);
         }
 
         public bool TryGet(Guid proxyId, out DnpmsProxy dnpmsProxy)
