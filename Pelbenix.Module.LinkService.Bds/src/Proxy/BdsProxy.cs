@@ -92,7 +92,7 @@ namespace Pelbenix.Module.LinkService.Bds.Proxy
         {
             using (MemoryStream memStream = new MemoryStream())
             {
-                memStream.WriteByte(0xFD);
+                memStream.WriteByte(BdsConst.Head);
 
                 memStream.WriteByte(0x01);
                 memStream.WriteByte(0x00);
@@ -105,7 +105,7 @@ namespace Pelbenix.Module.LinkService.Bds.Proxy
                 memStream.WriteByte(0x00);
                 memStream.WriteByte(0x00);
 
-                memStream.WriteByte(0xFB);
+                memStream.WriteByte(BdsConst.Tail);
                 byte[] msgData = memStream.ToArray();
 
                 _linker.WriteMessage(new WriteMessage()
@@ -120,7 +120,7 @@ namespace Pelbenix.Module.LinkService.Bds.Proxy
         {
             using (MemoryStream memStream = new MemoryStream())
             {
-                memStream.WriteByte(0xFD); //start Packet
+                memStream.WriteByte(BdsConst.Head); //start Packet
 
                 memStream.WriteByte(0x01);
                 memStream.WriteByte(0x00);
@@ -130,7 +130,7 @@ namespace Pelbenix.Module.LinkService.Bds.Proxy
                 memStream.WriteByte(0x01); // cmd
                 memStream.WriteByte(0x01);
 
-                memStream.WriteByte(0xFB); //end Packet
+                memStream.WriteByte(BdsConst.Tail); //end Packet
                 byte[] msgData = memStream.ToArray();
 
                 _linker.WriteMessage(new WriteMessage()
@@ -159,7 +159,7 @@ namespace Pelbenix.Module.LinkService.Bds.Proxy
 
                     using (MemoryStream memory = new MemoryStream())
                     {
-                        memory.WriteByte(0xFD);
+                        memory.WriteByte(BdsConst.Head);
                         // The device number is sent as 2 bytes in machine byte order, which is
                         // little-endian on the x86 platforms .NET Framework runs on.
                         memory.Write(BitConverter.GetBytes((ushort)_deviceInfo.DeviceNo), 0, 2);
@@ -167,7 +167,7 @@ namespace Pelbenix.Module.LinkService.Bds.Proxy
                         memory.WriteByte(0x01);
                         memory.WriteByte(0x01);
                         memory.WriteByte(0xa2);
-                        memory.WriteByte(0xFB);
+                        memory.WriteByte(BdsConst.Tail);
 
                         // Escaped like every other framed command: a device number byte of 0xF0
                         // or more must not end the frame.
@@ -207,13 +207,13 @@ namespace Pelbenix.Module.LinkService.Bds.Proxy
 
                     using (MemoryStream memory = new MemoryStream())
                     {
-                        memory.WriteByte(0xFD);
+                        memory.WriteByte(BdsConst.Head);
                         memory.Write(BitConverter.GetBytes((ushort)_deviceInfo.DeviceNo), 0, 2);
                         memory.WriteByte(0x00);
                         memory.WriteByte(0x01);
                         memory.WriteByte(0x01);
                         memory.WriteByte(0xa3);
-                        memory.WriteByte(0xFB);
+                        memory.WriteByte(BdsConst.Tail);
 
                         byte[] msgData = SpecificEncoder.Encode(memory.ToArray());
 
@@ -265,7 +265,7 @@ namespace Pelbenix.Module.LinkService.Bds.Proxy
                 byte[] msgData;
                 using (var writer = new ExBinaryWriter(memory))
                 {
-                    writer.Write((byte)253);
+                    writer.Write(BdsConst.Head);
 
                     writer.Write((ushort)_deviceInfo.DeviceNo);
 
@@ -286,7 +286,7 @@ namespace Pelbenix.Module.LinkService.Bds.Proxy
 
                     writer.Write(time);  //Year Month Day Hour min  Sec Sum
 
-                    writer.Write((byte)251);
+                    writer.Write(BdsConst.Tail);
                 }
 
                 // Encodes the raw frame before sending. This outgoing step is separate from the
@@ -332,7 +332,7 @@ namespace Pelbenix.Module.LinkService.Bds.Proxy
                 byte[] msgData;
                 using (var writer = new ExBinaryWriter(memory))
                 {
-                    writer.Write((byte)253);
+                    writer.Write(BdsConst.Head);
 
                     writer.Write(BitConverter.GetBytes((ushort)_deviceInfo.DeviceNo), 0, 2);
 
@@ -354,7 +354,7 @@ namespace Pelbenix.Module.LinkService.Bds.Proxy
                     // above.
                     writer.Write(GetUnit16Bytes(alarmstandards.DcCurrent.LowOverLimit, true), 0, 2);
 
-                    writer.Write((byte)251);
+                    writer.Write(BdsConst.Tail);
                 }
 
                 msgData = SpecificEncoder.Encode(memory.ToArray());
@@ -374,7 +374,7 @@ namespace Pelbenix.Module.LinkService.Bds.Proxy
                 byte[] msgData;
                 using (var writer = new ExBinaryWriter(memory))
                 {
-                    writer.Write((byte)253);
+                    writer.Write(BdsConst.Head);
 
                     writer.Write(BitConverter.GetBytes((ushort)_deviceInfo.DeviceNo), 0, 2);
 
@@ -397,7 +397,7 @@ namespace Pelbenix.Module.LinkService.Bds.Proxy
 
                     writer.Write(GetTempBytes(alarmstandards.CellTemperature.HighOverLimit));
 
-                    writer.Write((byte)251);
+                    writer.Write(BdsConst.Tail);
                 }
 
                 msgData = SpecificEncoder.Encode(memory.ToArray());
@@ -455,7 +455,7 @@ namespace Pelbenix.Module.LinkService.Bds.Proxy
         {
             try
             {
-                if (b == 0xFD)//Start of Packet
+                if (b == BdsConst.Head)//Start of Packet
                 {
                     if (_tempMem == null)
                     {
@@ -468,7 +468,7 @@ namespace Pelbenix.Module.LinkService.Bds.Proxy
 
                     _tempMem.WriteByte(b);
                 }
-                else if (b == 0xFB)//End of packet
+                else if (b == BdsConst.Tail)//End of packet
                 {
                     if (_tempMem != null)
                     {
@@ -489,7 +489,7 @@ namespace Pelbenix.Module.LinkService.Bds.Proxy
                             // is 0x7. OR-ing with 0xF0 restores it. For example, F0 7D becomes FD,
                             // and F0 7B becomes FB. A data byte of 0xFB therefore never ends this
                             // loop early.
-                            while (read != 0xFB)
+                            while (read != BdsConst.Tail)
                             {
                                 if (read == 0xF0)
                                 {
@@ -527,7 +527,7 @@ namespace Pelbenix.Module.LinkService.Bds.Proxy
                             // The data length is worked out from the unescaped frame: total length
                             // minus 6 header bytes, 1 tail byte and 1 more. For example, a 20-byte
                             // frame gives a data size of 12.
-                            if (packet.Protocol == 0x23) // Data DC_logging.
+                            if (packet.Protocol == (byte)BdsProtocol.Record) // Data DC_logging.
                             {
                                 packet.ChannelNumber = packet.DataSize;
                                 packet.DataSize = (byte)(msg.Length - 8);
