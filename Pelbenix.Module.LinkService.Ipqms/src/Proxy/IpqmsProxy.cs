@@ -72,7 +72,7 @@ namespace Pelbenix.Module.LinkService.Ipqms.Proxy
         {
             try
             {
-                if (b == 253) //header
+                if (b == IpqmsConst.Head) //header
                 {
                     if (_tempMem == null)
                         _tempMem = new MemoryStream();
@@ -81,7 +81,7 @@ namespace Pelbenix.Module.LinkService.Ipqms.Proxy
 
                     _tempMem.WriteByte(b);
                 }
-                else if (b == 251) //trail
+                else if (b == IpqmsConst.Tail) //trail
                 {
                     if (_tempMem != null)
                     {
@@ -99,7 +99,7 @@ namespace Pelbenix.Module.LinkService.Ipqms.Proxy
                             // Escaped bytes arrive as 0xF0 followed by a byte whose high nibble is
                             // 7; OR-ing 0xF0 restores it, e.g. F0 7B becomes FB, so payload bytes
                             // never look like a header or trailer.
-                            while (current != 0xfb)
+                            while (current != IpqmsConst.Tail)
                             {
                                 if (current == 0xf0)
                                 {
@@ -246,7 +246,7 @@ namespace Pelbenix.Module.LinkService.Ipqms.Proxy
                     // An int literal, so this writes a 4-byte length of 4, matching the four
                     // command bytes that follow and the Int32 read on receive.
                     writer.Write(0x4);
-                    writer.Write((byte)0x61);
+                    writer.Write((byte)IpqmsProtocol.NormalCmd);
                     writer.Write((byte)0x02);
                     writer.Write((byte)0);
                     writer.Write((byte)0);
@@ -272,8 +272,8 @@ namespace Pelbenix.Module.LinkService.Ipqms.Proxy
                 using (var writer = new ExBinaryWriter(mem))
                 {
                     writer.Write(0x4);
-                    writer.Write((byte)0x60);
-                    writer.Write((byte)0x01);
+                    writer.Write((byte)IpqmsProtocol.OnOffCmd);
+                    writer.Write((byte)IpqmsRunCmdCode.Start);
                     writer.Write((byte)0);
                     writer.Write((byte)0);
 
@@ -297,8 +297,8 @@ namespace Pelbenix.Module.LinkService.Ipqms.Proxy
                 using (var writer = new ExBinaryWriter(mem))
                 {
                     writer.Write(0x4);
-                    writer.Write((byte)0x60);
-                    writer.Write((byte)0x00);
+                    writer.Write((byte)IpqmsProtocol.OnOffCmd);
+                    writer.Write((byte)IpqmsRunCmdCode.Stop);
                     writer.Write((byte)0);
                     writer.Write((byte)0);
 
@@ -322,7 +322,7 @@ namespace Pelbenix.Module.LinkService.Ipqms.Proxy
             using (var writer = new ExBinaryWriter(mem))
             {
                 writer.Write(12);
-                writer.Write((byte)0x62);
+                writer.Write((byte)IpqmsProtocol.PeriodCmd);
                 writer.Write((byte)0x00);
                 writer.Write(period);
                 crc = Crc16.MakeCRC(pdu);
@@ -362,7 +362,7 @@ namespace Pelbenix.Module.LinkService.Ipqms.Proxy
             using (ExBinaryWriter writer = new ExBinaryWriter(mem))
             {
                 writer.Write(24);
-                writer.Write((byte)0x65);
+                writer.Write((byte)IpqmsProtocol.TotalAlarmCmd);
                 writer.Write((byte)0x01);
                 writer.Write(GetUnit16Bytes(alarmstandards.DcVoltage.HighOverLimit), 0, 2);
                 writer.Write(GetUnit16Bytes(alarmstandards.DcVoltage.LowOverLimit), 0, 2);
@@ -394,7 +394,7 @@ namespace Pelbenix.Module.LinkService.Ipqms.Proxy
             using (ExBinaryWriter writer = new ExBinaryWriter(mem))
             {
                 writer.Write(20);
-                writer.Write((byte)0x64);
+                writer.Write((byte)IpqmsProtocol.CellAlarmCmd);
                 writer.Write((byte)0x01);
                 writer.Write(GetResistanceBytes(alarmstandards.CellResistance.FailLimit), 0,
                     2); //Little endian의 ushort
@@ -476,7 +476,7 @@ namespace Pelbenix.Module.LinkService.Ipqms.Proxy
             using (var mem = new MemoryStream())
             using (var writer = new ExBinaryWriter(mem))
             {
-                writer.Write((byte)0xfd);
+                writer.Write(IpqmsConst.Head);
                 // These are char writes and are assumed to take one byte each; the receive side
                 // skips exactly five bytes before the length.
                 writer.Write('P');
@@ -487,7 +487,7 @@ namespace Pelbenix.Module.LinkService.Ipqms.Proxy
                 writer.Write(sizePdu);
                 writer.Write(crc);
 
-                writer.Write((byte)0xfb);
+                writer.Write(IpqmsConst.Tail);
                 return SpecificEncoder.Encode(mem.ToArray());
             }
         }

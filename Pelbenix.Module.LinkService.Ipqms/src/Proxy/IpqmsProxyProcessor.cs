@@ -23,7 +23,7 @@ namespace Pelbenix.Module.LinkService.Ipqms.Proxy
             Pelbenix.Bms.DataAccessLayer.BankDb bankDb = null;
 
             while (proxy.RecvPacketQ.TryDequeue(out packet))
-                if (packet.Protocole == 85)
+                if (packet.Protocole == (byte)IpqmsProtocol.RecordData)
                 {
                     var historyRepository = ServerContext.Instance.RepositoryContainer.HistoryRepository;
                     var bankId = proxy.DeviceInfo.BankId;
