@@ -49,22 +49,22 @@ namespace Pelbenix.Module.LinkService.Bqms
         {
             CanBuffer[] files = new[]
             {
-                new CanBuffer() {CanID = 0x3EE000},
-                new CanBuffer() {CanID = 0x3FF000},
-                new CanBuffer() {CanID = 0x3BB000},                
-                new CanBuffer() {CanID = 0x111000},
-                new CanBuffer() {CanID = 0x112000},
-                new CanBuffer() {CanID = 0x103000},
-                new CanBuffer() {CanID = 0x114000},
-                new CanBuffer() {CanID = 0x1AA000},
-                new CanBuffer() {CanID = 0x113000},
-                new CanBuffer() {CanID = 0x3C1000},
-                new CanBuffer() {CanID = 0x3C2000},
-                new CanBuffer() {CanID = 0x3C3000},
-                new CanBuffer() {CanID = 0x3C0000},
-                new CanBuffer() {CanID = 0x3C6000},
-                new CanBuffer() {CanID = 0x3C7000},
-                new CanBuffer() {CanID = 0x3C8000}
+                new CanBuffer() {CanID = BqmsSendId.SEND_STOP},
+                new CanBuffer() {CanID = BqmsSendId.SEND_START},
+                new CanBuffer() {CanID = BqmsSendId.REMOTE_RESET},                
+                new CanBuffer() {CanID = BqmsSendId.GET_CHANNEL},
+                new CanBuffer() {CanID = BqmsSendId.GET_STRING_GAIN},
+                new CanBuffer() {CanID = BqmsSendId.MEASURE_RESISTANCE},
+                new CanBuffer() {CanID = BqmsSendId.GET_RESIST_CORRECT},
+                new CanBuffer() {CanID = BqmsSendId.GET_TEST_MODE_DATA},
+                new CanBuffer() {CanID = BqmsSendId.VOLT_PHASE_ALL},
+                new CanBuffer() {CanID = BqmsSendId.MODE_MODBUS_SET},
+                new CanBuffer() {CanID = BqmsSendId.MODE_NORMAL_SET},
+                new CanBuffer() {CanID = BqmsSendId.PERIOD_GETSET},
+                new CanBuffer() {CanID = BqmsSendId.VERSION_GET},
+                new CanBuffer() {CanID = BqmsSendId.MODE_DNP_SET},
+                new CanBuffer() {CanID = BqmsSendId.MODE_RTU_SET},
+                new CanBuffer() {CanID = BqmsSendId.Deadband}
             };
 
             #region To Add
@@ -163,21 +163,21 @@ namespace Pelbenix.Module.LinkService.Bqms
         {
             // 0x3FF000 starts periodic sending and 0x3EE000 stops it, matching what the emulator's
             // processor handles.
-            return SendByKey(linker, isRun ? 0x3FF000 : 0x3EE000);
+            return SendByKey(linker, isRun ? BqmsSendId.SEND_START : BqmsSendId.SEND_STOP);
         }
 
         public bool RequestReset(ILinker linker)
         {
-            return SendByKey(linker, 0x3BB000);
+            return SendByKey(linker, BqmsSendId.REMOTE_RESET);
         }
 
         public bool RequestIdInfo(ILinker linker)
         {
-            return SendByKey(linker, 0x111000);
+            return SendByKey(linker, BqmsSendId.GET_CHANNEL);
         }
         public bool RequestStringGain(ILinker linker)
         {
-            return SendByKey(linker, 0x112000);
+            return SendByKey(linker, BqmsSendId.GET_STRING_GAIN);
         }
 
         public bool RequestSetStringGain(ILinker linker, ref StringGain data)
@@ -196,7 +196,7 @@ namespace Pelbenix.Module.LinkService.Bqms
             // call.
             if (option == MeasuringOption.ALL)
             {
-                return SendByKey(linker, 0x103000);
+                return SendByKey(linker, BqmsSendId.MEASURE_RESISTANCE);
             }
             else
             {
@@ -207,7 +207,7 @@ namespace Pelbenix.Module.LinkService.Bqms
 
         public bool RequestAllCellVoltPhase(ILinker linker)
         {
-            return SendByKey(linker, 0x113000); 
+            return SendByKey(linker, BqmsSendId.VOLT_PHASE_ALL); 
         }
 
         public bool RequestCellVoltPhase(ILinker linker, int moduleNo)
@@ -229,7 +229,7 @@ namespace Pelbenix.Module.LinkService.Bqms
 
         public bool RequestAllCellResistanceCorrections(ILinker linker)
         {
-            return SendByKey(linker, 0x114000); 
+            return SendByKey(linker, BqmsSendId.GET_RESIST_CORRECT); 
         }
 
         public bool RequestSetCellResistanceCorrections(ILinker linker, int moduleNo,ref double[] corrections)
@@ -245,10 +245,10 @@ namespace Pelbenix.Module.LinkService.Bqms
             if (option == MeasuringOption.ALL)
             {
                 if (moduleNumber == 0)
-                    return SendByKey(linker, 0x1AA000);
+                    return SendByKey(linker, BqmsSendId.GET_TEST_MODE_DATA);
                 else
                 {
-                    var buffer = new CanBuffer() {CanID = 0x1AA000 + moduleNumber};
+                    var buffer = new CanBuffer() {CanID = BqmsSendId.GET_TEST_MODE_DATA + moduleNumber};
                     return Send(linker,buffer);
                 }
             }
@@ -263,39 +263,39 @@ namespace Pelbenix.Module.LinkService.Bqms
 
         public bool RequestNormalModeSet(ILinker linker)
         {
-            return SendByKey(linker, 0x3C2000);
+            return SendByKey(linker, BqmsSendId.MODE_NORMAL_SET);
         }
 
         public bool RequestModbusModeSet(ILinker linker)
         {
-            return SendByKey(linker, 0x3C1000);
+            return SendByKey(linker, BqmsSendId.MODE_MODBUS_SET);
         }
 
         public bool RequestDNPModeSet(ILinker linker)
         {
-            return SendByKey(linker, 0x3C6000);
+            return SendByKey(linker, BqmsSendId.MODE_DNP_SET);
         }
 
         public bool RequestRTUModeSet(ILinker linker)
         {
-            return SendByKey(linker, 0x3C7000);
+            return SendByKey(linker, BqmsSendId.MODE_RTU_SET);
         }
 
         public bool RequestSetPeriodGet(ILinker linker, int Function, int Period)
         {
-            var buffer = CanConvert.SetPeriodBuffer(0x3C3000, Function, Period);
+            var buffer = CanConvert.SetPeriodBuffer(BqmsSendId.PERIOD_GETSET, Function, Period);
             return Send(linker, buffer);
         }
 
         public bool RequestVersionGet(ILinker linker)
         {
-            return SendByKey(linker, 0x3C0000);
+            return SendByKey(linker, BqmsSendId.VERSION_GET);
         }
 
         public bool RequestIRPeriodGetSet(ILinker linker, int Function, int Period)
         {
            // 0x3C4000 is not in the default table, so this command is always encoded per call.
-           var buffer = CanConvert.SetPeriodBuffer(0x3C4000, Function, Period);
+           var buffer = CanConvert.SetPeriodBuffer(BqmsSendId.IRPERIOD_GETSET, Function, Period);
            return Send(linker, buffer);
         }
 

@@ -30,17 +30,17 @@ namespace Pelbenix.Module.LinkService.Bqms.Emulator
                 // ID are accepted and ignored without a reply.
                 switch (buffer.CanID)
                 {
-                    case 0x111000: // bqms Info
+                    case BqmsSendId.GET_CHANNEL: // bqms Info
                         break;
-                    case 0x3FF000: // Send 'ON'
+                    case BqmsSendId.SEND_START: // Send 'ON'
                         // Start and stop only gate the send loop; the timer keeps queueing frames,
                         // and while off they are dropped.
                         this._emulator.SendOn = true;
                         break;
-                    case 0x3EE000: // Send 'OFF'
+                    case BqmsSendId.SEND_STOP: // Send 'OFF'
                         this._emulator.SendOn = false;
                         break;
-                    case 0x3BB000: // Reset
+                    case BqmsSendId.REMOTE_RESET: // Reset
                         this._emulator.OnReset();
                         break;
                     default:

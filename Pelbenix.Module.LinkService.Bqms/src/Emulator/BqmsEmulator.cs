@@ -165,7 +165,7 @@ namespace Pelbenix.Module.LinkService.Bqms.Emulator
             CanBuffer buffer = CanConvert.GetBuffer(ref _data.DryContact, ref _data.InputSignal, ref _data.LedFlag);
             // The CAN ID is overwritten after conversion, so this frame always goes out with this
             // fixed ID.
-            buffer.CanID = 20718;
+            buffer.CanID = BqmsReceiveId.OUT_CONTRACT;
             _sendBlock.Add(buffer);
         }
 

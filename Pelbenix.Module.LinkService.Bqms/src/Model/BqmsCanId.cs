@@ -79,9 +79,9 @@ namespace Pelbenix.Module.LinkService.Bqms.Model
                     return "RESISTANCE";
                 // 0x113000 is the request form of V_PHASE used by Write, and 0x1AA000 is the id of
                 // the test mode buffer.
-                case 0x00113000: // å¬ìôÇŸÇ«", Ç†Ç§å¬ìôà·Ç§Ç?
+                case BqmsSendId.VOLT_PHASE_MASK: // å¬ìôÇŸÇ«", Ç†Ç§å¬ìôà·Ç§Ç?
                     return "VOLT_PHASE";
-                case 0x001AA000:
+                case BqmsSendId.GET_TEST_MODE_DATA:
                     return "TEST";
                 case BqmsCanId.MODE_MODBUS_SET:
                     return "MODBUS";

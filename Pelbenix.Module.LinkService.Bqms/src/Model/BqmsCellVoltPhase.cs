@@ -51,7 +51,7 @@ namespace Pelbenix.Module.LinkService.Bqms.Model
         public static void Write(CanBuffer buffer, BqmsCellVoltPhase value, int moduleNo)
         {
             // The module number is added to the base ID: module 2 gives 0x13002.
-            buffer.CanID = 0x13000 + moduleNo;
+            buffer.CanID = BqmsReceiveId.CELL_VOLT_PHASE + moduleNo;
             using (var writer = buffer.GetWriter())
             {
                 writer.Write(value.Cocflag);
@@ -70,7 +70,7 @@ namespace Pelbenix.Module.LinkService.Bqms.Model
             // with values to apply.
             var buffer = new CanBuffer
             {
-                CanID = 0x113000 + moduleNo,
+                CanID = BqmsSendId.VOLT_PHASE_MASK + moduleNo,
                 [0] = 0x0
             };
             return buffer;
@@ -83,7 +83,7 @@ namespace Pelbenix.Module.LinkService.Bqms.Model
         {
             // Same ID as the read request; the leading 0x1 marks this frame as a command carrying
             // values.
-            var buffer = new CanBuffer { CanID = 0x113000 + moduleNo };
+            var buffer = new CanBuffer { CanID = BqmsSendId.VOLT_PHASE_MASK + moduleNo };
             using (var writer = buffer.GetWriter())
             {
                 writer.Write((byte)0x1);

@@ -70,7 +70,7 @@ namespace Pelbenix.Module.LinkService.Bqms.Model
         {
             using (var writer = buffer.GetWriter())
             {
-                buffer.CanID = 0xAA000 + module;
+                buffer.CanID = BqmsReceiveId.GET_TEST_MODE_MASK + module;
 
                 if (section == SECTION1)
                 {

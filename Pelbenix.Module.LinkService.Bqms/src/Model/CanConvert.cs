@@ -299,7 +299,7 @@ namespace Pelbenix.Module.LinkService.Bqms.Model
             // The layout matches what ToStringVc2 reads (the frame the proxy decodes), so writing
             // and then reading returns the values rounded to 0.1: FuncCode 0 carries the ambient
             // temperature, any other FuncCode the ripple.
-            buffer.CanID = 0x40EE;  // StringVc
+            buffer.CanID = BqmsReceiveId.STRING_VC;  // StringVc
             using (var writer = buffer.GetWriter())
             {
                 writer.Write((short)Math.Round((value.Voltage * Factor10)));
@@ -356,7 +356,7 @@ namespace Pelbenix.Module.LinkService.Bqms.Model
         {
             // This frame is sent under the GET_STRING_GAIN id, not the STRING_GAIN id that gain
             // frames are read from.
-            buffer.CanID = 0x112000; // ä›ê´ílê›íËóp
+            buffer.CanID = BqmsSendId.GET_STRING_GAIN; // ä›ê´ílê›íËóp
             using (var writer = buffer.GetWriter())
             {
                 writer.Write(value.Cocflag);
@@ -400,7 +400,7 @@ namespace Pelbenix.Module.LinkService.Bqms.Model
         public static CanBuffer GetBuffer(ref OnOffFlag16 dryContact, ref OnOffFlag8 inputSignal, ref OnOffFlag8 ledFlag)
         {
             var buffer = new CanBuffer();
-            buffer.CanID = 0x105000;
+            buffer.CanID = BqmsSendId.SET_OUT_CONTRACT;
             using (var writer = buffer.GetWriter())
             {
                 writer.Write(dryContact.Value);
@@ -452,7 +452,7 @@ namespace Pelbenix.Module.LinkService.Bqms.Model
         public static CanBuffer GetMeasuringResistanceBuffer(MeasuringOption option)
         {
             var buffer = new CanBuffer();
-            buffer.CanID = 0x103000;
+            buffer.CanID = BqmsSendId.MEASURE_RESISTANCE;
             using (var writer = buffer.GetWriter())
             {
                 writer.Write((byte)option);
@@ -513,11 +513,11 @@ namespace Pelbenix.Module.LinkService.Bqms.Model
             {
                 // The request and reply ids differ by 0x100000, and the module number is added to
                 // the low bits.
-                buffer.CanID = 0x00113000 + moduleNo;
+                buffer.CanID = BqmsSendId.VOLT_PHASE_MASK + moduleNo;
             }
             else
             {
-                buffer.CanID = 0x00013000 + moduleNo;
+                buffer.CanID = BqmsReceiveId.CELL_VOLT_PHASE + moduleNo;
             }
 
             using (var writer = buffer.GetWriter())
@@ -579,7 +579,7 @@ namespace Pelbenix.Module.LinkService.Bqms.Model
 
         public static void WriteResistanceCorrections(CanBuffer buffer, int moduleNo, ref double[] value)
         {
-            buffer.CanID = 0x00115000 + moduleNo;
+            buffer.CanID = BqmsSendId.SET_RESIST_CORRECT_MASK + moduleNo;
             using (var writer = buffer.GetWriter())
             {
                 foreach (var t in value)
@@ -632,7 +632,7 @@ namespace Pelbenix.Module.LinkService.Bqms.Model
         public static void Write(CanBuffer buffer, int moduleNo, ref BqmsTestData value, TestDataSection section)
         {
             // The test-mode base id plus the module number.
-            buffer.CanID = 0xAA000 + moduleNo;
+            buffer.CanID = BqmsReceiveId.GET_TEST_MODE_MASK + moduleNo;
             using (var writer = buffer.GetWriter())
             {
                 writer.Write((byte)section);
@@ -654,7 +654,7 @@ namespace Pelbenix.Module.LinkService.Bqms.Model
         public static CanBuffer GetMeasuringTestModeBuffer(MeasuringOption option)
         {
             var buffer = new CanBuffer();
-            buffer.CanID = 0x1AA000;
+            buffer.CanID = BqmsSendId.GET_TEST_MODE_DATA;
             using (var writer = buffer.GetWriter())
             {
                 writer.Write((byte)option);
@@ -700,7 +700,7 @@ namespace Pelbenix.Module.LinkService.Bqms.Model
         public static CanBuffer DischargeBuffer(int function, double dischSet, double dischFree)
         {
             var buffer = new CanBuffer();
-            buffer.CanID = 0x3C5000;
+            buffer.CanID = BqmsSendId.DISCHARGE_ALARM_GETSET;
 
             // Function 1 sends both thresholds as 24-bit tenths. Any other function sends the code
             // byte alone.
@@ -727,7 +727,7 @@ namespace Pelbenix.Module.LinkService.Bqms.Model
         public static CanBuffer UnitMaxBuffer(int function, int unitMax)
         {
             var buffer = new CanBuffer();
-            buffer.CanID = 0x3C7000;
+            buffer.CanID = BqmsSendId.UnitMax;
 
             if (function == 1)
             {
@@ -751,7 +751,7 @@ namespace Pelbenix.Module.LinkService.Bqms.Model
         public static CanBuffer DeadBandBuffer(int function, double stringVoltage, double stringCurrent, double rippleCurrent, double temperature, double cellVoltage, double cellInternal)
         {
             var buffer = new CanBuffer();
-            buffer.CanID = 0x3C8000;
+            buffer.CanID = BqmsSendId.Deadband;
 
             if (function == 1)
             {

@@ -256,7 +256,7 @@ namespace Pelbenix.Module.LinkService.Bqms.Model
         public static CanBuffer GetRequestResisCorrCanBuffer(int moduleNo, double[] resistCorrections)
         {
             // One request ID per module: module 3 gives 0x115003.
-            var buffer = new CanBuffer { CanID = 0x115000 + moduleNo };
+            var buffer = new CanBuffer { CanID = BqmsSendId.SET_RESIST_CORRECT_MASK + moduleNo };
             //BQMS에서 CCU로 전송하는 Frame:  correction_state = 0x115000(1134592), BqmsResistCorrReqNo
             //CCU 받은 후 바로 변환하여 고정저항기로 보냄
 

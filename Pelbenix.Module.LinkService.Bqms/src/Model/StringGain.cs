@@ -56,7 +56,7 @@ namespace Pelbenix.Module.LinkService.Bqms.Model
         public static void Write(CanBuffer buffer, StringGain value)
         {
             // Fixed ID with no module number added, unlike the cell frames.
-            buffer.CanID = 0x112000;
+            buffer.CanID = BqmsSendId.GET_STRING_GAIN;
             using (var writer = buffer.GetWriter())
             {
                 writer.Write(value.Cocflag);

@@ -129,11 +129,11 @@ namespace Pelbenix.Module.LinkService.Bqms.Proxy
                             var deadband = CanConvert.GetDeadband(buffer);
                             bqmsProxy.Deadband = deadband;
                             break;
-                        case 0x4C_10_00:
+                        case BqmsCanId.StartMeasureResistance:
                             log.Debug("DATA : StartMeasureResistance");
                             bqmsProxy.StartEndMeasure = true;
                             break;
-                        case 0x4C_20_00:
+                        case BqmsCanId.EndMeasureResistance:
                             log.Debug("DATA : EndMeasureResistance");
                             bqmsProxy.StartEndMeasure = false;
                             break;
