@@ -57,7 +57,7 @@ namespace Pelbenix.Module.LinkService.Bqms.Model
                 //é¸àÕâ∑ìx(ÅÊÇP:-20deg)
                 double V_Ta2 = -20.0;
                 // 0x7FFF means no reading, and the temperature then falls back to -20.0.
-                if (V_Ta != 32767) //32767=0x7FFF1'Cçv•Ë ỲÔÃùî°Ct
+                if (V_Ta != Int16.MaxValue) //32767=0x7FFF1'Cçv•Ë ỲÔÃùî°Ct
                 {
                     V_Ta2 = V_Ta * FactorR10;
                 }
@@ -143,7 +143,7 @@ namespace Pelbenix.Module.LinkService.Bqms.Model
                 // é¸àÕâ∑ìx(ÅÊÇP:-20deg)
                 value.AmbientTemp = (V_Ta == Int16.MaxValue ? -20.0 : V_Ta * FactorR10);
                 // ìdóÏèdêU
-                value.Ripple = Math.Round(reader.ReadInt16() * FactorR10, 1);
+                value.Ripple = Math.Round(reader.ReadInt16() * FactorR10, RountR10);
             }
 
             return value;
@@ -179,7 +179,7 @@ namespace Pelbenix.Module.LinkService.Bqms.Model
                 else
                 {
                     // ìdóÏèdêU
-                    value.Ripple = Math.Round(reader.ReadInt16() * FactorR10, 1);
+                    value.Ripple = Math.Round(reader.ReadInt16() * FactorR10, RountR10);
                     CanConvert.TempR = value.Ripple;
                     value.AmbientTemp = CanConvert.TempT;
                 }
@@ -470,10 +470,10 @@ namespace Pelbenix.Module.LinkService.Bqms.Model
                 // Unsigned 24-bit value. The 0x7FFFFF marker becomes 100.0 instead of its scaled
                 // value of 8388.607.
                 var val = reader.ReadUint24();
-                retVal.Value = val == 0x7FFFFF ? Factor100 : Math.Round(val * FactorR1000, RountR1000);
+                retVal.Value = val == ConstCanValue.OVER_FLOW ? Factor100 : Math.Round(val * FactorR1000, RountR1000);
                 retVal.Correction = Math.Round(reader.ReadInt16() * FactorR100, RountR100);
                 // Frames from device type 9 carry one extra key byte.
-                if ((int)deviceType == 0x09)
+                if (deviceType == Bms.Domain.DeviceType.BQMS_V2_1)
                 {
                     retVal.MeasuringResistanceKeyValue = reader.ReadByte();
                 }
@@ -620,7 +620,7 @@ namespace Pelbenix.Module.LinkService.Bqms.Model
                     value.ImpVoltage = reader.ReadInt24() * FactorR1000;
                     value.ImpCurrent = reader.ReadInt24() * FactorR1000;
                 }
-                else if (sectionNo == 255)
+                else if (sectionNo == (byte)TestDataSection.SECTION2)
                 {
                     value.Phase = reader.ReadInt24() * FactorR1000;
                     value.Resistance = reader.ReadInt24() * FactorR1000;

@@ -178,7 +178,7 @@ namespace Pelbenix.Module.LinkService.Bqms.Model
                 {
                     Channel = channel,
                     // 100이면 measuring deadband범위를 벗어난 것임 : OverFlow를 의미
-                    Value = val == 0x7FFFFF ? 100 : Math.Round(val * VoltFactor, 3),   //## 전지의 내부저항[Ohm] = Data[Byte] * 0.001
+                    Value = val == ConstCanValue.OVER_FLOW ? 100 : Math.Round(val * VoltFactor, 3),   //## 전지의 내부저항[Ohm] = Data[Byte] * 0.001
                     Correction = reader.ReadInt16() * RCorrectFactor //보정값백분율로 뿌림 : 온도에 따라 value 값이 변화하는 것 보정 중간값은 1으로  값에 곱하기로 계산 됨 
                 };
 
