@@ -270,8 +270,7 @@ namespace Pelbenix.Module.LinkService.Bqms.Model
             {
                 reader.ReadSByte(); // function code
                 // Unit max is a single unsigned byte, so it ranges from 0 to 255.
-                int temp = reader.ReadByte();
-                return temp;
+                return reader.ReadByte();
             }
         }
 

@@ -177,9 +177,6 @@ namespace Pelbenix.Module.LinkService.Bqms.Proxy
             maskId = (int)(id & 0xFFFFFF00L);
             moduleNo = (byte)(id & 0xFF);
 
-            // This value is never used in the method below.
-            var service = Bms.ServerLayer.ServerContext.Instance.ModbusService;
-
             switch (maskId)
             {
 
