@@ -42,7 +42,7 @@ namespace Pelbenix.Module.DataService.MariadbMybatis.Repository.Mem
             {
                 // Runs "Cell.DeleteAll" outside any transaction. The exception is not logged, only
                 // a fixed message is.
-                var cnt = GetSession().Delete("Cell.DeleteAll", null);
+                GetSession().Delete("Cell.DeleteAll", null);
             }
             catch (Exception )
             {
