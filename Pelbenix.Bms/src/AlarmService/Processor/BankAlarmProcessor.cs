@@ -2,7 +2,6 @@ namespace Pelbenix.Bms.AlarmService.Processor
 {
     using Domain;
     using NLog;
-    using System.Text;
     using static Pelbenix.Bms.Domain.HighLowState;
 
     /// <summary>
@@ -227,9 +226,6 @@ namespace Pelbenix.Bms.AlarmService.Processor
         {
 
             log.Info("CellVoltAlarmProcessor 알람인식----------------------");
-            StringBuilder stt = new StringBuilder();
-            stt.AppendFormat("Bank[{0}/{1}] Cell[{2}]의 모든 전압 알람 인식.",
-            bank.Name, bank.Id, cellNo);
             HighLowState oldState;
             HighLowState newState = newV.State;
             if (oldV == null)
@@ -293,9 +289,6 @@ namespace Pelbenix.Bms.AlarmService.Processor
 
             log.Info("Bank[{0}/{1}] Cell[{2}]에 새로운 셀전압 알람 추가. [{3}]",
                 bank.Name, bank.Id, cellNo, alarm);
-            StringBuilder stt2 = new StringBuilder();
-            stt2.AppendFormat("Bank[{0}/{1}] Cell[{2}]에 새로운 셀전압 알람 추가. [{3}]",
-                bank.Name, bank.Id, cellNo, alarm);
 
                 observer.Update(alarm, bank.Name);
             
@@ -312,9 +305,6 @@ namespace Pelbenix.Bms.AlarmService.Processor
 
 
             log.Info("Bank[{0}/{1}] Cell[{2}]의 모든 전압 알람 해제.",
-                bank.Name, bank.Id, cellNo);
-            StringBuilder stt = new StringBuilder();
-            stt.AppendFormat("Bank[{0}/{1}] Cell[{2}]의 모든 전압 알람 해제.",
                 bank.Name, bank.Id, cellNo);
 
 
