@@ -630,13 +630,11 @@ namespace Pelbenix.Bms.DataAccessLayer
 
             UpdateListSize(cells, start + value.Length);
 
-            var numbers = new int[value.Length];
             //새신 유무에 따른 알람 데이터 확인
             var signalMonitoringManager = ServerContext.Instance.ModbusService;
             for (var i = 0; i < value.Length; i++)
             {
                 var cell = cells[start + i];
-                numbers[i] = cell.CellNo;
                 var before = cell.Voltage;
 
                 // The log row is saved before the new voltage is assigned, so a discharge log
@@ -687,15 +685,12 @@ namespace Pelbenix.Bms.DataAccessLayer
 
             UpdateListSize(cells, start + value.Length);
 
-            var numbers = new int[value.Length];
-
             //새신 유무에 따른 알람 데이터 확인
             var signalMonitoringManager = ServerContext.Instance.ModbusService;
 
             for (int i = 0; i < value.Length; i++)
             {
                 var cell = cells[start + i];
-                numbers[i] = cell.CellNo;
                 var before = cell.Temperature;
 
                 var newV = value[i];
@@ -2044,7 +2039,6 @@ namespace Pelbenix.Bms.DataAccessLayer
                     return;
                 }
                 IHistoryRepository histRepo = ServerContext.Instance.RepositoryContainer.HistoryRepository;
-                AlarmItem alarmItem = new AlarmItem();
 
                 // A reading at or above either limit, or at or above 100, counts as an alarm. The
                 // e-mail is sent only when the repository counter returns exactly 3, so it goes
