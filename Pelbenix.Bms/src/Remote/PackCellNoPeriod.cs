@@ -31,13 +31,12 @@ namespace Pelbenix.Bms.Remote
         /// </summary>
         public static PackCellNoPeriod Create(int cellNo, DateTime begin, DateTime end)
         {
-            var pack = new PackCellNoPeriod
+            return new PackCellNoPeriod
             {
                 CellNo = cellNo,
                 BeginTime = begin,
                 EndTime = end
             };
-            return pack;
         }
 
     }

@@ -16,8 +16,7 @@ namespace Pelbenix.Bms.Remote
         /// </summary>
         public static PackInt32 Create(int value)
         {
-            var pack = new PackInt32 { Value = value };
-            return pack;
+            return new PackInt32 { Value = value };
         }
     }
 }

@@ -16,8 +16,7 @@ namespace Pelbenix.Bms.Remote
         /// </summary>
         public static PackInt64 Create(long value)
         {
-            var pack = new PackInt64 { Value = value };
-            return pack;
+            return new PackInt64 { Value = value };
         }
     }
 }

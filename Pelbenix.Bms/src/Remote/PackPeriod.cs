@@ -24,8 +24,7 @@ namespace Pelbenix.Bms.Remote
         /// </summary>
         public static PackPeriod Create(DateTime begin, DateTime end)
         {
-            var pack = new PackPeriod {BeginTime = begin, EndTime = end};
-            return pack;
+            return new PackPeriod {BeginTime = begin, EndTime = end};
         }
     }
 }

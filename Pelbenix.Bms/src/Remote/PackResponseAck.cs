@@ -27,13 +27,12 @@ namespace Pelbenix.Bms.Remote
         /// </summary>
         public static PackResponseAck Create(ProtoPack requestPack, ResponseState state)
         {
-            var pack = new PackResponseAck
+            return new PackResponseAck
             {
                 State = state,
                 Time = DateTime.Now,
                 RequestTime = requestPack.Time
             };
-            return pack;
         }
     }
 }

@@ -16,8 +16,7 @@ namespace Pelbenix.Bms.Remote
         /// </summary>
         public static PackString Create(string value)
         {
-            var pack = new PackString { Value = value };
-            return pack;
+            return new PackString { Value = value };
         }
     }
 }

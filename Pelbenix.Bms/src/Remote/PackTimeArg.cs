@@ -22,8 +22,7 @@ namespace Pelbenix.Bms.Remote
         /// </summary>
         public static PackTimeArg Create(DateTime time)
         {
-            var pack = new PackTimeArg {Time = time};
-            return pack;
+            return new PackTimeArg {Time = time};
         }
     }
 }

@@ -48,8 +48,7 @@ namespace Pelbenix.Bms.Remote
             // A null Buffer makes the MemoryStream constructor throw ArgumentNullException.
             using (var ms = new MemoryStream(Buffer))
             {
-                var result = Serializer.DeserializeWithLengthPrefix<T>(ms, PrefixStyle.Base128);
-                return result;
+                return Serializer.DeserializeWithLengthPrefix<T>(ms, PrefixStyle.Base128);
             }
         }
 
@@ -58,8 +57,7 @@ namespace Pelbenix.Bms.Remote
             using (var ms = new MemoryStream())
             {
                 Serializer.SerializeWithLengthPrefix(ms, obj, PrefixStyle.Base128);
-                var result = ms.ToArray();
-                return result;
+                return ms.ToArray();
             }
         }
     }
