@@ -37,7 +37,7 @@ namespace Pelbenix.Bms.Domain
                 var t = (byte)Temperature.State;
 
                 // Temperature is counted twice; the result is still the largest of the three.
-                var s = (byte)Math.Max((byte)Temperature.State, Math.Max( v, Math.Max(r, t)));
+                var s = Math.Max((byte)Temperature.State, Math.Max( v, Math.Max(r, t)));
 
                 return s > 10 ? State.FAIL : 
                        s > 0  ? State.WARNING : State.NORMAL;
