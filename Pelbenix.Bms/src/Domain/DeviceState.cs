@@ -20,7 +20,7 @@ namespace Pelbenix.Bms.Domain
         CAN_RESETTING                               = 10,
         Fail                                        = 20,
         Fault                                       = 21,
-        // device link up / down (003 DeviceService)
+        // device link up / down (LorraVan DeviceService)
         On                                          = 22,
         Off                                         = 23
     }

@@ -36,10 +36,10 @@ namespace Pelbenix.Bms.Domain
         TypeGAlphaN6        = 27,
         TypeGAlphaN7        = 28,
         POSEICO             = 29,
-        // Named by 012's own tests.
+        // Named by Pelbenix.Module.DataService's own tests.
         BMS                 = 30,
         FCU                 = 31,
-        // Device families named by 003's DeviceService: CMU and GRS680 are served by the BQMS
+        // Device families named by LorraVan's DeviceService: CMU and GRS680 are served by the BQMS
         // proxy, the others through the central SNMP table.
         CMU                 = 32,
         GRS680              = 33,
