@@ -50,13 +50,13 @@ namespace Pelbenix.Bms.AlarmService
         /// </summary>
         private MailSender CreateMailSender(EmailProperty p)
         {
-            var observer = new MailSender(p.HostName, p.Port);
+            var sender = new MailSender(p.HostName, p.Port);
             if (p.UseSslLogin)
             {
-                observer.Credentials(p.UserId, p.Password, true);
+                sender.Credentials(p.UserId, p.Password, true);
             }
 
-            return observer;
+            return sender;
         }
 
         private EmailProperty _emailProperty;

@@ -585,13 +585,13 @@ namespace Pelbenix.Bms.DataAccessLayer
             // empty id.
             if (DeviceInfo.IsDischarging)
             {
-                var log = new LogCell();
-                log.Voltage = cell.Voltage;
-                log.Temperature = cell.Temperature;
-                log.KeyTime = cell.KeyTime;
-                log.CellNo = cell.CellNo;
-                log.UpdateTime = cell.UpdateTime;
-                log.LogId = _bank.DischargeId;
+                var logCell = new LogCell();
+                logCell.Voltage = cell.Voltage;
+                logCell.Temperature = cell.Temperature;
+                logCell.KeyTime = cell.KeyTime;
+                logCell.CellNo = cell.CellNo;
+                logCell.UpdateTime = cell.UpdateTime;
+                logCell.LogId = _bank.DischargeId;
                 if (_bank.DischargeId != Guid.Empty)
                 {
                     // 방전 Id를 그대로 입력.
@@ -605,15 +605,15 @@ namespace Pelbenix.Bms.DataAccessLayer
 
                 if ( _bank.DischargeId != Guid.Empty )
                 {
-                    log.LogId = _bank.DischargeId;
-                    repositoryContainer.DisLogRepository.AddOrUpdate(log);
+                    logCell.LogId = _bank.DischargeId;
+                    repositoryContainer.DisLogRepository.AddOrUpdate(logCell);
                     BankDb.log.Info("[Discharge{0}]save cell by set resistance : {1}", _bank.DischargeId, cell);
                 }
                 else
                 {
                     //저장요구하는 방전 전압에  Id를 맞춤 Empty로 넣지 않음
-                    log.LogId = _beforebqmsDischageId;
-                    repositoryContainer.DisLogRepository.AddOrUpdate(log);
+                    logCell.LogId = _beforebqmsDischageId;
+                    repositoryContainer.DisLogRepository.AddOrUpdate(logCell);
 
                     BankDb.log.Info("[GUID.EMPTY{0}]save cell by set resistance : {1}", _beforebqmsDischageId, cell);
                 }
@@ -1657,13 +1657,13 @@ namespace Pelbenix.Bms.DataAccessLayer
             }
 
             // Equaliging Charge
-            var command = AlarmStandards.NeedEqualizingCharge;
+            var standard = AlarmStandards.NeedEqualizingCharge;
             // This toggles the equalizing-charge flag with the lowest cell voltage. The flag sets
             // when Low drops below LowOverLimit and clears once Low is back at or above it. With
             // the check disabled, a set flag is always cleared.
-            if (command.IsEnable)
+            if (standard.IsEnable)
             {
-                var limit = command.LowOverLimit;
+                var limit = standard.LowOverLimit;
                 if (Bank.NeedEqualizingCharge)
                 {
                     if (statistic.Low >= limit)

@@ -760,7 +760,7 @@ namespace Pelbenix.Bms.ServerLayer
                         int cellNumber = 1;
 
                         var unitList = currentBank.Bank.DeviceChannel.UnitChannels.OrderBy(r => r.UnitNo).ToList();
-                        var timespan = DateTime.Now;
+                        var keyTime = DateTime.Now;
 
                         // With more than one unit, the master/slave link is checked right away
                         // when it was last reported down, and otherwise once every 30 seconds.
@@ -936,7 +936,7 @@ namespace Pelbenix.Bms.ServerLayer
                                                         {
                                                             Voltage = cell.Voltage,
                                                             Temperature = cell.Temperature,
-                                                            KeyTime = timespan,
+                                                            KeyTime = keyTime,
                                                             CellNo = cell.CellNo,
                                                             UpdateTime = DateTime.Now,
                                                             LogId = currentBank.Bank.DischargeId
@@ -947,7 +947,7 @@ namespace Pelbenix.Bms.ServerLayer
                                                     // second, so the readings that follow do not
                                                     // overwrite the snapshot rows.
                                                     System.Threading.Thread.Sleep(1000);
-                                                    timespan = DateTime.Now;
+                                                    keyTime = DateTime.Now;
                                                 }
                                             }
 
@@ -958,7 +958,7 @@ namespace Pelbenix.Bms.ServerLayer
                                             {
                                                 Voltage = new Voltage() { Value = voltage },
                                                 Temperature = new Temperature() { Value = temp },
-                                                KeyTime = timespan,
+                                                KeyTime = keyTime,
                                                 CellNo = currentCellNumber,
                                                 UpdateTime = DateTime.Now,
                                                 LogId = currentBank.Bank.DischargeId
