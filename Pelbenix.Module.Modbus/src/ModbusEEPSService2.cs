@@ -420,19 +420,19 @@ namespace Pelbenix.Module.Modbus
             // and current limits. Type 5 and any unlisted code write nothing.
             switch (type)
             {
-                case 0: SetDataStore(bankIndex, Address.셀과전압Over_10, bank.AlarmStandards.CellVoltage.HighOverLimit * 10); break;
-                case 1: SetDataStore(bankIndex, Address.셀저전압Over_10, bank.AlarmStandards.CellVoltage.LowOverLimit * 10); break;
-                case 2: SetDataStore(bankIndex, Address.셀고온도Over_10, bank.AlarmStandards.CellTemperature.HighOverLimit * 10); break;
-                case 3: SetDataStore(bankIndex, Address.셀저온도Over_10, bank.AlarmStandards.CellTemperature.LowOverLimit * 10); break;
+                case AlarmRefType.ALARM_VOLT_HIGH: SetDataStore(bankIndex, Address.셀과전압Over_10, bank.AlarmStandards.CellVoltage.HighOverLimit * 10); break;
+                case AlarmRefType.ALARM_VOLT_LOW: SetDataStore(bankIndex, Address.셀저전압Over_10, bank.AlarmStandards.CellVoltage.LowOverLimit * 10); break;
+                case AlarmRefType.ALARM_TEMP_HIGH: SetDataStore(bankIndex, Address.셀고온도Over_10, bank.AlarmStandards.CellTemperature.HighOverLimit * 10); break;
+                case AlarmRefType.ALARM_TEMP_LOW: SetDataStore(bankIndex, Address.셀저온도Over_10, bank.AlarmStandards.CellTemperature.LowOverLimit * 10); break;
                 // The resistance warn and fail limits are cast to int and stored without scaling,
                 // unlike ResistRef, which is multiplied by 1000.
-                case 4: SetDataStore(bankIndex, Address.내부저항이상, (int)bank.AlarmStandards.CellResistance.OhmFailLimit);
+                case AlarmRefType.CELL_RESISTANCE: SetDataStore(bankIndex, Address.내부저항이상, (int)bank.AlarmStandards.CellResistance.OhmFailLimit);
                         SetDataStore(bankIndex, Address.내부저항경고, (int)bank.AlarmStandards.CellResistance.OhmWarnLimit); break;
                 case 5: break;
-                case 6: SetDataStore(bankIndex, Address.뱅크과전압Over_10, bank.AlarmStandards.DcVoltage.HighOverLimit * 10); break;
-                case 7: SetDataStore(bankIndex, Address.뱅크저전압Over_10, bank.AlarmStandards.DcVoltage.LowOverLimit * 10); break;
-                case 8: SetDataStore(bankIndex, Address.뱅크과전류Over_10, bank.AlarmStandards.DcCurrent.HighOverLimit * 10); break;
-                case 9: SetDataStore(bankIndex, Address.뱅크저전류Over_10, bank.AlarmStandards.DcCurrent.LowOverLimit * 10); break;
+                case AlarmRefType.FLOAT_VOLT_HIGH: SetDataStore(bankIndex, Address.뱅크과전압Over_10, bank.AlarmStandards.DcVoltage.HighOverLimit * 10); break;
+                case AlarmRefType.FLOAT_VOLT_LOW: SetDataStore(bankIndex, Address.뱅크저전압Over_10, bank.AlarmStandards.DcVoltage.LowOverLimit * 10); break;
+                case AlarmRefType.FLOAT_CURR_HIGH: SetDataStore(bankIndex, Address.뱅크과전류Over_10, bank.AlarmStandards.DcCurrent.HighOverLimit * 10); break;
+                case AlarmRefType.FLOAT_CURR_LOW: SetDataStore(bankIndex, Address.뱅크저전류Over_10, bank.AlarmStandards.DcCurrent.LowOverLimit * 10); break;
             }
         }
 

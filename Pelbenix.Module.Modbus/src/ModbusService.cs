@@ -863,34 +863,34 @@ namespace Pelbenix.Module.Modbus
 
             switch (type)
             {
-                case 0x00:
+                case AlarmRefType.ALARM_VOLT_HIGH:
                     UpdateAlarm_Reference((ushort)(AlarmReferenceAddr + index * 50), "AR01", bank);
                     break;
-                case 0x01:
+                case AlarmRefType.ALARM_VOLT_LOW:
                     UpdateAlarm_Reference((ushort)(AlarmReferenceAddr + 1 + index * 50), "AR02", bank);
                     break;
-                case 0x02:
+                case AlarmRefType.ALARM_TEMP_HIGH:
                     UpdateAlarm_Reference((ushort)(AlarmReferenceAddr + 2 + index * 50), "AR03", bank);
                     break;
-                case 0x03:
+                case AlarmRefType.ALARM_TEMP_LOW:
                     UpdateAlarm_Reference((ushort)(AlarmReferenceAddr + 3 + index * 50), "AR04", bank);
                     break;
-                case 0x04:
+                case AlarmRefType.CELL_RESISTANCE:
                     UpdateAlarm_Reference((ushort)(AlarmReferenceAddr + 4 + index * 50), "AR05", bank);
                     break;
                 case 0x05:
                     UpdateAlarm_Reference((ushort)(AlarmReferenceAddr + 5 + index * 50), "AR06", bank);
                     break;
-                case 0x06:
+                case AlarmRefType.FLOAT_VOLT_HIGH:
                     UpdateAlarm_Reference((ushort)(AlarmReferenceAddr + 6 + index * 50), "AR07", bank);
                     break;
-                case 0x07:
+                case AlarmRefType.FLOAT_VOLT_LOW:
                     UpdateAlarm_Reference((ushort)(AlarmReferenceAddr + 7 + index * 50), "AR08", bank);
                     break;
-                case 0x08:
+                case AlarmRefType.FLOAT_CURR_HIGH:
                     UpdateAlarm_Reference((ushort)(AlarmReferenceAddr + 8 + index * 50), "AR09", bank);
                     break;
-                case 0x09:
+                case AlarmRefType.FLOAT_CURR_LOW:
                     UpdateAlarm_Reference((ushort)(AlarmReferenceAddr + 9 + index * 50), "AR10", bank);
                     break;
                 default:
