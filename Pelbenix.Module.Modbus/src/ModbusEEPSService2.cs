@@ -283,8 +283,8 @@ namespace Pelbenix.Module.Modbus
                 SetDataStore(bankIndex, Address.셀고온도Over_10, bank.AlarmStandards.CellTemperature.HighOverLimit * 10);
                 SetDataStore(bankIndex, Address.셀저온도Over_10, bank.AlarmStandards.CellTemperature.LowOverLimit * 10);
                 SetDataStore(bankIndex, Address.내부저항기준_1000, bank.AlarmStandards.CellResistance.ResistRef * 1000);
-                SetDataStore(bankIndex, Address.내부저항경고, (int)bank.AlarmStandards.CellResistance.OhmWarnLimit);
-                SetDataStore(bankIndex, Address.내부저항이상, (int)bank.AlarmStandards.CellResistance.OhmFailLimit);
+                SetDataStore(bankIndex, Address.내부저항경고, bank.AlarmStandards.CellResistance.OhmWarnLimit);
+                SetDataStore(bankIndex, Address.내부저항이상, bank.AlarmStandards.CellResistance.OhmFailLimit);
 
                 // The cells are written in parallel. Each cell has its own registers, so the calls
                 // in this loop do not write the same slot twice unless two cells share a CellNo.
@@ -424,10 +424,10 @@ namespace Pelbenix.Module.Modbus
                 case AlarmRefType.ALARM_VOLT_LOW: SetDataStore(bankIndex, Address.셀저전압Over_10, bank.AlarmStandards.CellVoltage.LowOverLimit * 10); break;
                 case AlarmRefType.ALARM_TEMP_HIGH: SetDataStore(bankIndex, Address.셀고온도Over_10, bank.AlarmStandards.CellTemperature.HighOverLimit * 10); break;
                 case AlarmRefType.ALARM_TEMP_LOW: SetDataStore(bankIndex, Address.셀저온도Over_10, bank.AlarmStandards.CellTemperature.LowOverLimit * 10); break;
-                // The resistance warn and fail limits are cast to int and stored without scaling,
+                // The resistance warn and fail limits are ints and are stored without scaling,
                 // unlike ResistRef, which is multiplied by 1000.
-                case AlarmRefType.CELL_RESISTANCE: SetDataStore(bankIndex, Address.내부저항이상, (int)bank.AlarmStandards.CellResistance.OhmFailLimit);
-                        SetDataStore(bankIndex, Address.내부저항경고, (int)bank.AlarmStandards.CellResistance.OhmWarnLimit); break;
+                case AlarmRefType.CELL_RESISTANCE: SetDataStore(bankIndex, Address.내부저항이상, bank.AlarmStandards.CellResistance.OhmFailLimit);
+                        SetDataStore(bankIndex, Address.내부저항경고, bank.AlarmStandards.CellResistance.OhmWarnLimit); break;
                 case 5: break;
                 case AlarmRefType.FLOAT_VOLT_HIGH: SetDataStore(bankIndex, Address.뱅크과전압Over_10, bank.AlarmStandards.DcVoltage.HighOverLimit * 10); break;
                 case AlarmRefType.FLOAT_VOLT_LOW: SetDataStore(bankIndex, Address.뱅크저전압Over_10, bank.AlarmStandards.DcVoltage.LowOverLimit * 10); break;
@@ -464,8 +464,8 @@ namespace Pelbenix.Module.Modbus
                 return;
 
             SetDataStore(bankIndex, Address.내부저항기준_1000, bank.AlarmStandards.CellResistance.ResistRef * 1000);
-            SetDataStore(bankIndex, Address.내부저항경고, (int)bank.AlarmStandards.CellResistance.OhmWarnLimit);
-            SetDataStore(bankIndex, Address.내부저항이상, (int)bank.AlarmStandards.CellResistance.OhmFailLimit);
+            SetDataStore(bankIndex, Address.내부저항경고, bank.AlarmStandards.CellResistance.OhmWarnLimit);
+            SetDataStore(bankIndex, Address.내부저항이상, bank.AlarmStandards.CellResistance.OhmFailLimit);
         }
 
         public void UpdateCellResistance(int cellNo)

@@ -101,7 +101,7 @@ namespace Pelbenix.Module.Modbus
                 ushort _alarm_reference_address = (ushort)(AlarmReferenceAddr + _offset_count);
                 for (int i = 0; i < Max_AlarmNumbers; i++)
                 {
-                    UpdateAlarm_Data((ushort)(_alarm_data_address), "AD" + String.Format("{0:D2}", i + 1), bank);
+                    UpdateAlarm_Data(_alarm_data_address, "AD" + String.Format("{0:D2}", i + 1), bank);
                 }
                 for (int i = _alarm_summary_address; i < _alarm_summary_address + Max_SummaryNumbers; i++)
                 {
