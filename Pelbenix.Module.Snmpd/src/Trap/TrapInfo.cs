@@ -12,7 +12,7 @@ namespace Pelbenix.Module.Snmpd.Trap
         /// </summary>
         public static bool TryGet(Bank bank, AlarmItem item, Encoding encoding, out int entSpecificCode, out ObjectIdentifier oid, out OctetString msg)
         {
-            switch ((AlarmCategory) item.AlarmCategory)
+            switch (item.AlarmCategory)
             {
                 case AlarmCategory.Bank:
                     return BankDataTrap.GetDcAlarmInfo(bank, item, encoding, out entSpecificCode, out oid, out msg);
