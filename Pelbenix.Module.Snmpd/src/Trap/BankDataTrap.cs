@@ -27,7 +27,7 @@ namespace Pelbenix.Module.Snmpd.Trap
             {
                 // Discharge current uses fixed codes: 24 for clear and 23 otherwise. It has its
                 // own message and the bank-level OID.
-                entSpecificCode = alarmTag.State == AlarmProcessState.Clear ? 24 : 23;
+                entSpecificCode = alarmTag.State == AlarmProcessState.Clear ? EntTrapSpec.PowerRecorver : EntTrapSpec.PowerInterrupt;
                 oid = Oid.GetOid(bank);
                 var clear = TrapStrings.GetClearString(alarmTag.State);
                 msg = new OctetString(string.Format("<{0}> 방전 {1} {2}V 경보임계값: {3}V ", bank.Name, clear, alarmTag.Value, alarmTag.LimitValue), encoding);
