@@ -269,7 +269,7 @@ namespace LorraVan
         private static AlarmStandards CreateDefaultAlarmStandard()
         {
             var alarmTime = DateTime.Now;
-            var alarm = new AlarmStandards
+            return new AlarmStandards
             {
                 DcVoltage = new HighLowAlarmStandard
                 {
@@ -309,8 +309,6 @@ namespace LorraVan
                     LowOverLimit = 1.80f
                 }
             };
-
-            return alarm;
         }
     }
 }
