@@ -180,7 +180,7 @@ namespace LorraVan.Device
             {
                 //현재 출력은 이상 플래그와 입력 신호 입력
                 var outFlag16 = bqmsProxy.DryContact.Value;
-                ushort crcBqms = 0;
+                ushort dryOut = 0;
                 var dryIn = bqmsProxy.InputSignal.Value;
                 // The input byte is shifted into the high byte of the 16-bit output word; e.g.
                 // dryIn 0x05 gives lsbIn 0x0500.
@@ -188,21 +188,21 @@ namespace LorraVan.Device
                 // Only the low five output bits (mask 0x001F) of the current contacts are kept,
                 // and the input signals fill the high byte, so outputs mirror inputs; e.g.
                 // outFlag16 0x00FF with dryIn 0x05 yields 0x051F.
-                crcBqms = (ushort)((outFlag16 & 0x001F) | lsbIn);
+                dryOut = (ushort)((outFlag16 & 0x001F) | lsbIn);
 
                 // The same output request is sent three times with 200 ms gaps; removing repeats
                 // changes how many frames the device receives for one input change.
-                bqmsProxy.RequestSetOutContracts(new OnOffFlag16() { Value = crcBqms }, bqmsProxy.InputSignal, bqmsProxy.LedFlag);
+                bqmsProxy.RequestSetOutContracts(new OnOffFlag16() { Value = dryOut }, bqmsProxy.InputSignal, bqmsProxy.LedFlag);
                 Thread.Sleep(200);
-                bqmsProxy.RequestSetOutContracts(new OnOffFlag16() { Value = crcBqms }, bqmsProxy.InputSignal, bqmsProxy.LedFlag);
+                bqmsProxy.RequestSetOutContracts(new OnOffFlag16() { Value = dryOut }, bqmsProxy.InputSignal, bqmsProxy.LedFlag);
                 Thread.Sleep(200);
-                bqmsProxy.RequestSetOutContracts(new OnOffFlag16() { Value = crcBqms }, bqmsProxy.InputSignal, bqmsProxy.LedFlag);
+                bqmsProxy.RequestSetOutContracts(new OnOffFlag16() { Value = dryOut }, bqmsProxy.InputSignal, bqmsProxy.LedFlag);
 
                 // IsFirst is cleared only after the outputs are sent, so later events act only
                 // when the flag reports a change.
                 bankDa.Bank.DryIo.IsFirst = false;
                 bankDa.Bank.DryIo.DryIn = dryIn;
-                bankDa.Bank.DryIo.DryOut = crcBqms;
+                bankDa.Bank.DryIo.DryOut = dryOut;
                 bankDa.Bank.DryIo.MakeDryTableFromDry();
                 var svrModbus = ServerContext.Instance.ModbusService;
                 svrModbus?.UpdateExternalData(bankDa.Bank);
