@@ -62,7 +62,6 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
         // 소켓 프로토콜 변경으로 +LastUpdateTime
         void RequestRealTimeData(Guid bankId, DateTime lastUpdateTime);
 
-        // Redmine : #23120 : 허전압 발생분 변경 : 단위 확인 표현 이슈 : 2017.10.24
         void RequestCellList(Guid bankId);
 
         /// <summary>
@@ -72,7 +71,6 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
 
         void RequestMeasuringCellResistanceOfBank(Guid bankId);
 
-        // redmine 20325 + 20335 RequestReset + RequestStopMeasuringOfBank
         void RequestReset(Guid bankId);
         void RequestStopMeasuringOfBank(Guid bankId);
         /// <summary>
