@@ -48,7 +48,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors.S
                     , PackMsg.RESP_ALARM_SUMMARY_OF_DC_VOLT
                     , PackType.HighLowAlarmSummary
                     , dcVolt);
-                Send(linker, dcVoltage as ProtoPack);
+                Send(linker, dcVoltage);
             }
 
             if (newer.DcCurrent.Timestamp > args.DcCurrentTimestamp)
