@@ -134,13 +134,13 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
         }
 
         /// <summary>
-        /// Message value 130 only completes the matching pending request with Msg and Type and no
+        /// RESP_RecordData (130) only completes the matching pending request with Msg and Type and no
         /// payload. Any other message is read as a module status list and pushed to the module
         /// observer.
         /// </summary>
         private void ReceiveDeviceCommand(ProtoPack pack, IRemoteProxy remoteProxy)
         {
-            if ((int) (pack.Msg) == 130)
+            if (pack.Msg == PackMsg.RESP_RecordData)
             {
                 if (remoteProxy.TryGetResponseAction(pack.RequestGuid, out var act))
                 {
@@ -152,7 +152,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
                     act(remoteProxy, packAction);
                 }
 
-                // Returns even when no action is registered, so a 130 pack never reaches the
+                // Returns even when no action is registered, so a RESP_RecordData pack never reaches the
                 // module-status path.
                 return;
             }
