@@ -117,10 +117,10 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
         private void InitEvent(RemoteContext remoteContext)
         {
             remoteContext.UpdateName += (sender, args) => ChangeName?.Invoke(this, remoteContext);  // 이름 변경 이벤트
-            remoteContext.SiteListAdded += (context, Bound) => SiteListAdded?.Invoke(context, Bound);
-            remoteContext.DeleteSites += (context, Bound) => DeleteSiteViewList?.Invoke(context, Bound);
-            remoteContext.BankViewListAdded += (context, Bound) => BankViewListAdded?.Invoke(context, Bound);
-            remoteContext.DeleteBanks += (context, Bound) => DeleteBankViewList?.Invoke(context, Bound);
+            remoteContext.SiteListAdded += (context, list) => SiteListAdded?.Invoke(context, list);
+            remoteContext.DeleteSites += (context, list) => DeleteSiteViewList?.Invoke(context, list);
+            remoteContext.BankViewListAdded += (context, list) => BankViewListAdded?.Invoke(context, list);
+            remoteContext.DeleteBanks += (context, list) => DeleteBankViewList?.Invoke(context, list);
         }
     }
 

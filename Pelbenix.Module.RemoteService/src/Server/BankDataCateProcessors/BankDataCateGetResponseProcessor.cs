@@ -88,8 +88,8 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors
             var bankinfo = bankDb.BankInfo;
             if (bankinfo.Timestamp > bankInfoTimestamp.Value)
             {
-                var request = ProtoPack.ResponseDataPack(requestPack, PackMsg.RESP_BANK_INFO, PackType.BankInfo, bankinfo);
-                Send(linker, request);
+                var response = ProtoPack.ResponseDataPack(requestPack, PackMsg.RESP_BANK_INFO, PackType.BankInfo, bankinfo);
+                Send(linker, response);
             }
 
             return ResponseState.SUCCESS;

@@ -56,9 +56,8 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors
         /// </summary>
         private ResponseState ResponseDcAmbientTemp(ILinker linker, BankDb bankDb, PackTimeArg timeArg)
         {
-            // isNewData stays true only when nothing was sent, which is the reverse of its name.
-            // It picks the return state.
-            bool isNewData = true;
+            // nothingSent stays true only when nothing was sent. It picks the return state.
+            bool nothingSent = true;
 
             log.Trace("check dc {0} > {1}", bankDb.BankDc.Time, timeArg.Time);
             // The comparison is strict: a value stamped exactly at the requested time counts as
@@ -69,7 +68,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors
                 var pack1 =
                     ProtoPack.BankDataCatePack(PackMsg.RESP_BANK_DC_AMBIENT_TEMP, bankDb.Id, PackType.BankDc, bankDb.BankDc);
                 Send(linker, pack1);
-                isNewData = false;
+                nothingSent = false;
             }
 
             log.Trace("check temp {0} > {1}", bankDb.AmbientTemp.Time, timeArg.Time);
@@ -81,10 +80,10 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Server.BankDataCateProcessors
                     ProtoPack.BankDataCatePack(PackMsg.RESP_BANK_DC_AMBIENT_TEMP, bankDb.Id, PackType.AmbientTemp,
                         bankDb.AmbientTemp);
                 Send(linker, pack2);
-                isNewData = false;
+                nothingSent = false;
             }
 
-            if (isNewData)
+            if (nothingSent)
             {
                 // When neither value is newer, no packet is sent and EMPTY tells the
                 // caller the client already has the latest data.
