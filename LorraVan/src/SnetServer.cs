@@ -239,7 +239,7 @@ namespace LorraVan
 
                 bankDbContainer.InitBank(bank);
 
-                // Keyed the way a remote client's new bank is keyed (017 ResponseAddNewBank).
+                // Keyed the way a remote client's new bank is keyed (Pelbenix.Module.RemoteService's ResponseAddNewBank).
                 var linkKey = ServerOption.Instance.LinkKeyMode == LinkKeyMode.IP
                     ? device.LinkInfo.Split(':')[0]
                     : device.LinkInfo;
@@ -316,7 +316,7 @@ namespace LorraVan
                     return;
                 }
 
-                // The cells are set again, as 004's AlarmRefUpdateApply does, so that their states
+                // The cells are set again, as the Modbus service's AlarmRefUpdateApply does, so that their states
                 // are judged against the new alarm references.
                 foreach (var cell in bankDb.ToCellList(new DateTime()))
                 {

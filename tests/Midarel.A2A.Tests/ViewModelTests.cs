@@ -13,7 +13,7 @@ using Unity.Lifetime;
 namespace Midarel.A2A.Tests
 {
     /// <summary>
-    /// 001's view models under Mono, with the container MainModule sets up (the two settings singletons) and
+    /// Midarel.A2A's view models under Mono, with the container MainModule sets up (the two settings singletons) and
     /// the dialogs answered by handlers on their interaction requests. The WPF-bound view models
     /// (ImageCalculateViewModel with the load and payback figures, the views, MainModule) need
     /// PresentationFramework, which Mono does not have, so they are not loaded here.

@@ -9,7 +9,7 @@ using Pelbenix.Bms.ServerLayer;
 namespace Pelbenix.Module.DataService.MariadbMybatis.Tests
 {
     /// <summary>
-    /// Extends 008's BankDbTests.CellAlarmOpensOnceAndClearsWhenBackInRange: the same cell-voltage
+    /// Extends Pelbenix.Bms.Tests' BankDbTests.CellAlarmOpensOnceAndClearsWhenBackInRange: the same cell-voltage
     /// alarm, with ServerContext holding this container, leaves rows in MariaDB.
     /// </summary>
     [TestFixture, NonParallelizable]

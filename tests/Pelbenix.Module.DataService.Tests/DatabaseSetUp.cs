@@ -7,7 +7,7 @@ using Pelbenix.Module.DataService.MariadbMybatis.Properties;
 namespace Pelbenix.Module.DataService.MariadbMybatis
 {
     /// <summary>
-    /// Runs once before 012's own tests and these: starts them on emptied databases, as the own
+    /// Runs once before the data service's own tests and these: starts them on emptied databases, as the own
     /// tests count rows (InfodbTest expects exactly one bank after its insert) and
     /// HistoryTest.InsertCellTest reads today's records of a fixed bank.
     /// </summary>

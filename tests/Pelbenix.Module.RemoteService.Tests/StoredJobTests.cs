@@ -14,7 +14,7 @@ using static Pelbenix.Module.RemoteService.Tests.RemoteServer;
 
 namespace Pelbenix.Module.RemoteService.Tests
 {
-    /// <summary>Jobs that store, over 012's repositories on MariaDB.</summary>
+    /// <summary>Jobs that store, over the data service's repositories on MariaDB.</summary>
     public class StoredJobTests
     {
         private static RepositoryContainer _repo;

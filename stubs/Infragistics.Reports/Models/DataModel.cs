@@ -1,5 +1,5 @@
 // Stand-in for the Infragistics report core (namespace Infragistics.Models.Data), written from this
-// project's calls: the data-model runtime the generated classes of 007 rest on. Not the vendor's code.
+// project's calls: the data-model runtime the generated classes of Infragistics.Reports rest on. Not the vendor's code.
 namespace Infragistics.Models.Data
 {
     using System;

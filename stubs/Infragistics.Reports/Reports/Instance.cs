@@ -1,5 +1,5 @@
 // Stand-in for the Infragistics report core (namespace Infragistics.Reports.Instance: the processed
-// instance model besides 007's Label, Section and Table), written from this project's calls.
+// instance model besides Infragistics.Reports' own Label, Section and Table), written from this project's calls.
 // Not the vendor's code.
 namespace Infragistics.Reports.Instance
 {
