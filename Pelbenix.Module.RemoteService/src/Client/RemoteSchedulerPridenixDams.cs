@@ -31,59 +31,59 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
             {
                 try
                 {
-                while (_run.Value)
-                {
-                    // As in RemoteScheduler, the system-log send time is kept per context.
-                    System.Threading.Tasks.Parallel.ForEach(_container.RemoteContexts, remoteData =>
+                    while (_run.Value)
                     {
-                        IRemoteProxy proxy = remoteData.Proxy;
-
-                        DateTime now = DateTime.Now;
-                        DateTime aboutTimeOfRealTime = now.AddSeconds(-1);
-                        if (_lastSendSysLogTimes.GetOrAdd(remoteData, _lastSendTimeOfRequestSysLogTime) < aboutTimeOfRealTime)
+                        // As in RemoteScheduler, the system-log send time is kept per context.
+                        System.Threading.Tasks.Parallel.ForEach(_container.RemoteContexts, remoteData =>
                         {
-                            _lastSendSysLogTimes[remoteData] = now;
-                            PackTimestampOfSystemLog t = new PackTimestampOfSystemLog()
-                            {
-                                SystemLogTimestampOfBank = remoteData.LastTimestampOfSysLogOfBank
-                            };
-                            proxy.RequestSystemLog(t);
-                        }
+                            IRemoteProxy proxy = remoteData.Proxy;
 
-                        foreach (var schedule in remoteData.RemoteBankScheduleItemDic.Values)
-                        {
-                            if (!_run.Value)
+                            DateTime now = DateTime.Now;
+                            DateTime aboutTimeOfRealTime = now.AddSeconds(-1);
+                            if (_lastSendSysLogTimes.GetOrAdd(remoteData, _lastSendTimeOfRequestSysLogTime) < aboutTimeOfRealTime)
                             {
-                                // Returning from the lambda ends only this context's work; other
-                                // contexts in the same pass keep going.
-                                return;
+                                _lastSendSysLogTimes[remoteData] = now;
+                                PackTimestampOfSystemLog t = new PackTimestampOfSystemLog()
+                                {
+                                    SystemLogTimestampOfBank = remoteData.LastTimestampOfSysLogOfBank
+                                };
+                                proxy.RequestSystemLog(t);
                             }
 
-                            BankView bankView = schedule.BankBankView;
-                            if (schedule.LastTimeOfRealTimeData < aboutTimeOfRealTime)
+                            foreach (var schedule in remoteData.RemoteBankScheduleItemDic.Values)
                             {
-                                schedule.LastTimeOfRealTimeData = now;
-                                proxy.RequestRealTimeData(bankView.Id, bankView.BankDc.Time);
-                                proxy.RequestUpdatedDeviceInfo(bankView.Id, bankView.DeviceInfo == null ? 0 : bankView.DeviceInfo.Timestamp);
-                                proxy.RequestUpdatedAlarmStandards(bankView.Id, bankView.AlarmStandards);
-                                proxy.RequestUpdatedBankInfo(bankView.Id, bankView.BankInfo.Timestamp);
-                                // The full cell list is requested every second, with no timestamp.
-                                proxy.RequestCellList(bankView.Id);
-                            }
+                                if (!_run.Value)
+                                {
+                                    // Returning from the lambda ends only this context's work; other
+                                    // contexts in the same pass keep going.
+                                    return;
+                                }
 
-                            // The watch check runs on every pass, outside the 1-second block;
-                            // RequestWatchingBankDatas keeps its own one-second limit.
-                            if (schedule.WatchingBankAtRealTime && Mode == RemoteScheduleMode.BatteryView)
-                            {
-                                RequestWatchingBankDatas(schedule, proxy, now);
-                            }
-                        }
-                    });
+                                BankView bankView = schedule.BankBankView;
+                                if (schedule.LastTimeOfRealTimeData < aboutTimeOfRealTime)
+                                {
+                                    schedule.LastTimeOfRealTimeData = now;
+                                    proxy.RequestRealTimeData(bankView.Id, bankView.BankDc.Time);
+                                    proxy.RequestUpdatedDeviceInfo(bankView.Id, bankView.DeviceInfo == null ? 0 : bankView.DeviceInfo.Timestamp);
+                                    proxy.RequestUpdatedAlarmStandards(bankView.Id, bankView.AlarmStandards);
+                                    proxy.RequestUpdatedBankInfo(bankView.Id, bankView.BankInfo.Timestamp);
+                                    // The full cell list is requested every second, with no timestamp.
+                                    proxy.RequestCellList(bankView.Id);
+                                }
 
-                    // Only a 1 ms pause between passes, so this loop spins almost constantly while
-                    // idle.
-                    Thread.Sleep(1);
-                }
+                                // The watch check runs on every pass, outside the 1-second block;
+                                // RequestWatchingBankDatas keeps its own one-second limit.
+                                if (schedule.WatchingBankAtRealTime && Mode == RemoteScheduleMode.BatteryView)
+                                {
+                                    RequestWatchingBankDatas(schedule, proxy, now);
+                                }
+                            }
+                        });
+
+                        // Only a 1 ms pause between passes, so this loop spins almost constantly while
+                        // idle.
+                        Thread.Sleep(1);
+                    }
                 }
                 catch
                 {
