@@ -399,7 +399,10 @@ namespace LorraVan.Device
                 return;
             }
 
-            _serverContext.DeviceContainerWithRegisted.TryGet(linker.TagId, out var deviceInfo);
+            if (!_serverContext.DeviceContainerWithRegisted.TryGet(linker.TagId, out var deviceInfo))
+            {
+                return;
+            }
             deviceInfo.MonitorState = MonitorState.Offline;
             deviceInfo.DeviceState = DeviceState.Off;
 
@@ -417,8 +420,8 @@ namespace LorraVan.Device
             {
                 if (_unregistLinkerDic.TryRemove(deviceInfo.LinkInfo, out var linker))
                 {
-                    // The close handler is detached because this linker is no longer tracked as
-                    // unregistered.
+                    // The close handler is detached while this linker leaves the unregistered
+                    // list, and attached again after binding, as for a device bound on connect.
                     linker.LinkClosed -= LinkerOnLinkClosed;
 
                     if (!_serverContext.DeviceChannelContainer.TryGet(deviceId, out var dc))
@@ -427,6 +430,8 @@ namespace LorraVan.Device
                         _serverContext.DeviceChannelContainer.Add(dc);
                     }
                     BindingDevice(linker, deviceInfo, dc);
+
+                    linker.LinkClosed += LinkerOnLinkClosed;
                 }
             }
         }
