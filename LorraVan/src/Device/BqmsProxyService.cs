@@ -47,7 +47,7 @@ namespace LorraVan.Device
 
         /// <summary>
         /// A proxy is reused when one already exists for the device id, so a reconnect binds the
-        /// new linker to the same proxy and its data.
+        /// new linker to the same proxy, its data and its handlers.
         /// </summary>
         public void BindLinker(ILinker linker, DeviceInfo deviceInfo)
         {
@@ -56,11 +56,10 @@ namespace LorraVan.Device
             {
                 proxy = new BqmsProxy(deviceInfo);
                 _proxyContainer.Add(proxy);
-            }
 
-            // Handlers are attached on every bind, including for a reused proxy, so repeated binds
-            // of one device add further subscriptions.
-            ResistEvents(proxy);
+                // Handlers are attached once, when the proxy is made.
+                ResistEvents(proxy);
+            }
 
             // 프락시에 링커 붙인다.
             proxy.BindLinker(linker);
