@@ -12,9 +12,11 @@ using Pelbenix.Bms.Domain;
 using Pelbenix.Bms.Remote;
 using Pelbenix.Bms.ServerLayer;
 using Pelbenix.Bms.Tests;
+using Pelbenix.Can;
 using Pelbenix.IO;
 using Pelbenix.Linkers;
 using Pelbenix.Module.DataService.MariadbMybatis;
+using Pelbenix.Module.LinkService.Bqms.Model;
 using Pelbenix.Module.LinkService.Ipqms.Model;
 using Pelbenix.Module.Modbus;
 using Pelbenix.Module.Modbus.Tests;
@@ -38,6 +40,7 @@ namespace LorraVan.Tests
         private const string DeviceKey = "127.0.0.1";
         private const string SnmpDeviceKey = "127.0.0.2";
         private const string BdsDeviceKey = "127.0.0.3";
+        private const string BqmsDeviceKey = "127.0.0.4";
         private readonly Host _host = new Host();
         private TcpClient _device;
         private Guid _bankId;
@@ -111,6 +114,14 @@ namespace LorraVan.Tests
                 return stored.BankDc.Voltage;
             }, Is.EqualTo(52.3).After(5000, 500));
             Assert.That(stored.DeviceInfo.IsNotRegisted, Is.False);
+
+            // Once bound, the device is marked off when it leaves, and on when it is back.
+            _device.Close();
+            Assert.That(() => stored.DeviceInfo.MonitorState, Is.EqualTo(MonitorState.Offline).After(5000, 200), "off when it leaves");
+            _device = new TcpClient();
+            _device.Connect(IPAddress.Loopback, 9000);
+            _device.ReceiveTimeout = 3000;
+            Assert.That(() => stored.DeviceInfo.MonitorState, Is.EqualTo(MonitorState.Online).After(5000, 200), "on when it is back");
         }
 
         [Test, Order(3)]
@@ -255,6 +266,40 @@ namespace LorraVan.Tests
             }
         }
 
+        [Test, Order(8)]
+        public void ReconnectedBqmsDeviceGetsEachOutputOnce()
+        {
+            using (var client = new RemoteClient())
+            {
+                client.Request(ProtoPack.SystemCate(PackMsg.REQ_ADD_NEW_BANK, Guid.Empty, PackType.Bank, NewBank(BqmsDeviceKey, DeviceType.BQMS), Guid.NewGuid()));
+            }
+            // Each bind waits 3 s before it asks the device for its id info.
+            using (var first = new TcpClient(new IPEndPoint(IPAddress.Parse(BqmsDeviceKey), 0)))
+            {
+                first.Connect(IPAddress.Loopback, 9000);
+                Thread.Sleep(4000);
+            }
+            using (var device = new TcpClient(new IPEndPoint(IPAddress.Parse(BqmsDeviceKey), 0)))
+            {
+                device.Connect(IPAddress.Loopback, 9000);
+                Thread.Sleep(4000);
+                var stream = device.GetStream();
+                while (device.Available > 0) stream.ReadByte();
+
+                // The first input signal frame sets the outputs: three SET_OUT_CONTRACT frames.
+                var inputs = new CanBuffer { CanID = BqmsReceiveId.OUT_CONTRACT };
+                inputs[2] = 1;
+                var frame = new MemoryStream();
+                new CanSerialEncoder().TryEncode(inputs, frame, out _);
+                stream.Write(frame.ToArray(), 0, (int)frame.Length);
+                Thread.Sleep(2500);
+                var received = new byte[device.Available];
+                stream.Read(received, 0, received.Length);
+                new CanSerialDecoder().TryDecode(received, 0, received.Length, out var frames, out _);
+                Assert.That(frames.Count(f => f.CanID == BqmsSendId.SET_OUT_CONTRACT), Is.EqualTo(3));
+            }
+        }
+
         /// <summary>Stops and starts the server as a new process would, with nothing in memory.</summary>
         private void Restart()
         {
@@ -311,7 +356,7 @@ namespace LorraVan.Tests
         private static void RemoveStoredTestBanks()
         {
             var repositories = new RepositoryContainer();
-            foreach (var device in repositories.InfoRepository.FindAll<DeviceInfo>().Where(d => d.LinkInfo != null && new[] { DeviceKey, SnmpDeviceKey, BdsDeviceKey }.Contains(d.LinkInfo.Split(':')[0])))
+            foreach (var device in repositories.InfoRepository.FindAll<DeviceInfo>().Where(d => d.LinkInfo != null && new[] { DeviceKey, SnmpDeviceKey, BdsDeviceKey, BqmsDeviceKey }.Contains(d.LinkInfo.Split(':')[0])))
             {
                 repositories.DeleteBank(device.BankId);
             }
