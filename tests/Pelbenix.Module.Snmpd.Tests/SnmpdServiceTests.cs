@@ -132,6 +132,19 @@ namespace Pelbenix.Module.Snmpd.Tests
                 var binding = (Sequence)((Sequence)trap[5].Data)[0];
                 Assert.That(binding[0].ToString(), Is.EqualTo(BankOid + ".2.1"));
                 Assert.That(Encoding.UTF8.GetString(((OctetString)binding[1]).GetRaw()), Is.EqualTo("<Bank3> 전압 상한이상  경보발생값: 55.5V 경보임계값: 54V"));
+
+                // Cell warnings take the codes EntTrapSpec gives them: voltage over 45, resistance 43.
+                var factory = new AlarmItemFactory();
+                foreach (var (cellItem, code) in new[]
+                {
+                    (factory.NewCellAlarmItem(_bank.Id, 1, AlarmCellSubCategory.CellVolt, HighLowState.HIGH_WARN, 0, 2.4, 2.45), 45),
+                    (factory.NewCellAlarmItem(_bank.Id, 2, AlarmCellSubCategory.CellResistance, State.WARNING, 0.4, 0.5, 0.55), 43),
+                })
+                {
+                    new SnmpdService(option).SendTrapV1EntSpecific(cellItem);
+                    trap = Tlv(Tlv(Tlv(receiver.Receive(ref from)).Single().Content)[2].Content);
+                    Assert.That(((Integer32)trap[3].Data).ToInt32Value, Is.EqualTo(code), cellItem.SubCategory.ToString());
+                }
             }
         }
 

@@ -47,8 +47,7 @@ namespace Pelbenix.Module.Snmpd.Trap
         public const int CurrUnderFailClear = 99;
 
         /// <summary>
-        /// Cell voltage raise is 45 and clear is 46. The cell overload builds 45 as 44 + 1 only for
-        /// HighFail.
+        /// Cell voltage raise is 45 and clear is 46. The cell overload builds 45 as 44 + 1.
         /// </summary>
         public const int CellVoltOverWarn = 45;
         public const int CellVoltOverWarnClear = 46;
@@ -144,8 +143,8 @@ namespace Pelbenix.Module.Snmpd.Trap
             return specificCode;
         }
         /// <summary>
-        /// Example: Temperature (48) with HighWarn (+3) gives 51, while HighFail (+1) gives 49,
-        /// which is CellTempOverFail.
+        /// Example: Temperature (48) with HighWarn or HighFail (+1) gives 49, which is
+        /// CellTempOverWarn and CellTempOverFail.
         /// </summary>
         internal static int GetEntSpecificCode(AlarmCellSubCategory category, HighLowState state, bool isClear)
         {
@@ -168,9 +167,8 @@ namespace Pelbenix.Module.Snmpd.Trap
 
             switch (state)
             {
-                // High warn and fail take different offsets here, unlike the bank overload.
                 case HighLowState.HIGH_WARN:
-                    specificCode += 3;
+                    specificCode += 1;
                     break;
                 case HighLowState.HIGH_OVER:
                     specificCode += 1;
@@ -192,8 +190,8 @@ namespace Pelbenix.Module.Snmpd.Trap
             return specificCode;
         }
         /// <summary>
-        /// Overload for Warn/Fail-only alarms. Only Resist gets a base. Example: Resist Fail (+3)
-        /// cleared gives 44.
+        /// Overload for Warn/Fail-only alarms. Only Resist gets a base. Example: Resist Warn (+3)
+        /// cleared gives 44, which is CellResistOverWarnClear.
         /// </summary>
         internal static int GetEntSpecificCode(AlarmCellSubCategory category, State state, bool isClear)
         {
@@ -207,10 +205,10 @@ namespace Pelbenix.Module.Snmpd.Trap
             switch (state)
             {
                 case State.WARNING:
-                    specificCode += 1;
+                    specificCode += 3;
                     break;
                 case State.FAIL:
-                    specificCode += 3;
+                    specificCode += 1;
                     break;
                 default:
                     break;
