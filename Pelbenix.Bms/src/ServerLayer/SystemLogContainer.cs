@@ -59,10 +59,11 @@ namespace Pelbenix.Bms.ServerLayer
                 lastestTimestamp = DateTime.Now.AddSeconds(-1).Ticks;
 
             // Strictly greater, so a caller passing the last timestamp it received does not get
-            // that log again.
+            // that log again. The bag keeps no order, so the logs are put back in time order.
             return
                 _systemLogsOfBank
                 .Where(log => log.Timestamp > lastestTimestamp)
+                .OrderBy(log => log.Timestamp)
                 .ToList()
                 ;
         }

@@ -222,13 +222,13 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client.SystemCateProcessors
                         {
                             // Additions are collected and applied once after the loop, while
                             // deletes and renames take effect immediately in log order. A delete
-                            // of an item added in the same batch therefore runs before that item
-                            // is added.
+                            // also drops an addition of the same item earlier in the batch.
                             case LogMsgOfBank.NEW_SITE:
                                 var site = log.Get<Site>();                                
                                 addSiteList.Add(site);
                                 break;
                             case LogMsgOfBank.DELETE_SITE:
+                                addSiteList.RemoveAll(added => added.Id == log.BankId);
                                 context.DeleteSite(log.BankId);
                                 break;
                             case LogMsgOfBank.CHANGE_SITE_NAME:
@@ -244,6 +244,7 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client.SystemCateProcessors
                                 addBankList.Add(bank);
                                 break;
                             case LogMsgOfBank.DELETE_BANK:
+                                addBankList.RemoveAll(added => added.Id == log.BankId);
                                 context.DeleteBank(log.BankId);
                                 break;
                             case LogMsgOfBank.CHANGE_BANK_NAME:
