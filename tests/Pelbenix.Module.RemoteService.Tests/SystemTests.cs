@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using NUnit.Framework;
 using Pelbenix.Bms.AlarmService.Mail;
 using Pelbenix.Bms.Domain;
@@ -16,6 +18,27 @@ namespace Pelbenix.Module.RemoteService.Tests
             Client.Proxy.RequestSetBankName(BankDb.Id, "renamed bank");
             WaitFor(() => BankDb.Name == "renamed bank", "server bank renamed");
             WaitFor(() => Client.BankViewDic[BankDb.Id].Name == "renamed bank", "client view renamed");
+
+            // A site added and deleted in one batch of the log does not stay on the client.
+            var site = new Site { Id = Guid.NewGuid(), Name = "short-lived site" };
+            var before = Client.LastTimestampOfSysLogOfBank;
+            Client.Proxy.RequestAddNewSite(site, (p, d) => { });
+            Client.Proxy.RequestDelteSite(site, (p, d) => { });
+            WaitFor(() => Client.LastTimestampOfSysLogOfBank > before, "log read");
+            Thread.Sleep(500);
+            Assert.IsFalse(Client.SiteViewDic.ContainsKey(site.Id), "deleted site");
+        }
+
+        [Test]
+        public void ReleasedProxyIsNotConnectedAndConnectsNoMore()
+        {
+            var other = Manager.RegistNewRemote("released", System.Net.IPAddress.Loopback);
+            other.Proxy.Connect();
+            WaitFor(() => other.Proxy.IsConnected, "connected");
+            other.Proxy.Release();
+            Assert.IsFalse(other.Proxy.IsConnected);
+            Assert.DoesNotThrow(other.Proxy.Connect);
+            Manager.RemoveRemote(other);
         }
 
         [Test]

@@ -63,16 +63,16 @@ namespace Pelbenix.Module.RemoteService.Protobuf.Client
         public string IpAddress { get; private set; }
 
         /// <summary>
-        /// Reflects the linker's CanSend, the same check that Send uses.
+        /// Reflects the linker's CanSend, the same check that Send uses; false after Release.
         /// </summary>
-        public bool IsConnected { get { return _linker.CanSend; } }
+        public bool IsConnected { get { return _linker != null && _linker.CanSend; } }
         public EmailProperty EmailProperty { get; set; }
 
         public void Connect()
         {
             // Starts linking asynchronously and returns at once. AutoLinkerOnLinkCompleted runs
-            // when the link is up.
-            _autoLinker.TryLinkAsync();
+            // when the link is up. After Release there is nothing to link.
+            _autoLinker?.TryLinkAsync();
         }
 
         /// <summary>
